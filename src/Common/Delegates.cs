@@ -1,0 +1,9 @@
+namespace MelleVel.Common
+{
+    /// <summary>
+    /// Has no members.
+    /// </summary>
+    public class Delegates
+    {
+    }
+}

@@ -1,0 +1,66 @@
+using UnityEngine;
+using System.Linq;
+using MelleVel.DestinationEvent;
+using MelleVel.DestinationEvent.Elements;
+using Zenject;
+using UnityEngine.UI;
+using MelleVel.Scenes.Game.UpdatePopups;
+using MelleVel.ControlManagers;
+using MelleVel.Facebook;
+using MelleVel.GameTime;
+using MelleVel.GrowControl;
+using MelleVel.PlaybackManager;
+using MelleVel.Scenes.Game.Elements;
+using MelleVel.Settings;
+using MelleVel.Settings.Elements;
+using MelleVel.State;
+using MelleVel.UpdatePopups;
+
+#pragma warning disable 0108
+
+namespace MelleVel.Scenes.Game.Popups.DestinationEvent
+{
+    public class EventStrainsListComponent : BaseDestinationEventPopupElement
+    {
+        /// <summary>
+        /// Parent under which one card per business reward is instantiated.
+        /// </summary>
+        public Transform RewardCardsRoot;
+        public DestinationEventRewardCard RewardCardPreset;
+
+        protected bool Setup;
+
+        [Inject]
+        protected DiContainer DiContainer;
+
+        public void OnEnable()
+        {
+            // Cards are built only on the first enable; later enables keep the existing cards so
+            // they are not duplicated.
+            if (Setup)
+                return;
+
+            Setup = true;
+            // The preset lives in the hierarchy as a template, so it is hidden and only its clones
+            // are shown.
+            RewardCardPreset.gameObject.SetActive(false);
+
+            // Setup is already marked done here, so an event that becomes active later will not
+            // get its cards on a re-enable.
+            if (!EventSetting.IsActive)
+                return;
+
+            var DestinationEventStrainRewards = EventSetting.Rewards.Where(x => x.RewardType == RewardType.Business).ToList();
+            for (int i = 0; i < DestinationEventStrainRewards.Count; i++)
+            {
+                var Reward = DestinationEventStrainRewards[i];
+                // Instantiated through the container so the card's injected dependencies are
+                // filled.
+                GameObject CardObject = DiContainer.InstantiatePrefab(RewardCardPreset.gameObject, RewardCardsRoot);
+                DestinationEventRewardCard Card = CardObject.GetComponent<DestinationEventRewardCard>();
+                Card.Setup(Reward, false);
+                Card.gameObject.SetActive(true);
+            }
+        }
+    }
+}

@@ -1,0 +1,7 @@
+namespace MelleVel.Server
+{
+    public class ServerWebObjectResponse<TObject> : ServerWebResponse
+    {
+        public TObject ContentObject { get; set; }
+    }
+}

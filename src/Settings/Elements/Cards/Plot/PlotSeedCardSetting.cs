@@ -1,0 +1,38 @@
+using UnityEngine;
+
+using MelleVel.DataTypes;
+using MelleVel.State;
+using MelleVel.Logs;
+
+
+using MelleVel.Assets;
+using MelleVel.Settings;
+using MelleVel.Localization;
+using MelleVel.Utils.Layouts;
+
+using Newtonsoft.Json;
+using MelleVel.Localization;
+using MelleVel.Settings.Elements.Cards.Base;
+
+namespace MelleVel.Settings.Elements.Cards.Plot {
+    /// <summary>
+    /// Plot upgrade card priced in seeds.
+    /// </summary>
+    public class PlotSeedCardSetting : BasePlotCardSetting {
+
+
+        public PlotSeedCardSetting()
+        {
+        }
+
+
+        #region Card Plot Settings Overrides
+
+        public override CurrencyTypes CurrencyType
+        {
+            get{ return CurrencyTypes.Seed; }
+        }
+
+		#endregion
+	}
+}
