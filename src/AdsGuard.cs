@@ -12,7 +12,6 @@ using MelleVel.State;
 using MelleVel.Persisting;
 using MelleVel.Scenes.Game.Controllers;
 using MelleVel.Scenes.Game.Popups.AppOnboardMultiplier;
-using MelleVel.Scenes.Game.Observers;
 
 
 /// <summary>

@@ -2,7 +2,6 @@ using DG.Tweening;
 using MelleVel.Localization;
 using MelleVel.Scenes.Game.Popups.CrateOpen;
 using MelleVel.Settings.Elements.Crates;
-using MelleVel.Settings.Elements.Crates.Drops;
 using UnityEngine;
 
 using TMPro;

@@ -13,10 +13,8 @@ using MelleVel.Persisting.Base;
 using MelleVel.Base;
 using MelleVel.ItemDecoration.Settings;
 using MelleVel.Utils;
-using Mellevel.Debug;
 using MelleVel.Localization;
 using MelleVel.Scenes.Game.Tutorial;
-using Mellevel.Localization;
 using MelleVel.Scenes.Game.Elements;
 using MelleVel.Scenes.Game;
 
@@ -72,7 +70,7 @@ namespace MelleVel.Assets
             Instance = this;
         }
 
-        public Sprite GetIcon(RewardType RewardIcon, bool SupportDestinations)
+        public Sprite GetIcon(RewardType RewardIcon, bool SupportDestinations = false)
         {
             // While visiting a location with a skin, coins and cash take that skin's hi-res icons;
             // every other case uses the mapping table.

@@ -204,7 +204,7 @@ namespace MelleVel.Assets
         /// <summary>
         ///     Creates a pooler on the first container for the given prefabs.
         /// </summary>
-        public static ComponentPooler Create<TPoolerType>(DiContainer DiContainer, Transform Container, TPoolerType Prefab, int DefaultCount)
+        public static ComponentPooler Create<TPoolerType>(DiContainer DiContainer, Transform Container, TPoolerType Prefab, int DefaultCount = 0)
             where TPoolerType : Component
         {
             return Create(DiContainer, new List<Transform>() { Container }, new TPoolerType[] { Prefab }, DefaultCount);

@@ -16,5 +16,7 @@ namespace MelleVel.Base
         GoldBars = 1 << 4,
         All = Coins | Cash | Gems | GoldBars,
         Basic = Coins | Cash | Gems,
+        CrateOpenLocal = All,
+        InventoryCurrencyVisible = Coins | Cash | Gems,
     }
 }

@@ -1,10 +1,8 @@
-using Animancer;
 using MelleVel.Assets;
 using MelleVel.Base;
 using MelleVel.Extensions;
 using MelleVel.Scenes;
 using MelleVel.Scenes.Game.Elements;
-using MelleVel.Services;
 using MelleVel.Settings;
 using TMPro;
 using UniRx;

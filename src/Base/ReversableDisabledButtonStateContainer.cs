@@ -1,7 +1,6 @@
 using System;
 using System.Collections.Generic;
 using System.Linq;
-using Animancer;
 using DG.Tweening;
 using MelleVel.Assets;
 using MelleVel.Base;
@@ -9,7 +8,6 @@ using MelleVel.Common;
 using MelleVel.Dependency;
 using MelleVel.Extensions;
 using MelleVel.Scenes.Game.Elements;
-using MelleVel.Services;
 using MelleVel.Settings;
 using ModestTree;
 using Newtonsoft.Json;

@@ -1,4 +1,3 @@
-using MelleVel.Extensions.Editor.Attributes;
 using MelleVel.Scenes.Game.Elements;
 namespace MelleVel.Boulder
 {

@@ -3,7 +3,6 @@ using MelleVel.Assets;
 using MelleVel.Extensions;
 using MelleVel.Scenes;
 using MelleVel.Scenes.Game;
-using MelleVel.Services;
 using UnityEngine;
 using UnityEngine.SceneManagement;
 using UnityEngine.UI;
@@ -38,6 +37,17 @@ namespace MelleVel.Common
                 return Ratio > 1.8f;
             }
         }
+
+        /// <summary>
+        /// Landscape screen sizes in points / 100, drawn by iPhoneXGuide in the editor.
+        /// </summary>
+        public static readonly Vector2 iPhoneXScreen    = new Vector2(8.12f, 3.75f);
+        public static readonly Vector2 iPhoneXMaxScreen = new Vector2(8.96f, 4.14f);
+
+        /// <summary>
+        /// The Max has the same aspect ratio as the X, so it is told apart by its 2688 pixel width.
+        /// </summary>
+        public static bool IsIPhoneXMax => IsIPhoneX && Screen.width >= 2688;
 
 
         public void Awake()

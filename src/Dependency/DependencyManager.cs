@@ -14,7 +14,6 @@ using System.Collections.Generic;
 
 using System.Runtime.Serialization.Formatters;
 using MelleVel.Utils.Attributes;
-using MelleVel.Utils.JsonBuilder.Extensions;
 using MelleVel.Extensions;
 using MelleVel.Utils;
 using System.Linq.Expressions;

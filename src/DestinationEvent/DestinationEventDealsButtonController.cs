@@ -4,7 +4,6 @@ using MelleVel.Extensions;
 using MelleVel.Scenes.Game;
 using MelleVel.SpecialOffers;
 using MelleVel.State;
-using MelleVel.UnityMiddleware;
 using UnityEngine;
 using Zenject;
 

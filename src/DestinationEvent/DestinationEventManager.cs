@@ -27,7 +27,6 @@ using Zenject;
 using MelleVel.Location;
 using MelleVel.Localization;
 using DG.Tweening;
-using MelleVel.Scenes.Game.Popups.StrainUI;
 
 
 namespace MelleVel.DestinationEvent

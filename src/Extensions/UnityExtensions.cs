@@ -456,7 +456,7 @@ namespace MelleVel.Extensions {
 
 		#endregion
 
-		public static Version TryParseVersion(string startVersion) {
+		public static Version TryParseVersion(this string startVersion) {
 			try {
 				return new Version(startVersion);
 			}

@@ -366,7 +366,7 @@ namespace MelleVel.Facebook {
             else {
                 if (StageManager.ActiveScene is GameScene) {
                     GameScene ActiveGameScene = StageManager.ActiveScene as GameScene;
-                    ActiveGameScene.ControllerSettings.PopupManager.FacebookConnectPopup.ReleaseCallBack()
+                    ActiveGameScene.ControllerSettings.PopupManager.FacebookConnectPopup.ReleaseCallBack<Scenes.Game.Popups.FacebookConnect.FacebookConnectPopup>()
                     .Show();
                 }
                 else {

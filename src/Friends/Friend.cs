@@ -3,7 +3,6 @@ using MelleVel.Facebook;
 using Newtonsoft.Json;
 
 using MelleVel.Server;
-using MelleVel.Server.Endpoints.Friend;
 using System.Linq;
 using MelleVel.State;
 

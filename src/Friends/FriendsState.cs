@@ -7,24 +7,19 @@ using MelleVel.Server;
 using MelleVel.Server.Endpoints.Player;
 using MelleVel.Server.Endpoints.Player.Response;
 using UniRx;
-using MelleVel.Server.Endpoints.Player.Friend;
 using MelleVel.Settings;
 using MelleVel.Dependency;
 using MelleVel.Friends.Settings;
 using System.Collections;
 using UnityEngine;
-using MelleVel.Utility;
 using Newtonsoft.Json.Linq;
 using MelleVel.Scenes.Game;
 using MelleVel.Settings.Helper;
 using MelleVel.Settings.Elements;
-using MelleVel.Scenes.Game.Popups.PlayerProfile;
-using MelleVel.UI.Widgets;
 using MelleVel.Achievement;
 using MelleVel.Persisting;
 using MelleVel.Facebook;
 using MelleVel.Persisting.Base;
-using MelleVel.Facebook.Login;
 
 namespace MelleVel.Friends
 {

@@ -7,7 +7,6 @@ using MelleVel.Server.Endpoints.Player.Response;
 using MelleVel.Scenes;
 using MelleVel.State;
 using MelleVel.Settings;
-using MelleVel.Logger;
 using MelleVel.Persisting.Base;
 using MelleVel.State.Helpers;
 

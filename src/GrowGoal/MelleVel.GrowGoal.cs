@@ -14,7 +14,6 @@ using MelleVel.Persisting.Base;
 using MelleVel.Scenes;
 using MelleVel.Scenes.Game;
 using MelleVel.Scenes.Game.Controllers;
-using MelleVel.Scenes.Game.Controllers.Goals;
 using MelleVel.Scenes.Game.Toast;
 using MelleVel.Settings;
 using MelleVel.Settings.Elements;

@@ -83,7 +83,7 @@ namespace MelleVel.ItemDecoration
         {
             // The store is not opened while harvesting or when no interface type is set.
             if (this.GameScene.GameInterface.HasValue
-                && this.GameScene.GameInterface != GameInterfaceType.Harvesting)
+                && this.GameScene.GameInterface.Value != GameInterfaceType.Harvesting)
             {
                 this.GameScene.ControllerSettings.PopupManager.ItemStorePopup.Show(false);
             }

@@ -348,7 +348,7 @@ namespace MelleVel.ItemDecoration
 		}
 
 		/// <returns>True - Applied. False - Overriding state will be open.</returns>
-		public bool Use( ItemDecorationSetting ItemSetting, bool Override )
+		public bool Use( ItemDecorationSetting ItemSetting, bool Override = false )
 		{
 			var ItemState = ItemSetting.ItemState;
 

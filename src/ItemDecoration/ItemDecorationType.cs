@@ -9,6 +9,7 @@ namespace MelleVel.ItemDecoration
         Drone,
         Base,
         None,
-        ComingSoon
+        ComingSoon,
+        InstantHarvest
     }
 }

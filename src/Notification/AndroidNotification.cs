@@ -12,12 +12,12 @@ namespace MelleVel.Notification
         /// </summary>
         public static void SendNotification(int id, TimeSpan delay, string title, string message, string soundName)
         {
-            NotificationManager.SendWithAppIcon(delay, title, message, new Color(1, 1, 1), soundName, NotificationIcon.Bell, false);
+            global::Assets.SimpleAndroidNotifications.NotificationManager.SendWithAppIcon(delay, title, message, new Color(1, 1, 1), soundName, NotificationIcon.Bell, false);
         }
 
         public static void CancelAllNotifications()
         {
-            NotificationManager.CancelAll();
+            global::Assets.SimpleAndroidNotifications.NotificationManager.CancelAll();
             // OneSignal failures are swallowed so local notifications are still cleared.
             try
             {

@@ -5,7 +5,6 @@ using MelleVel.Persisting.Base;
 using MelleVel.Settings;
 using MelleVel.Settings.Elements;
 using MelleVel.State;
-using MelleVel.Tools;
 using MelleVel.Utils;
 using Zenject;
 

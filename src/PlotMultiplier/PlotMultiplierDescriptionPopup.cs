@@ -1,6 +1,5 @@
 using MelleVel.Assets;
 using MelleVel.Base;
-using MelleVel.DailyReward;
 using MelleVel.Extensions;
 using MelleVel.Localization;
 using MelleVel.PlotMultiplier.PlotMultiplierElements;

@@ -1,6 +1,5 @@
 using MelleVel.Assets;
 using MelleVel.Base;
-using MelleVel.DailyReward;
 using MelleVel.Extensions;
 using MelleVel.PlotMultiplier.PlotMultiplierElements;
 using MelleVel.Localization;

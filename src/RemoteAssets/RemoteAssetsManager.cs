@@ -8,10 +8,8 @@ using MelleVel.Build;
 using MelleVel.Persisting.Base;
 using MelleVel.Scenes;
 using MelleVel.Settings;
-using MelleVel.Singleton.Base;
 using MelleVel.State;
 using UnityEngine;
-using UnityEngine.Rendering;
 using UniRx;
 using Zenject;
 

@@ -1,5 +1,4 @@
 using MelleVel.Persisting.Base;
-using MelleVel.Save.Interfaces;
 using MelleVel.Scenes.Attributes;
 using MelleVel.Scenes.Base;
 using MelleVel.Scenes.Game;
@@ -32,7 +31,7 @@ namespace MelleVel.Scenes
             LoadSceneAsync<GameScene>(LoadSceneMode.Single);
         }
 
-        public void LoadGameScene(Action OnComplete, Action<float> OnProgress)
+        public void LoadGameScene(Action OnComplete, Action<float> OnProgress = null)
         {
             LoadSceneAsync<GameScene, object>(LoadSceneMode.Single, null,
                 p => { OnComplete?.Invoke(); }, OnProgress);

@@ -74,7 +74,7 @@ namespace MelleVel.Server
 				{
 					CallBackFailed<TRequest, TResponse>(Request, FailedCallBack, Client, DependencyManager);
 
-					AnalyticsManager.OnServerRequestTimedOut(Request, Client);
+					AnalyticsManager.OnServerRequestTimedOut<TRequest, TResponse>(Request, Client);
 
 					yield break;
 				}
@@ -90,7 +90,7 @@ namespace MelleVel.Server
 			{
 				CallBackFailed<TRequest, TResponse>(Request, FailedCallBack, Client, DependencyManager);
 
-				AnalyticsManager.OnServerRequestFailed(Request, Client);
+				AnalyticsManager.OnServerRequestFailed<TRequest, TResponse>(Request, Client);
 			}
 		}
 

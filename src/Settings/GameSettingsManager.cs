@@ -1,13 +1,9 @@
 namespace MelleVel.Settings
 {
 	using MelleVel.Build;
-	using MelleVel.Build.Model;
-	using MelleVel.Communication;
 	using MelleVel.Dependency;
-	using MelleVel.DI;
 	using MelleVel.Extensions;
 	using MelleVel.ItemDecoration;
-	using MelleVel.Languages;
 	using MelleVel.Localization;
 	using MelleVel.Persisting;
 	using MelleVel.Persisting.Base;

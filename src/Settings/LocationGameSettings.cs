@@ -1,9 +1,5 @@
 using System;
 using System.Collections.Generic;
-using MelleVel.API.Entities;
-using MelleVel.API.Helpers;
-using MelleVel.API.Raygun;
-using MelleVel.API.Serializers;
 using MelleVel.Collections;
 using MelleVel.DailyRewards.Settings;
 using MelleVel.Dependency;
@@ -15,7 +11,6 @@ using MelleVel.Settings.Elements.Cards;
 using MelleVel.Settings.Elements.Cards.Global;
 using MelleVel.Settings.Elements.Cards.IAP;
 using MelleVel.Settings.Elements.Cards.Subscription;
-using MelleVel.Settings.Elements.PlayerInventories;
 using MelleVel.SpecialOffers;
 using MelleVel.State;
 using MelleVel.State.Elements;

@@ -1,8 +1,4 @@
 using System.Collections.Generic;
-using MelleVel.API.Entities;
-using MelleVel.API.Helpers;
-using MelleVel.API.Raygun;
-using MelleVel.API.Serializers;
 using MelleVel.Localization;
 using MelleVel.SpecialOffers;
 using Newtonsoft.Json;

@@ -4,7 +4,6 @@ using System.Linq;
 using MelleVel.DataTypes;
 using MelleVel.Extensions;
 using MelleVel.Persisting.Base;
-using MelleVel.Persisting.Elements;
 using MelleVel.State;
 using Zenject;
 using UnityEngine;

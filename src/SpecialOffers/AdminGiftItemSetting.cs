@@ -1,6 +1,5 @@
 using MelleVel.DataTypes;
 using MelleVel.Scenes.Game.Popups.Gift;
-using MelleVel.Scenes.Game.Popups.SaleOffer;
 using MelleVel.Settings;
 using MelleVel.Settings.Elements;
 using Newtonsoft.Json;

@@ -3,11 +3,9 @@ using System.Collections.Generic;
 using System.Linq;
 using MelleVel.DataTypes;
 using MelleVel.Scenes.Game.Popups.Gift;
-using MelleVel.Scenes.Game.Popups.SaleOffer;
 using MelleVel.Settings;
 using MelleVel.Settings.Elements;
 using MelleVel.State;
-using MelleVel.StaticData;
 using Newtonsoft.Json;
 using Zenject;
 

@@ -1,9 +1,7 @@
 using MelleVel.Localization;
 using MelleVel.Notification;
-using MelleVel.Scenes.Game.Popups.SaleOffer;
 using MelleVel.Settings.Elements;
 using MelleVel.State;
-using MelleVel.StaticData;
 using Zenject;
 using Newtonsoft.Json;
 

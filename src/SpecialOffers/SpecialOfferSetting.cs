@@ -9,8 +9,6 @@ using MelleVel.Scenes.Game;
 using MelleVel.Persisting;
 using MelleVel.DataTypes;
 using MelleVel.Settings.Elements.Crates;
-using MelleVel.Settings.Helpers.Availability;
-using MelleVel.Settings.Helpers.Conditions;
 using MelleVel.Scenes.Game.Popups.SpecialOffer;
 using MelleVel.IAP;
 using MelleVel.Dependency;
@@ -19,7 +17,6 @@ using MelleVel.State.Elements;
 using MelleVel.State.Helpers;
 using UnityEngine;
 using UnityEngine.Purchasing;
-using MelleVel.Tools.Debugging;
 using Newtonsoft.Json;
 
 namespace MelleVel.SpecialOffers

@@ -1142,7 +1142,7 @@ namespace MelleVel.State
         /// <summary>
         /// Loads defaults into GameState
         /// </summary>
-        public void LoadDefaults(string LocationID)
+        public void LoadDefaults(string LocationID = GameSettingsManager.DefaultLocationID)
         {
             // The ID is set before plots are created so that settings lookups resolve the right
             // location. Plots are appended, so calling this twice would duplicate them.

@@ -109,7 +109,7 @@ namespace MelleVel.State {
 		/// チュートリアルが実行中かどうか
 		/// </summary>
 		[JsonIgnore]
-		public override bool IsTutorialActive => this.TutorialStep.Value < TutorialSteps.SequenceComplete;
+		public override bool IsTutorialActive => this.TutorialStep.Value < TutorialSteps.Completed;
 
 		/// <summary>
 		/// チュートリアルが実行中かどうか

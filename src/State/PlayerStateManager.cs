@@ -899,7 +899,7 @@ namespace MelleVel.State
         /// not changed. Once the state is loaded, paid and free totals and the shown total are
         /// updated together.
         /// </summary>
-        public void AddGems(Currency gems, bool isPaid, bool doSave = true)
+        public void AddGems(Currency gems, bool isPaid = false, bool doSave = true)
         {
             if (!IsStateLoaded) {
                 AddGemsToCache(gems, isPaid);

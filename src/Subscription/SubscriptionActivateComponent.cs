@@ -13,7 +13,6 @@ using System;
 using TMPro;
 using UniRx;
 using UnityEngine;
-using Utilities;
 using Zenject;
 
 /// <summary>

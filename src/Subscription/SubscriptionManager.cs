@@ -2,7 +2,6 @@ namespace MelleVel.Subscription {
 using MelleVel.Persisting.Base;
 using MelleVel.Settings;
 using MelleVel.Settings.Elements.Cards.Subscription;
-using MelleVel.Settings.Localization;
 using MelleVel.State;
 using System.Collections.Generic;
 using System.Linq;
@@ -15,8 +14,6 @@ using ModestTree;
 using MelleVel.Scenes;
 using MelleVel.Scenes.Game;
 using UnityEngine;
-using MelleVel.UI.Elements;
-using Utilities;
 
 public class SubscriptionManager : BasePersistingSubManager
 {

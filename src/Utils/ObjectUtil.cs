@@ -73,7 +73,7 @@ namespace MelleVel.Utils
             }); ;
         }
 
-        public static T Deserialize<T>(string v, T Default)
+        public static T Deserialize<T>(string v, T Default = default(T))
         {
             try
             {

@@ -43,6 +43,7 @@ namespace DG.Tweening
         {
             if (started && to == pos) return;
             float from = pos, d = Duration, full = loops < 0 ? float.PositiveInfinity : NestedDuration;
+            if (to > full) to = full; // a parent's float rounding must not start another loop
             started = true;
             pos = to;
             if (d <= 0) Apply(0, 0, callbacks);

@@ -44,5 +44,14 @@ namespace MelleVel.Tests
             Assert.Equal(value, JsonConvert.DeserializeObject<Currency>(json));
             Assert.Equal(new Currency(42), JsonConvert.DeserializeObject<Currency>("42"));
         }
+
+        [Fact]
+        public void ReactiveCurrencyDisplayAddsTemporary()
+        {
+            var cash = new ReactiveCurrency(100);
+            cash.Temporary = 20;
+            cash.Value = 300;
+            Assert.Equal(new Currency(320), cash.Display.Value);
+        }
     }
 }

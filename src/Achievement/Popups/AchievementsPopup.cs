@@ -1,3 +1,4 @@
+using MelleVel.DataTypes;
 using MelleVel.Base;
 using MelleVel.Settings;
 using MelleVel.State;

@@ -9,7 +9,6 @@ using MelleVel.State;
 using MelleVel.Server.Endpoints.Player.Response;
 using MelleVel.Server;
 using MelleVel.IAP;
-using MelleVel.IAP.Profile;
 using MelleVel.Utils;
 using MelleVel.ItemDecoration;
 using MelleVel.ItemDecoration.Settings;

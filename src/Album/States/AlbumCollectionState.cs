@@ -2,7 +2,6 @@ using System.Collections.Generic;
 using Newtonsoft.Json;
 using Zenject;
 using UnityEngine;
-using MelleVel.State.Collections;
 using MelleVel.ItemDecoration;
 using MelleVel.Dependency;
 

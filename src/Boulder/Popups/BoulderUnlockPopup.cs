@@ -1,8 +1,6 @@
 using MelleVel.Boulder.Setting;
 using MelleVel.Extensions;
 using MelleVel.IAP;
-using MelleVel.Location.Setting.Selectable;
-using MelleVel.Location.View;
 using MelleVel.Localization;
 using MelleVel.Scenes.Game;
 using MelleVel.Scenes.Game.Popups.NeedMoreGems;
@@ -15,17 +13,13 @@ using MelleVel.Location;
 using TMPro;
 using UnityEngine;
 using MelleVel.Common;
-using MelleVel.Airport;
-using MelleVel.IAP.Setting;
 using MelleVel.Common.Base;
 using Newtonsoft.Json.Serialization;
-using MelleVel.Scenes.Loading.Game;
 using MelleVel.Scenes.Game.Elements.UI;
 using MelleVel.Scenes.Game.Menu;
 using MelleVel.DataTypes;
 using UniRx;
 using DG.Tweening;
-using MelleVel.Settings.Setting;
 using MelleVel.Base;
 using MelleVel.Persisting;
 
@@ -158,7 +152,7 @@ namespace MelleVel.Boulder.Popups
         {
             this.GameScene.ControllerSettings.PopupManager.CurrencyConfirmationPopup
                 .SetAcceptCallBack(
-                    AcceptCallBack: () =>
+                    CallBack: () =>
                     {
                         if (PlayerStateManager.DeductMoney(BoulderSetting.Coins, PlayerStateManager.State))
                         {

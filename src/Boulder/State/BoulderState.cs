@@ -1,4 +1,3 @@
-using MelleVel.LocationGameFlow.Flow.TryUnlockAsset;
 using MelleVel.State;
 using MelleVel.Extensions;
 using Newtonsoft.Json;

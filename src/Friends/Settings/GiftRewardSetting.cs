@@ -3,8 +3,6 @@ using System.Collections.Generic;
 using Newtonsoft.Json;
 using Zenject;
 using MelleVel.Settings.Helper;
-using MelleVel.Utility;
-using MelleVel.DataTypes.Converters;
 using MelleVel.Settings;
 using MelleVel.State;
 using MelleVel.Settings.Elements;

@@ -1,7 +1,6 @@
 using DG.Tweening;
 using Fabric;
 using MelleVel.Achievement;
-using MelleVel.Achievement.Elements;
 using MelleVel.Assets;
 using MelleVel.Common.Interfaces;
 using MelleVel.DataTypes;

@@ -27,7 +27,7 @@ namespace MelleVel.GrowGoal.Processor
 			// Scales the minimum rate by the cash bonus only when the bonus is above one, so the
 			// floor never shrinks.
 			if (CurrentLocationState.TotalCashBonusActual > 1)
-				minIncomeRate *= CurrentLocationState.TotalCashBonusActual.ToDouble();
+				minIncomeRate *= (float)CurrentLocationState.TotalCashBonusActual.ToDouble();
 			var currentIncomeRate = CurrentLocationState.ProfitPerSecond.ToDouble();
 			var maxChoice = Math.Max(minIncomeRate, currentIncomeRate);
 			var randomValue = goalState.GrowGoalSetting.RandomBetweenMinMaxRound;

@@ -51,7 +51,7 @@ namespace MelleVel.GrowGoal.Processor
 		}
 
 		protected List<string> EligibleBusinessKeys => CurrentLocationState.UnlockedBusinessState
-																													.Where (x => x.BusinessTreeState.CurrentRarity >= BusinessTreeTypes.Bronze)
+																													.Where (x => x.BusinessTreeState.CurrentRarity >= BusinessTreeTypes.Common)
 																													.Select (x => x.Key)
 																													.ToList ();
 
@@ -63,7 +63,7 @@ namespace MelleVel.GrowGoal.Processor
 			get {
 				if (GoalState == null || string.IsNullOrEmpty (GoalState.Custom))
 					return CurrentLocationState.UnlockedBusinessState
-						.Where (x => x.BusinessTreeState.CurrentRarity >= BusinessTreeTypes.Bronze)
+						.Where (x => x.BusinessTreeState.CurrentRarity >= BusinessTreeTypes.Common)
 						.FirstOrDefault ().Key;
 				else
 					return GoalState.Custom;

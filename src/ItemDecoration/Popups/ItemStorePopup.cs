@@ -7,8 +7,6 @@ using MelleVel.State;
 using MelleVel.Extensions;
 using MelleVel.ItemDecoration.Settings;
 using MelleVel.Settings;
-using MelleVel.Settings.Preload;
-using MelleVel.Settings.UserData;
 using System.Collections.Generic;
 using System.Linq;
 using TMPro;

@@ -3,7 +3,6 @@ using MelleVel.ItemDecoration;
 using MelleVel.ItemDecoration.State;
 using MelleVel.Settings.Elements;
 using MelleVel.State;
-using MelleVel.Stores;
 using Newtonsoft.Json;
 using System;
 using UniRx;

@@ -1,10 +1,8 @@
 using System;
 using Newtonsoft.Json;
 using MelleVel.Location.Popups.SelectLocationElements;
-using MelleVel.Popups;
 using MelleVel.RemoteAssets;
 using MelleVel.Scenes.Game.Elements;
-using MelleVel.Util;
 using Zenject;
 
 namespace MelleVel.Location.Setting

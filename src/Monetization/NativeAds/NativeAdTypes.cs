@@ -6,6 +6,7 @@ namespace MelleVel.Monetization.NativeAds
         /// Image = 0 is the value an unset field holds.
         /// </summary>
         Image,
-        Video
+        Video,
+        FullScreen
     }
 }

@@ -3,7 +3,6 @@ using System.Collections.Generic;
 using System.Linq;
 using MelleVel.Persisting;
 using MelleVel.Scenes.Game.News;
-using MelleVel.Seriallization;
 using MelleVel.Settings;
 using MelleVel.Settings.Helper;
 using MelleVel.Server;

@@ -1,14 +1,11 @@
 using MelleVel.Assets;
-using MelleVel.DailyReward;
 using MelleVel.Extensions;
 using MelleVel.Game;
 using MelleVel.Game.Elements;
-using MelleVel.Game.Elements.Extensions;
 using MelleVel.Localization;
 using MelleVel.Scenes;
 using MelleVel.Scenes.Game;
 using MelleVel.Scenes.Game.Elements.Base;
-using MelleVel.Scenes.Game.Elements.Popups.InventoryButton.Warehouse;
 using MelleVel.Settings;
 using MelleVel.Settings.Elements;
 using MelleVel.State;
@@ -20,7 +17,6 @@ using TMPro;
 
 using MelleVel.State.Elements;
 using MelleVel.Scenes.Game.Elements;
-using MelleVel.Tools;
 
 namespace MelleVel.PlotMultiplier.PlotMultiplierElements
 {

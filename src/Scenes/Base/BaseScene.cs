@@ -1,16 +1,11 @@
-using MelleVel.Audio;
 using MelleVel.Common.Base;
-using MelleVel.Common.CMS;
 using MelleVel.Extensions;
 using MelleVel.Location;
 using MelleVel.RemoteAssets;
 using MelleVel.Settings;
 using MelleVel.State;
 using MelleVel.Utils;
-using MelleVel.Windows;
-using MelleVel.Windows.Base;
 using UnityEngine;
-using UnityEngine.Rendering;
 using UnityEngine.SceneManagement;
 using Zenject;
 

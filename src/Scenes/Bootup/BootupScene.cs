@@ -1,9 +1,7 @@
 using System.Collections.Generic;
 using MelleVel.Build;
-using MelleVel.Common.Paths;
 using MelleVel.GameTime;
 using MelleVel.Localization;
-using MelleVel.Popups;
 using Zenject;
 using UnityEngine;
 using UnityEngine.UI;

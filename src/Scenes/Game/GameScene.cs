@@ -15,6 +15,7 @@ using MelleVel.Scenes.Game.Controllers;
 using MelleVel.Scenes.Game.Elements;
 using MelleVel.Scenes.Game.Menu;
 using MelleVel.Scenes.Game.Toast;
+using MelleVel.Scenes.Game.Tutorial;
 using MelleVel.Scenes.Prestige;
 using MelleVel.Sound;
 using MelleVel.SpecialOffers;
@@ -468,7 +469,7 @@ namespace MelleVel.Scenes.Game
         {
             // The menu stays locked until the tutorial reaches the HarvestOne step, and any
             // callback passed in stays stored until a later close.
-            if (PlayerStateManager.State.TutorialStep.Value < TutorialSteps.HarvestOne)
+            if (PlayerStateManager.State.TutorialStep.Value < TutorialSteps.Automate_FirstPlot)
             {
                 return;
             }

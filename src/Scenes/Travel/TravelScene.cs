@@ -1,21 +1,16 @@
 using System.Collections;
 using System.Collections.Generic;
-using MelleVel.Audio;
 using MelleVel.DataTypes;
-using MelleVel.Game.State.Scopers.ConcreteScopers;
 using MelleVel.Persisting;
 using MelleVel.Scenes.Attributes;
 using MelleVel.Scenes.Base;
 using MelleVel.Scenes.Prestige;
-using MelleVel.State.ServerUserState;
 using MelleVel.Utils;
 using UnityEngine;
 using Zenject;
 using MelleVel.Location;
 using MelleVel.RemoteAssets;
-using MelleVel.Save;
 using DG.Tweening;
-using MelleVel.Crops;
 using MelleVel.Sound;
 
 

@@ -1,6 +1,5 @@
 using System;
 using System.Collections.Generic;
-using Cloud;
 using MelleVel.DataTypes;
 using MelleVel.Location;
 using Newtonsoft.Json;

@@ -1,7 +1,5 @@
 using MelleVel.Extensions;
 using MelleVel.RemoteAssets;
-using MelleVel.StaticData;
-using Mellevel.Utils;
 using UniRx;
 using UnityEngine;
 using Zenject;

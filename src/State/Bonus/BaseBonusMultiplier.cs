@@ -8,7 +8,6 @@ using MelleVel.State.Elements;
 using Newtonsoft.Json;
 using System.Linq;
 using UnityEngine;
-using UnityEngine.Assertions;
 using Zenject;
 
 namespace MelleVel.State.Bonus

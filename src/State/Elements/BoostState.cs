@@ -2,7 +2,6 @@ using System;
 using UniRx;
 using Newtonsoft.Json;
 using MelleVel.Settings.Elements;
-using MelleVel.Settings.Elements.Base;
 using MelleVel.Extensions;
 using MelleVel.Settings;
 using UnityEngine;
@@ -192,7 +191,7 @@ namespace MelleVel.State.Elements
             }
         }
 
-        public virtual void ResetTime(double Time)
+        public virtual void ResetTime(double Time = 0)
         {
             if (Time < 0)
             {

@@ -1,7 +1,6 @@
 using Newtonsoft.Json;
 using MelleVel.Collections;
 using UnityEngine;
-using UnityEngine.Assertions;
 using UnityEngine.Events;
 
 namespace MelleVel.State.Elements

@@ -7,23 +7,14 @@ using UnityEngine;
 using UnityEngine.UI;
 
 using MelleVel.DataTypes;
-using MelleVel.UI;
-using MelleVel.Main;
-using MelleVel.Log;
 using MelleVel.State;
 using MelleVel.Settings;
 using MelleVel.GameTime;
 using MelleVel.Settings.Elements;
 using MelleVel.State.Elements;
-using MelleVel.Forage.State;
-using MelleVel.Platform;
 using MelleVel.Settings.Elements.DestinationEvent;
 using MelleVel.Settings.Elements.GoalTournament;
-using MelleVel.Configuration;
 using MelleVel.Persisting.DestinationEventRecorder;
-using MelleVel.Persisting.TournamentState;
-using MelleVel.UI.Payment;
-using MelleVel.UI.DestinationEvent;
 
 namespace MelleVel.State.Elements
 {

@@ -1,12 +1,10 @@
 using MelleVel.DataTypes;
-using MelleVel.GlobalCore;
 using MelleVel.GrowGoal;
 using MelleVel.GrowGoal.Processor;
 using MelleVel.Localization;
 using MelleVel.Scenes.Game.Controllers;
 using MelleVel.Settings;
 using MelleVel.Settings.Elements;
-using MelleVel.StandardCode;
 using MelleVel.Utils;
 using Newtonsoft.Json;
 using System;

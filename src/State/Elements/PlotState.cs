@@ -6,6 +6,7 @@ using MelleVel.State.Bonus;
 using Newtonsoft.Json;
 using System;
 using System.Collections.Generic;
+using System.Linq;
 using UniRx;
 using UnityEngine;
 using Zenject;
@@ -319,7 +320,7 @@ namespace MelleVel.State.Elements
             get
             {
                 // Total earnings not yet collected across all plots.
-                return this.Sum((x) => x.ProductionAmount.Value);
+                return this.Aggregate(Currency.ZERO, (Sum, x) => Sum + x.ProductionAmount.Value);
             }
         }
 

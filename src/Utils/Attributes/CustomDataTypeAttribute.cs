@@ -23,7 +23,7 @@ namespace MelleVel.Utils.Attributes
         /// TypeName is the label shown in the view; HaveChildren marks the type as having
         /// sub-properties to drill into.
         /// </summary>
-        public CustomDataTypeAttribute(string mTypeName, bool mHaveChildren)
+        public CustomDataTypeAttribute(string mTypeName, bool mHaveChildren = false)
         {
             this.TypeName = mTypeName;
             this.HaveChildren = mHaveChildren;

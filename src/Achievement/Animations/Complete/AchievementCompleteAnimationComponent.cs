@@ -2,7 +2,6 @@ using System;
 using MelleVel.Assets;
 using MelleVel.Localization;
 using MelleVel.Scenes.Game;
-using MelleVel.Tournamnets.Popup.TournamentLeaderboard;
 using TMPro;
 using UnityEngine;
 using UnityEngine.UI;

@@ -1,5 +1,4 @@
 using MelleVel.Common.Base;
-using MelleVel.Common.Enums;
 using MelleVel.DataTypes;
 using MelleVel.State;
 using TMPro;

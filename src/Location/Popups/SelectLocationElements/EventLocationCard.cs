@@ -1,11 +1,9 @@
 using System;
 using MelleVel.Assets;
 using MelleVel.DestinationEvent;
-using MelleVel.Dynamites;
 using MelleVel.Extensions;
 using MelleVel.GameTime;
 using MelleVel.Localization;
-using MelleVel.Purchases;
 using MelleVel.Scenes.Game;
 using MelleVel.Settings.Elements.DestinationEvent;
 using MelleVel.State;

@@ -1,11 +1,9 @@
-using MelleVel.Networking;
 using MelleVel.Persisting;
 using MelleVel.Settings;
 using MelleVel.State;
 using System.Collections;
 using Zenject;
 using UnityEngine;
-using MelleVel.Leaderboard;
 using MelleVel.Scenes.Bootup.Loaders.Base;
 using MelleVel.Server;
 

@@ -1,13 +1,10 @@
 using Zenject;
 using System;
 using UnityEngine;
-using MelleVel.Analytics;
 using MelleVel.GameTime;
-using MelleVel.Networking;
 using MelleVel.Persisting;
 using MelleVel.Scenes;
 using MelleVel.Server;
-using MelleVel.State.Extensions;
 using MelleVel.Scenes.Bootup.Loaders.Base;
 using MelleVel.State;
 

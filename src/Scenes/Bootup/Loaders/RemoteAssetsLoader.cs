@@ -40,12 +40,12 @@ namespace MelleVel.Scenes.Bootup.Loaders
 		public override void StartLoader() {
 
 			RemoteAssetsManager.SchemaLoadManager.Load(
-				CallBack: SchemaCompleteCallBack,
-				ErrorCallBack: (ErrorCode, Error) => {
+				completeCallBack: SchemaCompleteCallBack,
+				errorCallBack: (ErrorCode, Error) => {
 					// On failure the user gets a retry prompt that reruns the whole schema load.
 					ReportError(StartLoader);
 				},
-				ProgressCallBack: SchemaProgressCallBack
+				progressCallBack: SchemaProgressCallBack
 			);
 
 		}

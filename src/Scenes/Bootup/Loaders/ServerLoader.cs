@@ -2,13 +2,10 @@ using Zenject;
 using System;
 using System.Collections;
 using UnityEngine;
-using MelleVel.Leaderboard;
-using MelleVel.Memento;
 using MelleVel.Scenes.Bootup.Loaders.Base;
 using MelleVel.Server;
 using MelleVel.Server.Endpoints.Player;
 using MelleVel.Server.Endpoints.Player.Response;
-using MelleVel.State.Extensions;
 
 namespace MelleVel.Scenes.Bootup.Loaders {
 	/// <summary>

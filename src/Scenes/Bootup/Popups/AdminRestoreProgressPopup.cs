@@ -1,14 +1,9 @@
 using DG.Tweening;
 using MelleVel.Extensions;
+using MelleVel.Localization;
 using UnityEngine;
 using UnityEngine.UI;
-using QuataVel;
-using CI.QuickSave;
 using Facebook.Unity;
-using MelleVel.Analytics;
-using MelleVel.Audio;
-using MelleVel.Leaderboard;
-using MelleVel.Networking;
 using MelleVel.Persisting;
 using MelleVel.State;
 using Zenject;

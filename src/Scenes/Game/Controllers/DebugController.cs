@@ -11,7 +11,6 @@ using Zenject;
 using TMPro;
 using Vector2 = UnityEngine.Vector2;
 using Vector3 = UnityEngine.Vector3;
-using Assets.Scripts.Scenes.Stage;
 using MelleVel.Scenes.Game.Controllers;
 
 namespace MelleVel.Scenes.Game.Controllers

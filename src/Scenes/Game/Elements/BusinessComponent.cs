@@ -2,21 +2,15 @@ namespace MelleVel.Scenes.Game.Elements
 {
     using MelleVel.Assets;
     using MelleVel.Common.Interfaces;
-    using MelleVel.Controllers.Common;
-    using MelleVel.Controllers.Harvest;
-    using MelleVel.Core.Algorithm;
     using MelleVel.Extensions;
     using MelleVel.Scenes.Game.Elements.Base;
-    using MelleVel.Scenes.Harvest.Elements;
     using MelleVel.State;
     using MelleVel.State.Elements;
     using System;
     using System.Collections.Generic;
     using UnityEngine;
-    using UnityEngine.Rendering;
 	using System.Linq;
 	using MelleVel.Utils;
-    using MelleVel.Scenes.Game.Utils;
 	using DG.Tweening;
     using Zenject;
     using UniRx.Triggers;

@@ -1,6 +1,5 @@
 namespace MelleVel.Scenes.Game.Elements
 {
-    using Logic.Achievement;
     using MelleVel.Achievement;
     using MelleVel.Common.Interfaces;
     using MelleVel.Sound;

@@ -1,8 +1,6 @@
 using DG.Tweening;
 using MelleVel.Extensions;
 using MelleVel.Location;
-using MelleVel.UsageVariable;
-using MelleVel.Utils.Internal;
 using UnityEngine;
 using UnityEngine.UI;
 using Zenject;

@@ -1,7 +1,5 @@
 using MelleVel.Extensions;
 using MelleVel.Location;
-using MelleVel.UsageVariable;
-using MelleVel.Utils.Internal;
 using System;
 using System.Collections.Generic;
 using UnityEngine;

@@ -1,7 +1,5 @@
 using MelleVel.DestinationEvent.Elements;
 using MelleVel.Location;
-using MelleVel.UsageVariable;
-using MelleVel.Utils.Internal;
 using UnityEngine;
 using UniRx;
 using Zenject;

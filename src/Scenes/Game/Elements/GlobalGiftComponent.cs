@@ -1,5 +1,4 @@
 using UnityEngine;
-using MelleVel.Camera;
 using MelleVel.Common.Interfaces;
 using Zenject;
 using MelleVel.Scenes.Game.Elements;

@@ -1,10 +1,8 @@
 using UnityEngine;
 using MelleVel.Scenes.Game;
-using MelleVel.UI.Popups;
 using MelleVel.Extensions;
 using DG.Tweening;
 using UniRx;
-using MelleVel.Data;
 
 namespace MelleVel.Scenes.Game.Elements
 {

@@ -1,17 +1,13 @@
 using System;
 using MelleVel.Base;
-using MelleVel.Common.Attributes;
 using MelleVel.Common.Interfaces;
-using MelleVel.Data;
 using MelleVel.Extensions;
 using MelleVel.ItemDecoration.Settings;
 using MelleVel.Scenes.Game.Elements.Base;
-using MelleVel.SocialLayer.Common;
 using MelleVel.State.Elements;
 using UniRx;
 using UnityEngine;
 using Zenject;
-using MelleVel.Profile.Task.Common;
 using DG.Tweening;
 
 namespace MelleVel.Scenes.Game.Elements

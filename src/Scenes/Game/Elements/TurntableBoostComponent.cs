@@ -15,7 +15,6 @@ using UniRx;
 using UnityEngine;
 using UnityEngine.UI;
 using Zenject;
-using static MelleVel.ItemDecoration.Settings.ItemDecorationSettings;
 using static UnityEngine.UI.Image;
 using TMPro;
 using DG.Tweening;

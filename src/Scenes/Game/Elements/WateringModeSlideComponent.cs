@@ -1,6 +1,5 @@
 using DG.Tweening;
 using MelleVel.Common;
-using MelleVel.Common.Enums;
 using MelleVel.State;
 using MelleVel.State.Elements;
 using TMPro;
@@ -13,7 +12,6 @@ using MelleVel.Scenes.Game.Elements.Watering;
 using MelleVel.DataTypes;
 using MelleVel.Localization;
 using MelleVel.Extensions;
-using Zenject.Internal;
 
 namespace MelleVel.Scenes.Game.Elements
 {

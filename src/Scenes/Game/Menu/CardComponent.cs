@@ -281,7 +281,7 @@ namespace MelleVel.Scenes.Game.Menu
                 if (CardSetting.Booster != null && CardSetting.Booster.BoosterType == BoosterTypes.MoveTime) {
                     // For MoveTime boosters, the description shows the income predicted for the
                     // booster's number of seconds.
-                    desc.SetParameter ( "coins", PlayerStateManager.PredictIncomeBySeconds ( PlayerStateManager.CurrentLocationState, CardSetting.Booster.BoosterEffect, null, TimestepReason.Boost, showLog: false ).ToString ( true ) );
+                    desc.SetParameter ( "coins", PlayerStateManager.PredictIncomeBySeconds ( PlayerStateManager.CurrentLocationState, CardSetting.Booster.BoosterEffect, null, TimestepReason.Boost, EnableLogs: false ).ToString ( true ) );
                 }
 
                 MessageText.SetLocalText ( desc );
@@ -552,7 +552,7 @@ namespace MelleVel.Scenes.Game.Menu
 
                 //Income Warning
                 if (PlayerStateManager.CurrentLocationState.Cash.Value >= CardSetting.Price) {
-                    Currency IncomeNow = PlayerStateManager.IncomePerSecond ( PlayerStateManager.CurrentLocationState, showLog: true );
+                    Currency IncomeNow = PlayerStateManager.IncomePerSecond ( PlayerStateManager.CurrentLocationState, EnableLogs: true );
                     Currency IncomeLater = PlayerStateManager.IncomePerSecond ( PlayerStateManager.CurrentLocationState, new PredictIncomeParameters {
                         Cash = CardSetting.Price, //Update StatsPanel - UpdateStats() if you change this
                         CardSetting = CardSetting,

@@ -1,8 +1,6 @@
 using MelleVel.DataTypes;
 using MelleVel.Extensions;
-using MelleVel.FontAwesome;
 using MelleVel.Localization;
-using MelleVel.Scenes.Game.Events.CloudSave.Model;
 using MelleVel.Settings;
 using MelleVel.Settings.Elements;
 using TMPro;

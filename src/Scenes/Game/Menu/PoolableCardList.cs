@@ -1,6 +1,8 @@
 using System.Collections.Generic;
+using System.Linq;
 using MelleVel.Extensions;
 using UnityEngine;
+using Zenject;
 
 namespace MelleVel.Scenes.Game.Menu
 {
@@ -56,6 +58,38 @@ namespace MelleVel.Scenes.Game.Menu
                 PooledList.Add(GeneratedCard);
                 ActiveList.Remove(GeneratedCard);
             }
+        }
+
+        /// <summary>
+        /// Pools every active view.
+        /// </summary>
+        public void PutAll()
+        {
+            foreach (var GeneratedCard in ActiveList.ToArray())
+            {
+                Put(GeneratedCard);
+            }
+        }
+
+        /// <summary>
+        /// Reuses a pooled view of the type when there is one, otherwise instantiates Preset under
+        /// Parent. The view is left inactive for the caller to set up and show.
+        /// </summary>
+        public TCard Pull<TCard>(DiContainer Container, TCard Preset, RectTransform Parent) where TCard : T
+        {
+            var GeneratedCard = PooledList.OfType<TCard>().FirstOrDefault();
+            if (GeneratedCard != null)
+            {
+                PooledList.Remove(GeneratedCard);
+            }
+            else
+            {
+                GeneratedCard = Container.InstantiatePrefabForComponent<TCard>(Preset, Parent);
+                GeneratedCard.SetActiveOptimized(false);
+            }
+
+            ActiveList.Add(GeneratedCard);
+            return GeneratedCard;
         }
     }
 }

@@ -1,12 +1,10 @@
 using MelleVel.Localization;
 using MelleVel.Settings.Elements.Cards.Base;
-using Stores.Extensions;
 using TMPro;
 using UnityEngine;
 using UnityEngine.Purchasing;
 using UnityEngine.UI;
 using Zenject;
-using MelleVel.FontAwesome;
 using MelleVel.Extensions;
 using MelleVel.Settings.Elements.Cards;
 using UnityEngine.Analytics;

@@ -15,7 +15,6 @@
                 using Newtonsoft.Json.Bson;
                 using MelleVel.Extensions;
                 using Zenject;
-                using UnityEngine.Networking;
                 using UnityEngine.Analytics;
 
                 namespace MelleVel.Scenes.Game.News
@@ -177,7 +176,7 @@
 			    IsNewsSetup = false;
                             // Keeps items for any platform or the current one that are already
                             // due, newest first, at most five.
-                            return (((((Content).Where(x => x.Platform == NewsPlatform.Any || x.Platform == NewsPlatformInstance.CurrentPlatform).Where(x => x.DateTime <= System.DateTime.UtcNow))).OrderByDescending(x => x.DateTime)).Take(5)).ToList();
+                            return (((((Content).Where(x => x.Platform == NewsPlatform.All || x.Platform == NewsPlatformInstance.CurrentPlatform).Where(x => x.DateTime <= System.DateTime.UtcNow))).OrderByDescending(x => x.DateTime)).Take(5)).ToList();
                         }
 
             /// <summary>

@@ -1,4 +1,3 @@
-using MelleVel.AdMob;
 using MelleVel.Persisting;
 
 namespace MelleVel.Scenes.Game.Popups
@@ -7,6 +6,7 @@ namespace MelleVel.Scenes.Game.Popups
 	using UnityEngine.SceneManagement;
 	using Zenject;
 	using Base;
+	using MelleVel.Base;
 	using MelleVel.Utils;
 
 	using System.Collections;
@@ -21,7 +21,6 @@ namespace MelleVel.Scenes.Game.Popups
     using GameTime;
 	using System.Linq;
 	using Achievement.Popups;
-	using Scenes.Game.CropUnlock;
 	using Scenes.Game.Popups.AdminGift;
 	using Scenes.Game.Popups.BriefcaseOpen;
 	using Scenes.Game.Popups.CloudConflict;
@@ -29,7 +28,6 @@ namespace MelleVel.Scenes.Game.Popups
 	using Scenes.Game.Popups.CrateOpen;
 	using Scenes.Game.Popups.CropCollection;
 	using Scenes.Game.Popups.CropInfo;
-	using Scenes.Game.Popups.CsgoKnifeCase;
 	using Scenes.Game.Popups.CurrencyConfirmation;
 	using Scenes.Game.Popups.DailyReward;
 	using Scenes.Game.Popups.EventReminder;
@@ -42,11 +40,8 @@ namespace MelleVel.Scenes.Game.Popups
 	using Scenes.Game.Popups.NewsLetter;
 	using Scenes.Game.Popups.RateGame;
 	using Scenes.Game.Popups.SeedDescription;
-	using Scenes.Game.Popups.ServerMessage;
-	using Scenes.Game.Popups.Stats;
 	using Scenes.Game.Popups.StorePitch;
 	using Scenes.Game.Popups.UnpaidSalaries;
-	using Scenes.Game.Popups.Business;
 	using Scenes.Game.Popups.BusinessSelection;
 	using Scenes.Game.Popups.CashUpgradeWarning;
 	using Scenes.Game.Popups.CashWarning;
@@ -69,7 +64,6 @@ namespace MelleVel.Scenes.Game.Popups
 	using Scenes.Game.Popups.TurntableMultiplier;
 	using Scenes.Game.Popups.VideoError;
 	using Scenes.Game.Popups.Welcome;
-	using MelleVel.Settings.Elements.SpecialOffers;
 	using Scenes.Game.Popups.MusicComplete;
 	using Newtonsoft.Json;
 	using MelleVel.Location;
@@ -260,8 +254,8 @@ namespace MelleVel.Scenes.Game.Popups
 			// Callbacks left from an earlier showing are released before this call's hide callback
 			// is set.
 			StrainUpgradePopup
-				.ReleaseCallBack()
-				.SetGeneralHideCallBack(hideCallBack)
+				.ReleaseCallBack<StrainUpgradePopup>()
+				.SetGeneralHideCallBack<StrainUpgradePopup>(hideCallBack)
 				.ShowIfAvailable(growLocationState, uniquePiece, deductJar);
 		}
 

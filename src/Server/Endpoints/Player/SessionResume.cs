@@ -1,4 +1,3 @@
-using MelleVel.Tutorial;
 using Newtonsoft.Json;
 using MelleVel.Server.Endpoints.Base.Client;
 using MelleVel.Server.Endpoints.Player.Response;

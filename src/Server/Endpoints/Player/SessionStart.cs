@@ -1,4 +1,3 @@
-using MelleVel.Tutorial;
 using Newtonsoft.Json;
 using UnityEngine;
 

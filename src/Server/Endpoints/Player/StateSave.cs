@@ -1,5 +1,4 @@
 using MelleVel.Utils;
-using MelleVel.Tutorial;
 using MelleVel.Persisting;
 using MelleVel.Facebook;
 using System;

@@ -5,7 +5,6 @@ using UnityEngine;
 using MelleVel.DataTypes;
 using MelleVel.Settings.Elements.Cards.Base;
 using MelleVel.State;
-using MelleVel.Logs;
 
 using MelleVel.Assets;
 using MelleVel.Localization;

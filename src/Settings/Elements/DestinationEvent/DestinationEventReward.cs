@@ -2,16 +2,7 @@ using UnityEngine;
 using System;
 
 using MelleVel.Boulder.Setting;
-using MelleVel.Customization.Setting;
 using MelleVel.DataTypes;
-using MelleVel.GrowQuest.Setting;
-using MelleVel.GrowQuest.State;
-using MelleVel.ItemDrop.Setting;
-using MelleVel.LevelQuest.Setting;
-using MelleVel.LevelQuest.State;
-using MelleVel.NarcQuest.Setting;
-using MelleVel.NarcQuest.State;
-using MelleVel.Quick;
 using MelleVel.Settings.Elements;
 using MelleVel.State;
 using MelleVel.State.Elements;

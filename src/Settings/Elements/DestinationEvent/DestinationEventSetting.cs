@@ -1,5 +1,4 @@
 using UnityEngine;
-using MelleVel.Scene;
 using MelleVel.Location.Setting;
 using System.Collections.Generic;
 using MelleVel.State;
@@ -10,14 +9,8 @@ using System;
 using System.Linq;
 using Zenject;
 using MelleVel.Boulder.Setting;
-using Ninja.WebSockets;
-using MelleVel.Drop;
-using MelleVel.Analytics.Message;
 using MelleVel.State.Elements;
 using MelleVel.DailyRewards.Settings;
-using MelleVel.Customization;
-using MelleVel.ItemDrop.Setting;
-using MelleVel.Events;
 
 namespace MelleVel.Settings.Elements.DestinationEvent {
 	public class DestinationEventSetting : BaseSkinnedLocationSetting<global::MelleVel.DestinationEvent.DestinationEventSkin> {

@@ -1,7 +1,6 @@
 using UnityEngine;
 using System;
 using System.Collections.Generic;
-using MelleVel.Analytics.Message;
 using MelleVel.IAP;
 using Newtonsoft.Json;
 using UnityEngine.Purchasing;
@@ -9,7 +8,6 @@ using Zenject;
 using MelleVel.DataTypes;
 using UniRx;
 using System.Linq;
-using MelleVel.Currency.Value;
 
 namespace MelleVel.Settings.Elements.DestinationEvent {
 	/// <summary>

@@ -1,11 +1,9 @@
 using Zenject;
 using System;
 using MelleVel.Common.Base;
-using MelleVel.Common.Components.UI.TextWriter;
 using MelleVel.Dependency;
 using MelleVel.Extensions;
 using MelleVel.GameTime;
-using MelleVel.Networking;
 using MelleVel.Persisting;
 using MelleVel.RemoteAssets;
 using MelleVel.Server;

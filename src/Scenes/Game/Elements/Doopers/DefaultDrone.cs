@@ -3,16 +3,11 @@ namespace MelleVel.Scenes.Game.Elements.Doopers
 	using System.Collections.Generic;
 	using System.Linq;
 	using UnityEngine;
-	using Stores;
 
     using Extensions;
-    using State.Elements.ItemDecoration;
-    using Common.Serializable.Interfaces;
 	using ItemDecoration;
 	using ItemDecoration.Elements;
-    using ItemDecoration.Serializable;
     using Zenject;
-	using Controllers.Remote;
 
 	public class DefaultDrone : Drone, IItemDecorationController
 	{

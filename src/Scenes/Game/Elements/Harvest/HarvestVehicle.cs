@@ -1,6 +1,5 @@
 using UnityEngine;
 using Zenject;
-using MelleVel.Camera;
 using MelleVel.Extensions;
 using MelleVel.Sound;
 using MelleVel.Common;

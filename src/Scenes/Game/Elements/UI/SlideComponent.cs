@@ -1,5 +1,4 @@
 using DG.Tweening;
-using MelleVel.Common.Enums;
 using TMPro;
 using UnityEngine;
 using MelleVel.Settings.Elements.Milestones;

@@ -5,7 +5,6 @@ using TMPro;
 using UnityEngine;
 using UnityEngine.UI;
 using Zenject;
-using MelleVel.Settings.Helpers;
 using MelleVel.SpecialOffers;
 using MelleVel.Localization;
 using MelleVel.Assets;

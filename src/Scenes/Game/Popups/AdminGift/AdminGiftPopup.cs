@@ -9,15 +9,11 @@ using Zenject;
 using DG.Tweening;
 using MelleVel.Assets;
 using MelleVel.Base;
-using MelleVel.Bundles.Controllers;
 using MelleVel.Common;
 using MelleVel.Common.Layouts;
 using MelleVel.Extensions;
-using MelleVel.Modifiers;
 using MelleVel.Persisting;
-using MelleVel.Providers;
 using MelleVel.Settings;
-using MelleVel.Sounds;
 using MelleVel.SpecialOffers;
 using MelleVel.Localization;
 using MelleVel.State;
@@ -25,7 +21,6 @@ using MelleVel.Settings.Elements.Crates;
 using MelleVel.Scenes.Game.Popups.Gift;
 using MelleVel.Scenes.Game.Controllers;
 using MelleVel.DataTypes;
-using MelleVel.Scenes.Game.Observers.Elements;
 using MelleVel.State.Elements;
 
 
@@ -300,7 +295,7 @@ namespace MelleVel.Scenes.Game.Popups.AdminGift
 
                     case GiftType.Gem:
 						GameScene.ControllerSettings.FlyingCoinController.DOAnimateGem(tParameters);
-						PlayerStateManager.AddGems(tSetting.ParsedInt, isPurchase: false, isFreeCurrency: true); 
+						PlayerStateManager.AddGems(tSetting.ParsedInt, isPaid: false, doSave: true); 
                         break;
 
                     case GiftType.Jar:
@@ -420,12 +415,12 @@ namespace MelleVel.Scenes.Game.Popups.AdminGift
 	                for (int iIndex = 0; iIndex < Item.Value; iIndex++)
 	                {
 	                    PopupManager.CrateOpenPopup.OpenCrate(
-	                        Setting:tSetting, 
-	                            IsReward:true,
-	                            StateRewardPriority:false, 
-	                            State:PlayerStateManager.State,
-	                            OnCloseCallback:null, 
-	                            OnRewardApproved:null);
+	                        CrateSetting:tSetting, 
+	                            ForceShow:true,
+	                            OverrideHidePreviousPopup:false, 
+	                            LocationState:PlayerStateManager.State,
+	                            CloseCallBack:null, 
+	                            OverrideTrigger:null);
 	
 	                    yield return new WaitForEndOfFrame();
 	
@@ -457,8 +452,8 @@ namespace MelleVel.Scenes.Game.Popups.AdminGift
 			yield return new WaitForSeconds(waitDelay);
             if (GoldRewardAchieved != null)
             {
-                PopupManager.GoldBarRewardPopup.Show(bars:GoldRewardAchieved.ParsedInt, IsRewarded:true, 
-                    GoldBarEarnedFrom:GoldBarEarnedFrom.None);
+                PopupManager.GoldBarRewardPopup.Show(RewardValue:GoldRewardAchieved.ParsedInt, ForceShow:true, 
+                    EarnedFrom:GoldBarEarnedFrom.None);
 
                 while (PopupManager.GoldBarRewardPopup.IsActiveInHierarchy)
                     yield return true;

@@ -3,7 +3,6 @@ using UnityEngine;
 using Zenject;
 using TMPro;
 
-using MelleVel.Analytics.Variables;
 using MelleVel.Base;
 using MelleVel.Common;
 using MelleVel.DataTypes;
@@ -15,8 +14,6 @@ using MelleVel.Scenes.Game.Controllers;
 
 using MelleVel.State;
 using MelleVel.State.Elements;
-using MelleVel.Scenes.Game.Observers.Elements;
-using MelleVel.Scenes.Game.Observers;
 using MelleVel.Localization;
 
 namespace MelleVel.Scenes.Game.Popups.AppOnboardMultiplier

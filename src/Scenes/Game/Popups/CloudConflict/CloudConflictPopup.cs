@@ -7,6 +7,7 @@ using MelleVel.Localization;
 using MelleVel.Server;
 using MelleVel.Server.Endpoints.Player;
 using MelleVel.Server.Endpoints.Player.Response;
+using MelleVel.Server.Endpoints.Player.Response.StateSaveResponseElements;
 using MelleVel.State;
 using TMPro;
 using UniRx;

@@ -281,7 +281,7 @@ namespace MelleVel.Scenes.Game.Popups.CloudConflict
             if (State.Stats.FirstSeen > 0)
             {
                 // Times under a second are skipped, so a save made just now shows no "ago" line.
-                var FirstSeen = TimeManager.SpanSince(State.Stats.FirstSeen.AdjustTime());
+                var FirstSeen = TimeManager.SpanSince(TimeManager.AdjustTime(State.Stats.FirstSeen));
                 if (FirstSeen.TotalSeconds > 1)
                     StateStats.Add(
                         new KeyValuePair<string, string>(
@@ -291,7 +291,7 @@ namespace MelleVel.Scenes.Game.Popups.CloudConflict
 
             if (State.Stats.LastSeen > 0)
             {
-                var LastSeen = TimeManager.SpanSince(State.Stats.LastSeen.AdjustTime());
+                var LastSeen = TimeManager.SpanSince(TimeManager.AdjustTime(State.Stats.LastSeen));
                 if (LastSeen.TotalSeconds > 1)
                     StateStats.Add(
                         new KeyValuePair<string, string>(

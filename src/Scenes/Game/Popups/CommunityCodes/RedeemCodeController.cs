@@ -47,7 +47,7 @@ namespace MelleVel.Scenes.Game.Popups.CommunityCodes {
             // On the default location, codes are ignored until the tutorial reaches
             // UpgradeNoobPlace. No subscription is made in that case, so a code queued earlier
             // waits until the next enable after that step.
-            if (PlayerStateManager.CurrentLocationState.IsDefault && PlayerStateManager.State.TutorialStep.Value < TutorialStep.UpgradeNoobPlace)
+            if (PlayerStateManager.CurrentLocationState.IsDefault && PlayerStateManager.State.TutorialStep.Value < Tutorial.TutorialSteps.Completed)
             {
                 return;
             }

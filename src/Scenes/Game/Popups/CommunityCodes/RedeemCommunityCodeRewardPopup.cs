@@ -1,13 +1,10 @@
 using System.Collections;
 using System.Collections.Generic;
 using System.Linq;
-using MelleVel.Apis.Tenjin;
-using MelleVel.Apis.Tenjin.Statistics;
 using MelleVel.Assets;
 using MelleVel.Base;
 using MelleVel.DataTypes;
 using MelleVel.Extensions;
-using MelleVel.Facade;
 using MelleVel.ItemDecoration;
 using MelleVel.Persisting;
 using MelleVel.Scenes.Game.Controllers;

@@ -1,7 +1,6 @@
 namespace MelleVel.Scenes.Game.Popups.CrateOpen
 {
     using MelleVel.Settings.Elements.Crates;
-    using MelleVel.Settings.Elements.Crates.Drops;
     using Currency = MelleVel.DataTypes.Currency;
 
     public class CrateCardSetting 

@@ -284,7 +284,7 @@ namespace MelleVel.Scenes.Game.Popups.CropCollection
         public void CardShowIAPMenu()
         {
             // Accepting the gem prompt opens the purchase tab of this popup.
-            GameScene.ControllerSettings.PopupManager.NeedMoreGemsPopup.ReleaseCallBack().SetAcceptCallBack<NeedMoreGemsPopup>((b) =>
+            GameScene.ControllerSettings.PopupManager.NeedMoreGemsPopup.ReleaseCallBack<NeedMoreGemsPopup>().SetAcceptCallBack<NeedMoreGemsPopup>((b) =>
             {
                 SwitchToIAPTab();
             }).Show(true);
@@ -297,7 +297,7 @@ namespace MelleVel.Scenes.Game.Popups.CropCollection
         void On_BusinessSelectionItemClicked(BusinessSelectionItem itemClicked)
         {
             // Undiscovered crops open no info popup.
-            if (itemClicked.BusinessState.BusinessTreeState.CurrentRarity != BusinessTreeTypes.Undiscovered)
+            if (itemClicked.BusinessState.BusinessTreeState.CurrentRarity != BusinessTreeTypes.Locked)
             {
                 GameScene.ControllerSettings.PopupManager.CropInfoPopup.ShowForCrop(itemClicked.BusinessSetting);
             }

@@ -4,7 +4,6 @@ using MelleVel.Extensions;
 using MelleVel.Settings;
 using MelleVel.State;
 using UnityEngine;
-using MelleVel.Tutorial;
 using MelleVel.Settings.Elements;
 using TMPro;
 using MelleVel.Scenes.Game.Popups;

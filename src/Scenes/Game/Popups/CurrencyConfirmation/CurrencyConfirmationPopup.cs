@@ -112,7 +112,7 @@ namespace MelleVel.Scenes.Game.Popups.CurrencyConfirmation
                 currency = GameSettingsManager.CurrentLocationSettings.CashManyName;
                 sprite = "cash";
             }
-            else if (Currency == CurrencyTypes.Coin)
+            else if (Currency == CurrencyTypes.Money)
             {
                 currency = GameSettingsManager.CurrentLocationSettings.CoinManyName;
                 sprite = "coins";

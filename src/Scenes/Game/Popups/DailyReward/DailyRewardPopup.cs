@@ -13,8 +13,6 @@ using MelleVel.Facebook;
 using MelleVel.GameTime;
 using MelleVel.Localization;
 using MelleVel.Location;
-using MelleVel.Location.Settings;
-using MelleVel.Managers;
 using MelleVel.State;
 using MelleVel.State.Helpers;
 using MelleVel.Scenes.Game.Controllers;
@@ -279,7 +277,7 @@ namespace MelleVel.Scenes.Game.Popups.DailyReward
                                     RewardValue.ToDouble(),
                                     true,
                                     LocationManager.IsVisitingEvent ? GoldBarEarnedFrom.DailyRewardEvent : GoldBarEarnedFrom.DailyReward,
-                                    triggerOptions: new PopupTrigger()
+                                    OverrideTrigger: new PopupTrigger()
                                     {
                                         HidePreviousPopupOnShow = true,
                                         Priority = PopupTrigger.Priorities.DailyReward_Reward,
@@ -288,7 +286,7 @@ namespace MelleVel.Scenes.Game.Popups.DailyReward
                                 break;
                             case DailyRewardType.Coin:
                             case DailyRewardType.Coins:
-                                RewardValue = Value;
+                                RewardValue = (Currency)Value;
 
                                 RewardValue = CheckCanDouble(RewardValue, LastSelected.Item);
 
@@ -299,7 +297,7 @@ namespace MelleVel.Scenes.Game.Popups.DailyReward
                                 GameScene.ControllerSettings.FlyingCoinController.DOAnimateCoin(DooperArgs);
                                 break;
                             case DailyRewardType.Cash:
-                                RewardValue = Value;
+                                RewardValue = (Currency)Value;
 
                                 RewardValue = CheckCanDouble(RewardValue, LastSelected.Item);
 
@@ -404,7 +402,7 @@ namespace MelleVel.Scenes.Game.Popups.DailyReward
                                 RewardAnalyticsValue = 1;
 
                                 var Crate = GameSettingsManager.Instance.Setting.Crates.FindById(CrateId);
-                                GameScene.ControllerSettings.PopupManager.CrateOpenPopup.OpenCrate(Crate, false, triggerOptions: new PopupTrigger()
+                                GameScene.ControllerSettings.PopupManager.CrateOpenPopup.OpenCrate(Crate, false, OverrideTrigger: new PopupTrigger()
                                 {
                                     HidePreviousPopupOnShow = true,
                                     Priority = PopupTrigger.Priorities.DailyReward_Reward,

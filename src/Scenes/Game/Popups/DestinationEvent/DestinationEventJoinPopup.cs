@@ -1,7 +1,6 @@
 using MelleVel.Achievement;
 using MelleVel.DestinationEvent.Popups;
 using MelleVel.GameTime;
-using MelleVel.Location.Settings;
 using MelleVel.State;
 using TMPro;
 using UnityEngine;
@@ -13,24 +12,14 @@ using MelleVel.DataTypes;
 using MelleVel.Extensions;
 using MelleVel.Localization;
 using MelleVel.Location;
-using MelleVel.Managers;
 using MelleVel.Persisting;
-using MelleVel.Plots;
-using MelleVel.Plots.RewardPools;
-using MelleVel.Plots.RewardPools.Settings;
 using MelleVel.Scenes.Game.Controllers;
 using MelleVel.Scenes.Game.Popups.Metacurrency;
-using MelleVel.Serialization;
 using MelleVel.Settings;
 using MelleVel.Settings.Elements;
-using MelleVel.Services;
 using MelleVel.Settings.Elements.Crates;
 using MelleVel.Scenes.Game.Popups.CrateOpen;
-using MelleVel.Settings.Elements.Economies;
-using MelleVel.State.Collections;
 using MelleVel.State.Helpers;
-using MelleVel.Settings.Elements.MetaCurrency;
-using Http = MelleVel.Serialization.Http;
 using TimeSpan = System.TimeSpan;
 
 namespace MelleVel.Scenes.Game.Popups.DestinationEvent

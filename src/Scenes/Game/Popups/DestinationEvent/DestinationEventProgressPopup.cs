@@ -1,6 +1,4 @@
-using Coffee;
 using MelleVel.Base;
-using MelleVel.Data;
 using MelleVel.DestinationEvent;
 using MelleVel.DestinationEvent.Popups;
 using MelleVel.Extensions;

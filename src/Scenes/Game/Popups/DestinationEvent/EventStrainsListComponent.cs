@@ -4,17 +4,12 @@ using MelleVel.DestinationEvent;
 using MelleVel.DestinationEvent.Elements;
 using Zenject;
 using UnityEngine.UI;
-using MelleVel.Scenes.Game.UpdatePopups;
-using MelleVel.ControlManagers;
 using MelleVel.Facebook;
 using MelleVel.GameTime;
-using MelleVel.GrowControl;
-using MelleVel.PlaybackManager;
 using MelleVel.Scenes.Game.Elements;
 using MelleVel.Settings;
 using MelleVel.Settings.Elements;
 using MelleVel.State;
-using MelleVel.UpdatePopups;
 
 #pragma warning disable 0108
 

@@ -1,4 +1,3 @@
-using MelleVel.Backend;
 using MelleVel.Extensions;
 using MelleVel.Facebook;
 using MelleVel.Localization;

@@ -1,10 +1,8 @@
 using MelleVel.Base;
 using MelleVel.Extensions;
 using MelleVel.Location;
-using MelleVel.Scenes.Game.Elements.Buildings;
 using MelleVel.Settings;
 using MelleVel.State;
-using MelleVel.State.Settings;
 using System;
 using System.Collections.Generic;
 using Zenject;

@@ -14,26 +14,18 @@ using DG.Tweening;
 using MelleVel;
 using MelleVel.Base;
 using MelleVel.Achievement;
-using MelleVel.Billing;
-using MelleVel.Controller;
 using MelleVel.DataTypes;
 using MelleVel.Extensions;
 using MelleVel.GameTime;
 using MelleVel.Location;
 using MelleVel.Localization;
 using MelleVel.Persisting;
-using MelleVel.Purchasing;
 using MelleVel.Server;
-using MelleVel.Scenes.Game.Elements.Buildings;
 using MelleVel.Scenes.Game.Controllers;
 
 using MelleVel.Settings;
 using MelleVel.Settings.Elements.Crates;
-using MelleVel.Settings.Elements.Events;
 using MelleVel.State;
-using MelleVel.Tutorial;
-using MelleVel.Settings.Elements.Tutorial;
-using MelleVel.Services.Trigger;
 
 using MelleVel.GoalTournament;
 using MelleVel.Settings.Elements.GoalTournament;
@@ -138,7 +130,7 @@ namespace MelleVel.Scenes.Game.Popups.GoalTournament
 		{
 			if (ShareButton != null)
 			{
-				this.ShareButton.Setup(processedSprite, showExtraOptions: true);
+				this.ShareButton.Setup(processedSprite, forceShow: true);
 				this.ShareButton.gameObject.SetActive(true);
 			}
 		}
@@ -301,9 +293,8 @@ namespace MelleVel.Scenes.Game.Popups.GoalTournament
 				case GoalTournamentRewardType.Credit:
 					//Get the dopper's worth of credit reward
 					this.GameScene.ControllerSettings.PopupManager.GoldBarRewardPopup.Show(
-						goldBarQty: qty,
-						showAd: false,
-						earnedFrom : GoldBarEarnedFrom.TournamentRewards
+						RewardValue: qty,
+						EarnedFrom : GoldBarEarnedFrom.TournamentRewards
 					);
 					break;
 

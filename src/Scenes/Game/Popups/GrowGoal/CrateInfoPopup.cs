@@ -99,7 +99,7 @@ namespace MelleVel.Scenes.Game.Popups.GrowGoal {
             } else {
                 // Releases any earlier accept callback before setting this one. Accepting closes
                 // this popup and opens the gem purchase tab.
-                PopupManager.NeedMoreGemsPopup.ReleaseCallBack().SetAcceptCallBack<NeedMoreGemsPopup>((b) => {
+                PopupManager.NeedMoreGemsPopup.ReleaseCallBack<NeedMoreGemsPopup>().SetAcceptCallBack<NeedMoreGemsPopup>((b) => {
                     this.ManualHide();
                     PopupManager.GrowGoalPopup.Show();
                     PopupManager.GrowGoalPopup.SwitchToIAPTab();

@@ -7,7 +7,6 @@ namespace MelleVel.Scenes.Game.Popups.GrowGoal {
     using MelleVel.Persisting;
     using MelleVel.Settings;
     using MelleVel.Settings.Elements;
-    using MelleVel.Settings.Elements.Audio;
     using MelleVel.Settings.Elements.Crates;
     using MelleVel.State;
     using TMPro;
@@ -15,7 +14,6 @@ namespace MelleVel.Scenes.Game.Popups.GrowGoal {
     using UnityEngine.UI;
     using Zenject;
     using System.Collections.Generic;
-    using MelleVel.Settings.Elements.UI;
 
     /// <summary>
     /// Store card for one crate offer. Buys with gems after confirmation, or sends the player to
@@ -51,7 +49,7 @@ namespace MelleVel.Scenes.Game.Popups.GrowGoal {
         public void ShowIAPMenu() {
             // ReleaseCallBack clears any previous accept callback. The grow-goal popup is only
             // switched to its gem purchase tab here, not shown.
-            GameScene.ControllerSettings.PopupManager.NeedMoreGemsPopup.ReleaseCallBack().SetAcceptCallBack<NeedMoreGemsPopup>((b) => {
+            GameScene.ControllerSettings.PopupManager.NeedMoreGemsPopup.ReleaseCallBack<NeedMoreGemsPopup>().SetAcceptCallBack<NeedMoreGemsPopup>((b) => {
                 GameScene.ControllerSettings.PopupManager.GrowGoalPopup.SwitchToIAPTab();
             }).Show();
         }

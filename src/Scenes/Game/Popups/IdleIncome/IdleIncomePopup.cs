@@ -4,6 +4,7 @@ using MelleVel.DestinationEvent;
 using MelleVel.Extensions;
 using MelleVel.GameTime;
 using MelleVel.Location;
+using MelleVel.Localization;
 using MelleVel.Monetization;
 using MelleVel.Persisting;
 using MelleVel.Scenes.Game.Controllers;

@@ -1,6 +1,7 @@
 using MelleVel.Base;
 using MelleVel.DataTypes;
 using MelleVel.Extensions;
+using MelleVel.Localization;
 using MelleVel.Monetization;
 using MelleVel.Persisting;
 using MelleVel.Scenes.Game.Controllers;

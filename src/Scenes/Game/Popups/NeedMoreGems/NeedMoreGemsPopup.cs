@@ -1,5 +1,4 @@
 using MelleVel.Base;
-using MelleVel.Scenes.Game.Popups.CropUnlock;
 using MelleVel.State;
 using MelleVel.DataTypes;
 using System;

@@ -13,7 +13,6 @@ using MelleVel.Settings;
 using MelleVel.State;
 using UniRx;
 using UnityEngine;
-using UnityEngine.Assertions;
 using Zenject;
 
 namespace MelleVel.Scenes.Game.Popups.NewsLetter

@@ -5,6 +5,7 @@ using MelleVel.Base;
 using MelleVel.Common;
 using MelleVel.DataTypes;
 using MelleVel.Extensions;
+using MelleVel.Localization;
 using MelleVel.Persisting;
 using MelleVel.Scenes.Game.Controllers;
 using MelleVel.Settings;

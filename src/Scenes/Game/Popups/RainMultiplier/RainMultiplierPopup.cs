@@ -7,7 +7,6 @@ using MelleVel.Scenes.Game.Elements.UI;
 using MelleVel.Scenes.Game.Popups.Base;
 using MelleVel.State.Elements;
 using MelleVel.State.Helpers;
-using MelleVel.Uiless;
 using UnityEngine;
 using UnityEngine.UI;
 using Zenject;

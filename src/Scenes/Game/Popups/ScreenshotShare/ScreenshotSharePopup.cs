@@ -3,7 +3,6 @@ using MelleVel.Base;
 using MelleVel.Localization;
 using MelleVel.Persisting;
 using MelleVel.Settings;
-using MelleVel.Utilities;
 using UnityEngine;
 using UnityEngine.UI;
 using Zenject;

@@ -20,6 +20,7 @@ namespace MelleVel.Scenes.Game.Popups.SpecialOffer
         BronzeCrates,
         SilverCrates,
         GoldCrates,
-        Strain
+        Strain,
+        JarsNoIcon
     }
 }

@@ -1,6 +1,5 @@
 using MelleVel.Assets;
 using MelleVel.Common;
-using MelleVel.Core;
 using MelleVel.Extensions;
 using MelleVel.Localization;
 using MelleVel.Settings;

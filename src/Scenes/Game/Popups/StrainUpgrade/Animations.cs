@@ -9,8 +9,6 @@ using MelleVel.State.Elements;
 using MelleVel.State;
 using System;
 using Random = UnityEngine.Random;
-using RectTransformExtensions = MelleVel.Extensions.RectTransformExtensions;
-using MelleVel.Helpers.ParallaxScroll;
 using MelleVel.Scenes.Game.Popups.BusinessSelection;
 using MelleVel.IAP;
 using DataTypes = MelleVel.DataTypes;

@@ -9,8 +9,6 @@ using MelleVel.State.Elements;
 using MelleVel.State;
 using System;
 using Random = UnityEngine.Random;
-using RectTransformExtensions = MelleVel.Extensions.RectTransformExtensions;
-using MelleVel.Helpers.ParallaxScroll;
 using MelleVel.Scenes.Game.Popups.BusinessSelection;
 using MelleVel.IAP;
 using System.Linq;
@@ -180,7 +178,7 @@ namespace MelleVel.Scenes.Game.Popups.StrainUpgrade
             // advanced either.
             if (PieceFound.Have && GiveGemsReward) {
                 SoundManager.TriggerEvent("OnFoundPieceDuplicate");
-                PlayerStateManager.AddGems(duplicatePieceReward, false, emitParticle: true);
+                PlayerStateManager.AddGems(duplicatePieceReward, false, doSave: true);
                 LocationState.TotalDuplicatePiecesFound++;
                 AchievementManager.Processor.OnDuplicatePieceFound();
             }
@@ -335,7 +333,7 @@ namespace MelleVel.Scenes.Game.Popups.StrainUpgrade
                     string locKey = "[#Popups.StrainUpgrade.Notification.StrainLevelUp]";
                     // Going from NotUnlocked to Common counts as unlocking the strain, not as a
                     // level-up.
-                    if (rarityBeforePiece == BusinessTreeTypes.NotUnlocked && rarityAfterPiece == BusinessTreeTypes.Common) {
+                    if (rarityBeforePiece == BusinessTreeTypes.Locked && rarityAfterPiece == BusinessTreeTypes.Common) {
                         locKey = "[#Popups.StrainUpgrade.Notification.StrainUnlocked]";
                     }
 

@@ -3,13 +3,11 @@ using MelleVel.Base;
 using MelleVel.Monetization;
 using MelleVel.State.Elements;
 using MelleVel.Achievement;
-using MelleVel.Analytics;
 using UnityEngine.UI;
 using MelleVel.Settings.Elements;
 using MelleVel.Persisting;
 using MelleVel.Extensions;
 using TMPro;
-using MelleVel.Save;
 using MelleVel.State;
 using MelleVel.Scenes.Game.Popups.Base;
 

@@ -7,7 +7,6 @@ using MelleVel.State;
 using MelleVel.DataTypes;
 using MelleVel.Localization;
 using MelleVel.Monetization;
-using MelleVel.Analytics;
 using UniRx;
 using MelleVel.Extensions;
 

@@ -1,16 +1,12 @@
 using System;
 using System.Collections.Generic;
 using MelleVel.DataTypes;
-using MelleVel.Game.Components;
 using MelleVel.GameTime;
 using MelleVel.Notification;
-using MelleVel.Persisting.Props;
-using MelleVel.Server.Data;
 using MelleVel.Server.Endpoints.Base;
 using MelleVel.Server.Endpoints.Base.Client;
 using MelleVel.Settings;
 using MelleVel.State;
-using MelleVel.TimedEvents.Bonus;
 using MelleVel.Utils;
 using Newtonsoft.Json;
 using UnityEngine;

@@ -1,5 +1,4 @@
 using MelleVel.DataTypes;
-using MelleVel.Game.Components;
 using MelleVel.GameTime;
 using MelleVel.Server.Endpoints.Base;
 using MelleVel.Server.Endpoints.Base.Client;

@@ -1,5 +1,4 @@
 using MelleVel.DataTypes;
-using MelleVel.Utils.Helpers;
 using Newtonsoft.Json;
 using UnityEngine;
 using System;

@@ -1,5 +1,5 @@
+using MelleVel.Assets;
 using MelleVel.Localization;
-using MelleVel.Utils.Helpers;
 using Newtonsoft.Json;
 using UnityEngine;
 

@@ -1,4 +1,3 @@
-using MelleVel.Utils.Helpers;
 
 namespace MelleVel.Settings.Elements.Cards.Business
 {

@@ -1,7 +1,5 @@
 using MelleVel.DataTypes;
-using MelleVel.Settings.Common;
 using MelleVel.Settings.Elements.Cards.Base;
-using MelleVel.Utils.Helpers;
 using Newtonsoft.Json;
 using UnityEngine;
 

@@ -12,10 +12,7 @@ using MelleVel.Settings;
 using MelleVel.Settings.Elements.Cards.Plot;
 using MelleVel.Settings.Elements.Cards.Base;
 
-using MelleVel.Utils.Layouts;
 
-using MelleVel.UI.Text;
-using MelleVel.UI.Components;
 
 using MelleVel.Sound;
 using MelleVel.Scenes;
@@ -24,7 +21,6 @@ using MelleVel.Scenes.Game;
 using MelleVel.SpecialOffers;
 
 using Zenject;
-using Stores;
 using Newtonsoft.Json;
 using DG.Tweening;
 
@@ -193,7 +189,7 @@ namespace MelleVel.Settings.Elements.Cards.Global
         /// Gems are granted first so the sale manager and the toast see the updated balance; the
         /// scene steps are skipped when no game scene is active.
         /// </summary>
-        public void OnPurchasedComplete( object State, IReceiptValidationResponse Info )
+        public void OnPurchasedComplete( object State = null, IReceiptValidationResponse Info = null )
         {
             SoundManager.TriggerEvent("OnIAPCardPurchased");
 

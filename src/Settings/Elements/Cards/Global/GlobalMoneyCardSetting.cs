@@ -2,7 +2,6 @@ using UnityEngine;
 
 using MelleVel.DataTypes;
 using MelleVel.State;
-using MelleVel.Logs;
 
 
 using MelleVel.Assets;

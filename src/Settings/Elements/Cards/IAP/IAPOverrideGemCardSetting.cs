@@ -3,7 +3,6 @@ using UnityEngine.Purchasing;
 
 using MelleVel.DataTypes;
 using MelleVel.IAP;
-using MelleVel.Logs;
 using MelleVel.State;
 
 using MelleVel.Assets;

@@ -2,13 +2,11 @@ using UnityEngine;
 
 using MelleVel.DataTypes;
 using MelleVel.State;
-using MelleVel.Logs;
 
 
 using MelleVel.Assets;
 using MelleVel.Settings;
 using MelleVel.Localization;
-using MelleVel.Utils.Layouts;
 
 
 using Newtonsoft.Json;

@@ -28,7 +28,7 @@ namespace MelleVel.Settings.Elements.Cards.Subscription
         protected SubscriptionSkinLoader mSkinLoader;
 
         [NonSerialized, Inject, JsonIgnore]
-        protected SubscriptionManager SubscriptionManager;
+        protected MelleVel.Subscription.SubscriptionManager SubscriptionManager;
 
         [NonSerialized, Inject, JsonIgnore]
         protected GameSettingsManager GameSettingsManager;

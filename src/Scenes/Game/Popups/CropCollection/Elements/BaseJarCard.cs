@@ -1,7 +1,6 @@
 using System;
 using MelleVel.Assets;
 using MelleVel.Base;
-using MelleVel.Currency;
 using MelleVel.DataTypes;
 using MelleVel.Extensions;
 using MelleVel.ItemDecoration;
@@ -10,9 +9,7 @@ using MelleVel.Persisting;
 using MelleVel.Settings;
 using MelleVel.Settings.Elements;
 using MelleVel.Sound;
-using MelleVel.Sound.Elements;
 using MelleVel.State;
-using MelleVel.UI.Timers;
 using Newtonsoft.Json;
 using TMPro;
 using UnityEngine;

@@ -3,7 +3,6 @@ using System;
 using System.Collections.Generic;
 using MelleVel.Assets;
 using MelleVel.Base;
-using MelleVel.Currency;
 using MelleVel.DataTypes;
 using MelleVel.Extensions;
 using MelleVel.ItemDecoration;

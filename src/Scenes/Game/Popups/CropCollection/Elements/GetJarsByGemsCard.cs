@@ -8,7 +8,6 @@ using MelleVel.Localization;
 using MelleVel.Persisting;
 using MelleVel.Settings;
 using MelleVel.Settings.Elements;
-using MelleVel.Sound.Elements;
 using MelleVel.State;
 using MelleVel.Utils;
 using TMPro;

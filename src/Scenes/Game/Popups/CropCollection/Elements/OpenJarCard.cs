@@ -3,7 +3,6 @@ using MelleVel.Assets;
 using MelleVel.Base;
 using MelleVel.Persisting;
 using MelleVel.Settings.Elements;
-using MelleVel.Sound.Elements;
 using MelleVel.Utils;
 using TMPro;
 using UnityEngine;

@@ -13,8 +13,6 @@ using Zenject;
 using TMPro;
 using MelleVel.Base;
 using MelleVel.Location;
-using MelleVel.Location.Data;
-using MelleVel.UpdatePopups;
 using UnityEngine;
 
 namespace MelleVel.Scenes.Game.Popups.DestinationEvent.ExtendDestinationEvent
