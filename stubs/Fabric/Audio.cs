@@ -19,7 +19,13 @@ namespace Fabric
         }
     }
 
-    public class FabricManager : MonoBehaviour { }
+    /// <summary>The audio manager object: kept across scene loads once it wakes (Fabric's don't-destroy-on-load setting).</summary>
+    public class FabricManager : MonoBehaviour
+    {
+        public bool _dontDestroyOnLoad = true;
+
+        void Awake() { if (_dontDestroyOnLoad) DontDestroyOnLoad(gameObject); }
+    }
 
     public class Component : MonoBehaviour
     {
