@@ -44,7 +44,7 @@ namespace Host
         /// touch handler would (no method: presses the object's Button), then runs a frame. The
         /// arguments are converted from text to the method's parameter types (enums by name).
         /// </summary>
-        static void Tap(string name, string method, string[] args)
+        public static void Tap(string name, string method, params string[] args)
         {
             var objects = EngineHost.AllObjects.Where(g => g.name == name && g.activeInHierarchy).ToList();
             if (objects.Count == 0) throw new ArgumentException("no active object named " + name);
