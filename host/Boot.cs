@@ -44,6 +44,7 @@ namespace Host
                 new TextAsset(Server.SugarAssetText) { name = "Sugar" },
             };
             BuildProjectContext();
+            SkinBundles.Register();
             EngineHost.RegisterScene("Bootup", BootupSceneBuilder.Build);
             EngineHost.RegisterScene("Game", GameSceneBuilder.Build);
             EngineHost.RegisterScene("Prestige", PrestigeSceneBuilder.Build);
@@ -87,6 +88,9 @@ namespace Host
             Server = null;
             EngineHost.Reset();
             sServerAssets = null;
+            // A next start is a new process on the device: the billing store the game keeps in statics goes with this one.
+            foreach (var name in new[] { "m_StoreController", "m_StoreExtensionProvider" })
+                typeof(MelleVel.IAP.IAPManager).GetField(name, System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Static).SetValue(null, null);
         }
 
         static void BuildProjectContext()

@@ -11,7 +11,7 @@ using UnityEngine.UI;
 namespace Host
 {
     /// <summary>
-    /// The player's input, one command a line: tap, wait, pause, resume, quit, screen (see Program).
+    /// The player's input, one command a line: tap, touch, wait, pause, resume, quit, screen (see Program).
     /// </summary>
     public static class Commands
     {
@@ -25,6 +25,7 @@ namespace Host
                 switch (words[0])
                 {
                     case "tap" when words.Length >= 2: Tap(words[1], words.ElementAtOrDefault(2), words.Skip(3).ToArray()); break;
+                    case "touch" when words.Length == 2: Touch(words[1]); break;
                     case "wait" when words.Length == 2: EngineHost.RunSeconds(float.Parse(words[1], System.Globalization.CultureInfo.InvariantCulture)); break;
                     case "pause": EngineHost.Pause(); EngineHost.Step(); break;
                     case "resume": EngineHost.Resume(); EngineHost.Step(); break;
@@ -64,6 +65,21 @@ namespace Host
                 found.m.Invoke(found.c, args.Select((a, i) => TypeDescriptor.GetConverter(types[i]).ConvertFromInvariantString(a)).ToArray());
             }
             EngineHost.Step();
+        }
+
+        /// <summary>
+        /// A finger's tap on the active world object of that name: a touch at its screen point
+        /// (Camera.main) begins one frame and ends the next, for TouchController to cast and handle.
+        /// </summary>
+        public static void Touch(string name)
+        {
+            var go = EngineHost.AllObjects.FirstOrDefault(g => g.name == name && g.activeInHierarchy) ?? throw new ArgumentException("no active object named " + name);
+            var at = (Vector2)Camera.main.WorldToScreenPoint(go.transform.position);
+            foreach (var phase in new[] { TouchPhase.Began, TouchPhase.Ended })
+            {
+                Input.SimulateTouches(new UnityEngine.Touch { phase = phase, position = at });
+                EngineHost.Step();
+            }
         }
 
         /// <summary>Prints the active objects as an indented tree with the texts they show.</summary>

@@ -11,6 +11,7 @@ using MelleVel.Common.Layouts;
 using MelleVel.Common.Tabs;
 using MelleVel.ItemDecoration.Popups;
 using MelleVel.Scenes.Game.Popups.FriendsLeaderboardUI;
+using MelleVel.Scenes.Game.Popups.DestinationEvent;
 using MelleVel.Scenes.Game.Popups.GoalTournament;
 using MelleVel.Scenes.Game.Popups.GrowGoal;
 using TMPro;
@@ -125,6 +126,9 @@ namespace Host
             SceneFill.Children[typeof(AdsGuard)] = SceneFill.Children[typeof(NativeAdsPopup)] = new[] { typeof(Canvas) };
             SceneFill.Hidden.UnionWith(new[] { "AchievementsPopup.PresetItem", "GameStatsPopup.PresetItem", "CrateInfoPopup.CrateDropInfoPreset",
                 "CrateOpenPopup.PresetCard", "CrateOpenPopup.PresetCrate", "ExperienceController.LevelUpToastManager", "ToastManager.UnlockToastManager" });
+            // Row templates the friends and language popups pool beside themselves.
+            SceneFill.Hidden.UnionWith(new[] { "FriendsLeaderboardPopup.FriendItemUIPreset", "FriendsLeaderboardPopup.FacebookFriendItemPreset",
+                "FriendsLeaderboardPopup.InboxItemUIPreset", "ChangeLanguagePopup.PresetItem" });
             SceneFill.FieldCompanions["PlantingComponent.PanelTransform"] = new[] { typeof(SortingGroupOffset) };
             SceneFill.FieldCompanions["MachinePartAnimation.DropImageTransform"] = new[] { typeof(SpriteRenderer) };
             SceneFill.FieldCompanions["ItemDecorationCard.ButtonPurchase"] = new[] { typeof(Image), typeof(Button) };
@@ -165,7 +169,11 @@ namespace Host
             }
             BuildMenu(scene.ControllerSettings.MenuManager);
             foreach (var c in controllers.Select(f => (Component)f.GetValue(scene.ControllerSettings))) SceneFill.Fill(c, c.transform, 0);
-            foreach (var c in popups.GetComponentsInChildren<BasePopup>(true)) SceneFill.Fill(c, c.transform, 0);
+            // The watering slide is planting mode's panel: shown, and its OnEnable run, in that mode only.
+            scene.ControllerSettings.WateringModeSlideComponent.gameObject.AddComponent<GameInterfaceBasedVisibility>().PlantingMode = true;
+            foreach (var c in popups.GetComponentsInChildren<BasePopup>(true)) { SceneFill.Fill(c, c.transform, 0); SceneFill.Animate(c.gameObject); }
+            // Each popup lies on its overlay (BasePopup.Overlay looks it up among the children).
+            foreach (var c in popups.GetComponentsInChildren<BasePopup>(true).Where(c => c.Overlay == null)) SceneFill.Add<PopupOverlayComponent>(c.transform, "Overlay");
             // The crate info's drop template is the first entry of its list.
             var crateInfo = popups.CrateInfoPopup;
             crateInfo.CrateDropInfoPreset.transform.SetParent(crateInfo.CrateDropListRoot, false);
@@ -196,6 +204,9 @@ namespace Host
                 .Select(i => SceneFill.Obj("PlotPlaceHolder #" + i, plots.PlotsContainer.transform)).ToArray();
             SceneFill.Fill(plots, go.transform, 0);
             plots.PlotPreset.DefaultPlotBackground.gameObject.AddComponent<SkinnedGameSprite>();
+            // The bud's collect clip ends by handing the bud back to the pool.
+            plots.BudCollectAnimation.name = "BudCollect";
+            plots.BudCollectAnimation.events = new[] { new AnimationEvent { time = 1f, functionName = "OnAnimationFinished" } };
 
             // What a touch can hit (TouchController casts at the touch's world point): the plots in
             // two columns from the bottom, the boosts and the sofa above them, the vehicle on top.
@@ -230,6 +241,8 @@ namespace Host
                 if (list != null) typeof(MenuManager).GetField(list).SetValue(menu, SceneFill.Obj(list, item.Content.transform).transform);
             }
             menu.SettingController = SceneFill.Add<SettingsController>(menu.TabItemSettings.Content.transform, "SettingController");
+            // The newsletter button of the settings panel, which no field points at.
+            SceneFill.Add<MelleVel.Scenes.Game.Popups.Newsletter.NewsletterMenuButtonController>(menu.SettingController.transform);
         }
 
         static void Touchable(Component c, float x, float y)
@@ -259,9 +272,15 @@ namespace Host
             }
             foreach (var (path, type) in ResourcePrefabs.Where(p => Resources.Load<GameObject>(p.Item1) == null))
             {
-                EngineHost.RegisterPrefab(path, type == typeof(GameObject) ? EngineHost.BuildPrefab(path, () => new GameObject(path))
-                    : SceneFill.Prefab(type, path.Split('/').Last()).gameObject);
+                var prefab = type == typeof(GameObject) ? EngineHost.BuildPrefab(path, () => new GameObject(path))
+                    : SceneFill.Prefab(type, path.Split('/').Last()).gameObject;
+                // The native ad's popup is saved hidden: the adapter gives it its ad, then shows it.
+                if (type == typeof(NativeAdsPopup)) prefab.SetActive(false);
+                EngineHost.RegisterPrefab(path, prefab);
             }
+            // The time skip's particles tint one material (its fade reads the first).
+            var timeSkip = Resources.Load<GameObject>("Prefabs/Elements/[Preset] TimeSkip Animation").GetComponent<TimeSkipComponent>();
+            if (timeSkip.ParticlesMaterials.Length == 0) timeSkip.ParticlesMaterials = new[] { new Material { name = "TimeSkipParticles" } };
             foreach (var path in new[] { "Prefabs/Products/[Prefab] Plant1", "Prefabs/Products/[Prefab] PlantLoading" })
             {
                 if (Resources.Load<GameObject>(path) != null) continue;
@@ -276,10 +295,13 @@ namespace Host
             }
             var assets = AssetResources.Instance;
             if (assets.PopupPrefabs == null) assets.PopupPrefabs = new List<BasePopup>();
-            foreach (var p in typeof(GamePopupManager).GetProperties().Where(x => typeof(BasePopup).IsAssignableFrom(x.PropertyType)))
+            // The manager's popup properties, and the one other popup the code asks GetDynamicPopup for.
+            var dynamic = typeof(GamePopupManager).GetProperties().Where(x => typeof(BasePopup).IsAssignableFrom(x.PropertyType))
+                .Select(x => x.PropertyType).Append(typeof(DestinationEventLeaderboardPopup));
+            foreach (var t in dynamic)
             {
-                if (assets.PopupPrefabs.Any(x => x != null && x.GetType() == p.PropertyType)) continue;
-                assets.PopupPrefabs.Add((BasePopup)SceneFill.Prefab(p.PropertyType, p.PropertyType.Name));
+                if (assets.PopupPrefabs.Any(x => x != null && x.GetType() == t)) continue;
+                assets.PopupPrefabs.Add((BasePopup)SceneFill.Prefab(t, t.Name));
             }
         }
     }

@@ -3,7 +3,16 @@ using System.Collections;
 using System.Collections.Generic;
 using System.Linq;
 using System.Reflection;
+using MelleVel.Achievement.Animations.Complete;
 using MelleVel.Base;
+using MelleVel.Common;
+using MelleVel.ItemDecoration.Animations.Purchase;
+using MelleVel.Scenes.Game.Elements;
+using MelleVel.Scenes.Game.Elements.Doopers;
+using MelleVel.Scenes.Game.Popups.BriefcaseOpen;
+using MelleVel.Scenes.Game.Popups.StrainUpgrade;
+using MelleVel.Scenes.Game.Toast;
+using Mellevel.Scenes.Game.Elements;
 using UnityEngine;
 using UnityEngine.UI;
 using Object = UnityEngine.Object;
@@ -54,6 +63,29 @@ namespace Host
 
         /// <summary>Fields holding a prefab (an asset) whose names don't say so.</summary>
         public static readonly HashSet<string> PrefabFields = new HashSet<string>();
+
+        /// <summary>
+        /// The animation events the clips of a component's object carry, as the editor's clips would:
+        /// (component, clip: the state or trigger name, "" the entry state played on becoming active,
+        /// time in seconds, method). Such an object gets an Animator with those clips (an Animation,
+        /// playing the first clip, for the types in LegacyAnimated), and the component's fields of
+        /// that type point at it.
+        /// </summary>
+        public static readonly List<(Type Type, string Clip, float Time, string Method)> AnimationEvents = new List<(Type, string, float, string)>
+        {
+            (typeof(CrateAnimationController), "", 1f, "OnCrateAppeared"), (typeof(CrateAnimationController), "Appear", 0.1f, "OnCrateAppeared"),
+            (typeof(CrateAnimationController), "Open", 1f, "OnCrateOpened"), (typeof(CrateCardAnimationController), "", 0.8f, "OnCardInPlace"),
+            (typeof(UnlockToastManager), "", 0f, "OnAnimationStarted"), (typeof(UnlockToastManager), "", 2.5f, "OnAnimationFinished"),
+            (typeof(PlotMultiplierAnimationComponent), "", 1.5f, "OnAnimationComplete"), (typeof(InstantHarvestAnimationComponent), "", 1.5f, "OnAnimationComplete"),
+            (typeof(TimeSkipComponent), "", 3f, "Hide"), (typeof(DjNodeAnimator), "", 1.5f, "OnAnimationComplete"),
+            (typeof(BriefcaseDropAnimationComponent), "", 1.5f, "OnComplete"), (typeof(PremiumDroneRewardFailedAnimationComponent), "", 1.5f, "Destroy"),
+            (typeof(BriefcaseOpenPopup), "", 2f, "OnComplete"), (typeof(StrainUpgradePopup), "", 2f, "OnPieceLandedInPosition"),
+            (typeof(WaterDropAnimation), "", 1f, "OnAnimationFinished"), (typeof(MachinePartAnimation), "", 1f, "OnAnimationFinished"),
+            (typeof(AchievementCompleteAnimationComponent), "", 0.5f, "OnAnimationTrigger"), (typeof(AchievementCompleteAnimationComponent), "", 2.5f, "OnAnimationComplete"),
+            (typeof(DecorationPurchasedAnimationComponent), "", 0.5f, "OnAnimationTrigger"), (typeof(DecorationPurchasedAnimationComponent), "", 2.5f, "OnAnimationComplete"),
+            (typeof(GemBundlePurchasedAnimationComponent), "", 0.5f, "OnAnimationTrigger"), (typeof(GemBundlePurchasedAnimationComponent), "", 2.5f, "OnAnimationComplete"),
+        };
+        public static readonly HashSet<Type> LegacyAnimated = new HashSet<Type> { typeof(DjNodeAnimator), typeof(WaterDropAnimation), typeof(MachinePartAnimation) };
 
         /// <summary>Prefab fields whose prefab is saved inactive: the code sets up each copy before showing it.</summary>
         public static readonly HashSet<string> InactivePresets = new HashSet<string>();
@@ -117,6 +149,7 @@ namespace Host
                             var added = go.AddComponent(w);
                             if (w.Assembly == Game) Fill(added, go.transform, depth + 1);
                         }
+                        Animate(go);
                     }
                 }
             }
@@ -216,10 +249,41 @@ namespace Host
             var c = AddWith(go, t);
             if (t.Assembly == Game) Fill(c, go.transform, depth);
             if (Children.TryGetValue(t, out var children)) foreach (var child in children) MakeObject(child, child.Name, go.transform, depth + 1);
+            // Every popup lies on its overlay (BasePopup.Overlay looks it up among the children).
+            if (popup && c.GetComponentInChildren<MelleVel.Scenes.Game.Elements.PopupOverlayComponent>(true) == null)
+                MakeObject(typeof(MelleVel.Scenes.Game.Elements.PopupOverlayComponent), "Overlay", go.transform, depth + 1);
+            Animate(go);
             return c;
         }
 
-        /// <summary>Adds a component of type t to go, after the companions it expects beside it.</summary>
+        /// <summary>Gives go's animated components (AnimationEvents) their Animator or Animation with clips.</summary>
+        public static void Animate(GameObject go)
+        {
+            foreach (var mb in go.GetComponents<MonoBehaviour>())
+            {
+                var clips = AnimationEvents.Where(r => r.Type == mb.GetType()).GroupBy(r => r.Clip).Select(g => new AnimationClip { name = g.Key, length = g.Max(r => r.Time) + 0.1f,
+                    events = g.Select(r => new AnimationEvent { time = r.Time, functionName = r.Method }).ToArray() }).ToList();
+                if (clips.Count == 0) continue;
+                Component player;
+                if (LegacyAnimated.Contains(mb.GetType()))
+                {
+                    var a = go.GetComponent<Animation>() ?? go.AddComponent<Animation>();
+                    a.clips.AddRange(clips.Where(x => a.GetClip(x.name) == null));
+                    a.clip = a.clip ?? clips[0];
+                    player = a;
+                }
+                else
+                {
+                    var a = go.GetComponent<Animator>() ?? go.AddComponent<Animator>();
+                    a.clips.AddRange(clips.Where(x => !a.clips.Any(y => y.name == x.name)));
+                    player = a;
+                }
+                for (var t = mb.GetType(); t != null && t.Assembly == Game; t = t.BaseType)
+                    foreach (var f in t.GetFields(Declared).Where(f => f.FieldType == player.GetType())) f.SetValue(mb, player);
+            }
+        }
+
+                /// <summary>Adds a component of type t to go, after the companions it expects beside it.</summary>
         public static Component AddWith(GameObject go, Type t)
         {
             if (Companions.TryGetValue(t, out var with)) foreach (var w in with) go.AddComponent(w);

@@ -10,6 +10,7 @@ namespace Host
     /// Game scene is up, then plays the commands read from standard input, one a line:
     ///   tap Name Method [args]  call a public method of a component on the active object Name
     ///   tap Name                press the Button on the active object Name
+    ///   touch Name              a finger's tap on the world object Name
     ///   wait seconds            run that much game time
     ///   pause | resume | quit   the application's pause, resume and quit
     ///   screen                  print the active objects and the texts they show

@@ -89,7 +89,7 @@ namespace MelleVel.Dependency
     {
       return Parameters =>
       {
-        var ResponseObject = Constructor.Invoke(null, Parameters);
+        var ResponseObject = Constructor.Invoke(Parameters);
 
         this.Inject(ResponseObject);
         return ResponseObject;

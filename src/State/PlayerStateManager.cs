@@ -816,9 +816,13 @@ namespace MelleVel.State
         
         public bool DeductMoney(Currency money, GrowLocationState LocationState = null)
         {
-            if ((Currency)money <= State.Money.Value)
+            if (LocationState == null)
             {
-                State.Money.Value -= (Currency)money;
+                LocationState = CurrentLocationState;
+            }
+            if ((Currency)money <= LocationState.Money.Value)
+            {
+                LocationState.Money.Value -= (Currency)money;
                 return true;
             }
             return false;
@@ -871,11 +875,15 @@ namespace MelleVel.State
 
         public bool DeductSeeds(Currency Cash, GrowLocationState LocationState = null)
         {
-            //Are you withdrawing more then you have?
-            if ((Currency)Cash <= State.Cash.Value)
+            if (LocationState == null)
             {
-                State.Cash.Value -= (Currency)Cash;
-                State.CalculateTotalCashBonus();
+                LocationState = CurrentLocationState;
+            }
+            //Are you withdrawing more then you have?
+            if ((Currency)Cash <= LocationState.Cash.Value)
+            {
+                LocationState.Cash.Value -= (Currency)Cash;
+                LocationState.CalculateTotalCashBonus();
                 return true;
             }
             return false;

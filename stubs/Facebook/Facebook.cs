@@ -1,5 +1,6 @@
 // Stand-in for the Facebook SDK (Facebook.Unity): init succeeds, login logs in a local user,
-// Graph API calls answer with an empty result, app requests answer cancelled, app events are
+// Graph API calls answer with an empty result, app requests answer cancelled unless a test has
+// picked recipients (InviteRecipients), app events are
 // recorded and printed.
 using System;
 using System.Collections.Generic;
@@ -86,9 +87,17 @@ namespace Facebook.Unity
             callback?.Invoke(new FBResult());
         }
 
+        /// <summary>The friends the local user picks in the request dialog; while empty the dialog is cancelled.</summary>
+        public static readonly List<string> InviteRecipients = new List<string>();
+
         public static void AppRequest(string message, IEnumerable<string> to = null, IEnumerable<object> filters = null, IEnumerable<string> excludeIds = null,
             int? maxRecipients = null, string data = "", string title = "", FacebookDelegate<IAppRequestResult> callback = null)
         {
+            if (InviteRecipients.Count > 0)
+            {
+                callback?.Invoke(new FBResult { RequestID = Guid.NewGuid().ToString("N"), To = new List<string>(InviteRecipients) });
+                return;
+            }
             callback?.Invoke(new FBResult { Cancelled = true, RawResult = "{\"cancelled\":true}", ResultDictionary = new Dictionary<string, object> { { "cancelled", true } } });
         }
 

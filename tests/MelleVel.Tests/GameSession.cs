@@ -39,6 +39,8 @@ namespace MelleVel.Tests
 
         public void Tap(string name, string method = null, params string[] args) => Commands.Tap(name, method, args);
 
+        /// <summary>A finger's tap on the world object of that name (the host's touch command).</summary>
+        public void Touch(string name) => Commands.Touch(name);
         public void Wait(float seconds) => EngineHost.RunSeconds(seconds);
 
         public bool WaitFor(Func<bool> condition, float maxSeconds = 30f) => Boot.RunUntil(condition, maxSeconds);

@@ -258,6 +258,7 @@ namespace UnityEngine
 
         internal static void ComponentAdded(Component c)
         {
+            if (c is IClipPlayer clips && !c.gameObject.mIsAsset && c.gameObject.activeInHierarchy) clips.ActiveChanged(true);
             if (!(c is MonoBehaviour mb)) return;
             Bind(mb);
             sBehaviours.Add(mb);
@@ -295,6 +296,7 @@ namespace UnityEngine
                 bool active = go.activeInHierarchy;
                 foreach (var c in go.mComponents.ToArray())
                 {
+                    if (c is IClipPlayer clips && !c.mDestroyed) clips.ActiveChanged(active);
                     if (!(c is MonoBehaviour mb) || mb.mDestroyed) continue;
                     if (active) Wake(mb);
                     else
@@ -436,7 +438,7 @@ namespace UnityEngine
             catch (TargetInvocationException e) { Debug.LogException(e.InnerException ?? e); }
         }
 
-        static MethodInfo FindMessage(Type type, string message, int argCount)
+        internal static MethodInfo FindMessage(Type type, string message, int argCount)
         {
             var key = (type, message, argCount);
             if (sMessages.TryGetValue(key, out var found)) return found;

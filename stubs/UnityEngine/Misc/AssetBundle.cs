@@ -1,6 +1,7 @@
 // Stand-in for UnityEngine (engine runtime): asset bundles and their download cache.
 // Real bundles can't be read here: a download is taken as a bundle when it starts with the "UnityFS" signature,
-// and the text lines after it may name the placeholder assets it holds ("Sprite <texture>@<name>", "AudioClip <name>").
+// and the text lines after it may name the placeholder assets it holds ("Sprite <texture>@<name>", "AudioClip <name>")
+// and the prefabs it was built from ("GameObject <name>": a prefab the host registered under that name).
 using System;
 using System.Collections.Generic;
 using System.IO;
@@ -33,6 +34,7 @@ namespace UnityEngine
                     bundle.assets.Add(sprite);
                 }
                 else if (parts[0] == "AudioClip") bundle.assets.Add(new AudioClip { name = parts[1] });
+                else if (parts[0] == "GameObject" && EngineHost.sPrefabs.TryGetValue(parts[1], out var prefab) && prefab is GameObject) bundle.assets.Add(prefab);
             }
             return bundle;
         }
@@ -74,7 +76,8 @@ namespace UnityEngine
             return data != null;
         }
 
-        internal static void Store(string url, Hash128 hash, byte[] data)
+        /// <summary>Keeps a bundle as downloaded from url at that version (the host: bundles the device already holds).</summary>
+        public static void Store(string url, Hash128 hash, byte[] data)
         {
             var key = Key(url, hash); var f = FileOf(key);
             if (f == null) { lock (memory) memory[key] = data; return; }

@@ -161,11 +161,12 @@ namespace MelleVel.Scenes.Game.Popups.CropCollection.Elements
 
                 // The counter increments only after a successful deduction, so the next Cost read
                 // moves one step up the price table.
-                long Purchases = CurrentLocationState.GetCustomData<long>("JarFromCoinCardPurchasedCount");
+                string Index = ItemSetting.CostLookup == "Default" ? "JarFromCoinCardPurchasedCount" : "JarsLookUp" + ItemSetting.CostLookup;
+                long Purchases = CurrentLocationState.GetCustomData<long>(Index);
 
                 Purchases++;
                 
-                CurrentLocationState.SetCustomData("JarFromCoinCardPurchasedCount",Purchases);
+                CurrentLocationState.SetCustomData(Index,Purchases);
 
                 // Refresh re-reads Cost with the new count, updating the caption, the maxed state
                 // and the button before the controller respawns the cards.

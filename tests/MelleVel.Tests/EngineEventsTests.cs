@@ -1,0 +1,65 @@
+using MelleVel.DataTypes;
+using MelleVel.Scenes.Game;
+using MelleVel.Settings;
+using MelleVel.Settings.Elements.Crates;
+using MelleVel.State;
+using Xunit;
+
+namespace MelleVel.Tests
+{
+    /// <summary>The engine's parts the jobs rest on: a finger's touch on the farm, animation events, the drone's timer.</summary>
+    public class EngineEventsTests
+    {
+        [Fact]
+        public void TouchingALockedPlotOpensTheBusinessChoiceAndTouchingItsCropCollectsIt()
+        {
+            using var game = new GameSession();
+            var scene = game.Find<GameScene>();
+            var plot = game.Get<PlayerStateManager>().CurrentLocationState.Plots.GetByIndex(0);
+            game.Tap("WelcomePopup", "ManualHide");
+            game.Touch("PlotComponent #0");
+            Assert.True(scene.ControllerSettings.PopupManager.BusinessSelection.IsVisible);
+            game.Tap("PresetItem(Clone)", "OnClicked");
+            Assert.True(plot.IsUnlocked.Value);
+            game.Wait(10);
+            Currency grown = plot.ProductionAmount.Value;
+            Assert.True(grown > 0);
+            // The touch that opened the selection ended under the popup, so the plot still counts
+            // as touched: the next touch on it is a click, the one after it collects.
+            game.Touch("PlotComponent #0");
+            game.Touch("PlotComponent #0");
+            Assert.True(plot.ProductionAmount.Value < grown);
+            scene.ToggleMenu();
+            game.Wait(1);
+            game.AssertNoExceptions();
+        }
+
+        [Fact]
+        public void ACrateAppearsOpensOnATapAndDealsItsCards()
+        {
+            using var game = new GameSession();
+            var popup = game.Find<GameScene>().ControllerSettings.PopupManager.CrateOpenPopup;
+            game.Tap("WelcomePopup", "ManualHide");
+            popup.OpenCrate(game.Get<GameSettingsManager>().Setting.Crates.FindByType(CrateSkinType.Wood), true);
+            game.Wait(2);
+            Assert.True(popup.IsVisible);
+            for (int i = 0; i < 30 && popup.IsVisible; i++) { game.Tap(popup.name, "OnPlayerTap"); game.Wait(1.5f); }
+            Assert.False(popup.IsVisible);
+            game.AssertNoExceptions();
+        }
+
+        [Fact]
+        public void ADroneFliesOverWithinItsDelayOnceAPlotIsInUse()
+        {
+            using var game = new GameSession();
+            var drones = game.Find<GameScene>().ControllerSettings.DoopersController;
+            game.Tap("WelcomePopup", "ManualHide");
+            game.Touch("PlotComponent #0");
+            game.Tap("PresetItem(Clone)", "OnClicked");
+            bool seen = false;
+            for (int t = 0; t < 320 && !seen; t++) { game.Wait(1); seen = drones.ActiveDrone != null && drones.ActiveDrone.gameObject.activeInHierarchy; }
+            Assert.True(seen);
+            game.AssertNoExceptions();
+        }
+    }
+}

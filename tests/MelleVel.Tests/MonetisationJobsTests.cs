@@ -1,0 +1,289 @@
+using System;
+using System.Collections.Generic;
+using System.IO;
+using System.Linq;
+using System.Reflection;
+using MelleVel.Monetization;
+using MelleVel.Monetization.NativeAds;
+using MelleVel.Persisting;
+using MelleVel.Scenes.Game;
+using MelleVel.Scenes.Game.Elements;
+using MelleVel.Scenes.Game.Menu;
+using MelleVel.Scenes.Game.Popups.AppOnboardMultiplier;
+using MelleVel.Settings;
+using MelleVel.SpecialOffers;
+using MelleVel.Scenes.Game.Popups.SpecialOffer;
+using MelleVel.State.Elements;
+using MelleVel.State;
+using UnityEngine;
+using UnityEngine.Purchasing;
+using Xunit;
+
+namespace MelleVel.Tests
+{
+    /// <summary>Jobs 28-36: ads, offer wall, partner ads, in-app purchases, offers, VIP, albums.</summary>
+    public class MonetisationJobsTests
+    {
+        public MonetisationJobsTests() { TestStore.Reset(); }
+
+        static void NoExceptions(GameSession game) => Assert.False(game.Errors.Contains("Exception"), game.Errors);
+
+        /// <summary>Taps a public method on the first active component of type T.</summary>
+        static void TapOn<T>(GameSession game, string method) where T : Component => game.Tap(game.Find<T>().name, method);
+
+        /// <summary>A first start with the welcome popup closed and, when asked, the tutorial skipped.</summary>
+        static GameSession Start(bool skipTutorial = false)
+        {
+            var game = new GameSession();
+            game.Tap("WelcomePopup", "ManualHide");
+            game.Wait(0.5f);
+            if (skipTutorial)
+            {
+                game.Tap("SkipTutorialButtonController", "OnClicked");
+                game.Wait(0.5f);
+                game.Tap("SkipTutorialPopup(Clone)", "OnContinueClicked");
+                game.Wait(0.5f);
+            }
+            return game;
+        }
+
+        // 28: the music boost's "watch ad" runs a rewarded video through IronSource (AppOnboard's
+        // zone is never ready) and its reward callback adds the boost time.
+        [Fact]
+        public void RewardedVideoGivesTheBoostAndCountsTheView()
+        {
+            using var game = Start();
+            var state = game.Get<PlayerStateManager>();
+            var boost = state.CurrentLocationState.GetBoost(BoostTypes.Music);
+            int viewed = state.State.AdsViewed;
+            game.Tap("ShortBoostComponent", "OnClicked");
+            game.Wait(0.5f);
+            game.Tap("SunMultiplier", "OnActivateClicked");
+            Assert.True(game.WaitFor(() => state.State.AdsViewed > viewed, 5));
+            Assert.True(boost.TimeLeft() > 0);
+            Assert.Equal(1f, Time.timeScale);
+            NoExceptions(game);
+        }
+    
+        // 29: the offer wall is never available here: the free gems button stays hidden and a tap
+        // on it shows the video error and credits nothing.
+        [Fact]
+        public void FreeGemsWithoutAnOfferWallShowsTheVideoError()
+        {
+            using var game = Start(true);
+            var state = game.Get<PlayerStateManager>();
+            var gems = state.State.Gems.Value;
+            Assert.False(game.Find<FreeGemsController>().FreeGemsButton.activeSelf);
+            game.Tap("FreeGemsController", "FreeGemsClicked");
+            game.Wait(0.5f);
+            Assert.True(game.Find<GameScene>().ControllerSettings.PopupManager.VideoErrorPopup.IsVisible);
+            Assert.Equal(gems, state.State.Gems.Value);
+            NoExceptions(game);
+        }
+
+        // 29: credits the offer wall reports reach the player's gems; zero credits give nothing.
+        [Fact]
+        public void OfferWallCreditsBecomeGems()
+        {
+            using var game = Start(true);
+            var state = game.Get<PlayerStateManager>();
+            var adapter = game.Get<AdsManager>().IronSourceAdapter;
+            var credited = typeof(IronSourceAdapter).GetMethod("OfferwallAdCreditedEvent", BindingFlags.Instance | BindingFlags.NonPublic);
+            var gems = state.State.Gems.Value;
+            credited.Invoke(adapter, new object[] { new Dictionary<string, object> { { "credits", "30" } } });
+            credited.Invoke(adapter, new object[] { new Dictionary<string, object> { { "credits", 0 } } });
+            game.Wait(1f);
+            Assert.Equal(gems + 30, state.State.Gems.Value);
+            NoExceptions(game);
+        }
+
+        // 30: the partner (AppOnboard) button opens its boost popup; with no zone ready no ad is
+        // shown and no boost is given.
+        [Fact]
+        public void PartnerBoostWithoutAReadyZoneGivesNothing()
+        {
+            using var game = Start(true);
+            var state = game.Get<PlayerStateManager>();
+            game.Tap("AppOnboardButtonController", "OnClick");
+            game.Wait(0.5f);
+            Assert.True(game.Find<GameScene>().ControllerSettings.PopupManager.AppOnboardMultiplier.IsVisible);
+            TapOn<AppOnboardMultiplierPopup>(game, "OnActivateClicked");
+            game.Wait(1f);
+            Assert.Equal(0, state.CurrentLocationState.GetBoost(BoostTypes.AppOnboard).TimeLeft());
+            Assert.False(game.Find<AppOnboardButtonController>().AppOnboardButton.gameObject.activeSelf);
+            NoExceptions(game);
+        }
+
+        // 30: a house (native) ad from the cached list plays in its popup; the banner opens the
+        // ad's address and closing it gives the boost.
+        [Fact]
+        public void NativeAdBannerOpensItsAddressAndClosingRewards()
+        {
+            using var game = Start(true);
+            var ads = game.Get<AdsManager>();
+            game.Get<GameSettingsManager>().Setting.Defaults.NativeAdsEnabled = true;
+            PlayerPrefs.SetString("nativeAds", "{\"nativeAds\":[{\"platform\":\"Android\",\"type\":\"Image\",\"androidUrl\":\"https://promo.example/game\",\"time\":2,\"chances\":1}]}");
+            ads.NativeAdsAdapter.Initialize();
+            Assert.True(game.WaitFor(() => ads.NativeAdsAdapter.AdAvailable(AdPlacement.MusicBoost), 20));
+            var state = game.Get<PlayerStateManager>();
+            game.Tap("ShortBoostComponent", "OnClicked");
+            game.Wait(0.5f);
+            game.Tap("SunMultiplier", "OnActivateClicked");
+            var popup = game.Find<NativeAdsPopup>();
+            Assert.NotNull(popup);
+            game.Wait(3f);
+            var output = new StringWriter();
+            var console = Console.Out;
+            Console.SetOut(output);
+            try { game.Tap(popup.name, "OnClickBanner"); } finally { Console.SetOut(console); }
+            Assert.Contains("[OpenURL] https://promo.example/game", output.ToString());
+            game.Tap(popup.name, "Hide");
+            Assert.True(state.CurrentLocationState.GetBoost(BoostTypes.Music).TimeLeft() > 0);
+            NoExceptions(game);
+        }
+
+        // 31: a gem pack from the IAP tab: the store answers unpaid and nothing is given; once the
+        // store approves it, its receipt is validated and the pack's gems are booked as paid.
+        [Fact]
+        public void GemPackIsGivenOnlyWhenThePurchaseIsPaid()
+        {
+            using var game = Start(true);
+            var state = game.Get<PlayerStateManager>();
+            var gems = state.State.Gems.Value;
+            game.Tap("GameScene", "ToggleIAPMenu");
+            game.Wait(0.5f);
+            game.Tap("IAPCardComponentPreset(Clone)", "OnClicked");
+            game.Wait(1f);
+            Assert.Equal(gems, state.State.Gems.Value);
+            TestStore.Approve("gems_pack_small");
+            game.Wait(0.5f);
+            game.Tap("IAPCardComponentPreset(Clone)", "OnClicked");
+            Assert.True(game.WaitFor(() => state.State.Gems.Value > gems, 5));
+            Assert.Equal(gems + 100, state.State.Gems.Value);
+            Assert.Equal(gems + 100, state.State.PaidGems);
+            NoExceptions(game);
+        }
+    
+        /// <summary>Whether a toast was given this text (toasts hide themselves again on their own).</summary>
+        static bool Toasted(string text) => EngineHost.AllObjects.Where(g => g.GetComponent<MelleVel.Scenes.Game.Toast.Toast>() != null)
+            .SelectMany(g => g.GetComponentsInChildren<TMPro.TMP_Text>(true)).Any(t => t.text != null && t.text.Contains(text));
+
+        /// <summary>Buys with the store's answer: unpaid first (nothing changes), then approved.</summary>
+        static void BuyUnpaidThenPaid(GameSession game, string productId, Action buy, Func<bool> given)
+        {
+            buy();
+            game.Wait(1f);
+            Assert.False(given());
+            TestStore.Approve(productId);
+            buy();
+            Assert.True(game.WaitFor(given, 5));
+        }
+
+        // 32: restore purchases from the settings tab: on Android it only makes sure the store is
+        // up (no toast); on Apple the store restores and the game toasts it.
+        [Fact]
+        public void RestorePurchasesToastsOnlyOnApple()
+        {
+            using var game = Start(true);
+            game.Tap("GameScene", "ToggleMenu");
+            game.Tap("MenuManager", "SwitchTab", "Settings");
+            game.Tap("SettingController", "RestorePurchasesClicked");
+            game.Wait(1f);
+            Assert.True(game.Get<MelleVel.IAP.IAPManager>().IsInitialized);
+            Assert.False(Toasted("Purchases Restored!"));
+            Application.platform = RuntimePlatform.IPhonePlayer;
+            try { game.Tap("SettingController", "RestorePurchasesClicked"); game.Wait(0.5f); }
+            finally { Application.platform = RuntimePlatform.Android; }
+            Assert.True(Toasted("Purchases Restored!"));
+            NoExceptions(game);
+        }
+
+        // 33: the first plot brings the starter offer; its button opens the offer popup (whose
+        // skin comes from the CDN, so its buy button's call is made here); paid, the offer's
+        // contents are given, the offer is spent and the popup closes.
+        [Fact]
+        public void SpecialOfferGivesItsContentsWhenPaid()
+        {
+            using var game = Start(true);
+            var state = game.Get<PlayerStateManager>();
+            state.AddMoney(100000);
+            game.Tap("PlotComponent #0", "Interact", "Down", "Gameplay");
+            game.Wait(0.5f);
+            game.Tap("PresetItem(Clone)", "OnClicked");
+            game.Wait(1f);
+            var offer = game.Get<MelleVel.SpecialOffers.SpecialOffersManager>().CurrentSpecialOffer.Value;
+            Assert.Equal("starter-pack", offer.Key);
+            game.Tap("SpecialOfferButtonController", "OfferButtonClicked");
+            game.Wait(0.5f);
+            var popup = game.Find<SpecialOfferPopup>();
+            Assert.True(popup.IsVisible);
+            var gems = state.State.Gems.Value;
+            var jars = state.CurrentLocationState.Jars.Value;
+            BuyUnpaidThenPaid(game, "offer_starter_pack", () => popup.BuyOffer(offer), () => offer.OfferState.Purchased);
+            Assert.Equal(gems + 150, state.State.Gems.Value);
+            Assert.Equal(jars + 5, state.CurrentLocationState.Jars.Value);
+            game.Wait(0.5f);
+            Assert.False(popup.IsVisible);
+            NoExceptions(game);
+        }
+
+        // 34: during the first-purchase sale its button shows and opens the menu; the first gem
+        // pack bought gives its gems twice, the next one once.
+        [Fact]
+        public void FirstPurchaseInTheSaleGivesDoubleGems()
+        {
+            using var game = Start(true);
+            var defaults = game.Get<GameSettingsManager>().Setting.Defaults;
+            defaults.Sale2xFirstPurchaseStartTime = MelleVel.GameTime.TimeManager.Time - 60;
+            defaults.Sale2xFirstPurchaseDuration = 86400;
+            game.Wait(1.5f);
+            Assert.True(game.Find<Sale2xFirstPurchaseButtonController>().contentRoot.activeSelf);
+            game.Tap("Sale2xFirstPurchaseButtonController", "OnButtonClicked");
+            game.Tap("MenuManager", "SwitchTab", "IAP");
+            game.Wait(0.5f);
+            var state = game.Get<PlayerStateManager>();
+            var gems = state.State.Gems.Value;
+            BuyUnpaidThenPaid(game, "gems_pack_small", () => game.Tap("IAPCardComponentPreset(Clone)", "OnClicked"), () => state.State.Gems.Value > gems);
+            Assert.Equal(gems + 200, state.State.Gems.Value);
+            game.Wait(1f);
+            Assert.False(game.Find<Sale2xFirstPurchaseButtonController>().contentRoot.activeSelf);
+            TestStore.Approve("gems_pack_small");
+            game.Tap("IAPCardComponentPreset(Clone)", "OnClicked");
+            Assert.True(game.WaitFor(() => state.State.Gems.Value > gems + 200, 5));
+            Assert.Equal(gems + 300, state.State.Gems.Value);
+            NoExceptions(game);
+        }
+
+        // 35: the VIP subscription (its popup's skin comes from the CDN, so its buy button's call
+        // is made here): paid, the player is subscribed, a reward is claimable and the receipt is
+        // tracked on the game server.
+        [Fact]
+        public void SubscriptionWhenPaidSubscribesAndTracksTheReceipt()
+        {
+            using var game = Start(true);
+            var vip = game.Get<GameSettingsManager>().CurrentLocationSettings.SubscriptionSettings.Single();
+            var iap = game.Get<MelleVel.IAP.IAPManager>();
+            BuyUnpaidThenPaid(game, "vip_weekly", () => iap.BuyProductID(vip), () => vip.SubscriptionState.IsSubscribed.Value);
+            Assert.True(vip.SubscriptionState.ClaimableCount.Value > 0);
+            Assert.True(game.WaitFor(() => game.Server.WasCalled("players/subscription/track"), 10));
+            NoExceptions(game);
+        }
+
+        // 36: a music album (its popups' skin comes from the CDN, so the description popup's
+        // purchase call is made here): paid, the album is owned, with its download address and
+        // its bundled decoration.
+        [Fact]
+        public void AlbumWhenPaidIsOwnedWithItsDecoration()
+        {
+            using var game = Start(true);
+            var album = game.Get<GameSettingsManager>().Setting.AlbumSettings.Single();
+            var iap = game.Get<MelleVel.IAP.IAPManager>();
+            Assert.Same(album, game.Get<MelleVel.Album.AlbumManager>().ActiveAlbum.Value);
+            BuyUnpaidThenPaid(game, "album_summer", () => iap.BuyProductID(album), () => album.IsPurchased);
+            Assert.StartsWith("GPA.", album.AlbumState.TransactionID);
+            var led = game.Get<MelleVel.ItemDecoration.ItemDecorationManager>().ItemCollectionSetting.Single(x => x.ItemID == "led-festival");
+            Assert.True(led.ItemState.Purchased.Value);
+            NoExceptions(game);
+        }
+    }
+}

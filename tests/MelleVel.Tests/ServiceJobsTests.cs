@@ -1,0 +1,495 @@
+using System;
+using System.IO;
+using System.Linq;
+using System.Text.Json.Nodes;
+using Facebook.Unity;
+using Host;
+using MelleVel.Facebook;
+using MelleVel.Localization;
+using MelleVel.Persisting;
+using MelleVel.Scenes.Game;
+using MelleVel.Scenes.Game.Menu.Elements;
+using MelleVel.Scenes.Game.News;
+using MelleVel.Scenes.Game.Popups.ChangeLanguage;
+using MelleVel.Scenes.Game.Popups.CommunityCodes;
+using MelleVel.Scenes.Game.Popups.FriendsLeaderboardUI;
+using MelleVel.Scenes.Game.Tutorial;
+using MelleVel.State;
+using UnityEngine;
+using Xunit;
+using AndroidNotices = Assets.SimpleAndroidNotifications.NotificationManager;
+
+namespace MelleVel.Tests
+{
+    /// <summary>Jobs 43-57: social, service and background jobs, played from the program's start.</summary>
+    public class ServiceJobsTests : IDisposable
+    {
+        readonly TextWriter mOut = Console.Out;
+        readonly StringWriter mPrinted = new StringWriter();
+
+        public ServiceJobsTests() { Console.SetOut(mPrinted); }
+
+        public void Dispose()
+        {
+            Console.SetOut(mOut);
+            FB.LogOut();
+            FB.InviteRecipients.Clear();
+        }
+
+        /// <summary>The addresses the game opened (the engine's OpenURL prints them).</summary>
+        string[] Opened => mPrinted.ToString().Split('\n').Where(l => l.StartsWith("[OpenURL] ")).Select(l => l.Substring(10).Trim()).ToArray();
+
+        static void SkipTutorial(GameSession game)
+        {
+            game.Tap("SkipTutorialButtonController", "OnClicked");
+            game.Tap("SkipTutorialPopup(Clone)", "OnContinueClicked");
+        }
+
+        static SettingsController OpenSettings(GameSession game)
+        {
+            SkipTutorial(game);
+            game.Tap("GameScene", "ToggleMenu");
+            game.Tap("MenuManager", "ToggleSettings");
+            return game.Find<SettingsController>();
+        }
+
+        /// <summary>Posts to the server stand-in as another player's game would.</summary>
+        static JsonObject Post(GameSession game, string route, JsonObject data)
+        {
+            bool api = route != "players/session/start";
+            if (api) data["endpoint"] = route;
+            string json = data.ToJsonString();
+            var body = new JsonObject { ["data"] = json, ["secure"] = GameServer.Server.MD5(game.Server.Sugar + json) }.ToJsonString();
+            var reply = JsonNode.Parse(game.Server.Handle(api ? "api" : route, body));
+            return JsonNode.Parse(reply["data"].GetValue<string>()) as JsonObject;
+        }
+
+        // 43
+        [Fact]
+        public void FacebookConnectFromWelcomeSavesTokenOnServer()
+        {
+            using var game = new GameSession();
+            Assert.Equal(Social.localUser.id, game.Get<GameCenterManager>().GameCenterID);
+            game.Tap("WelcomePopup", "ShowFacebookConnect");
+            game.Tap("FacebookConnectPopup", "Connect_Clicked");
+            var facebook = game.Get<FacebookManager>();
+            Assert.True(facebook.IsConnected);
+            Assert.True(game.WaitFor(() => facebook.LastSavedTokenOnServer == AccessToken.CurrentAccessToken.TokenString, 10));
+            Assert.Contains(game.Server.Received, r => r.Route == "players/data/saveFacebookToken" && r.Data.Contains(AccessToken.CurrentAccessToken.TokenString));
+            Assert.False(game.Find<MelleVel.Scenes.Game.Popups.FacebookConnect.FacebookConnectPopup>()?.IsVisible ?? false);
+            game.AssertNoExceptions();
+        }
+
+        // 43: sync asks to connect first; logout clears the flag kept across starts.
+        [Fact]
+        public void SettingsSyncConnectsAndLogoutDisconnects()
+        {
+            using var game = new GameSession();
+            var settings = OpenSettings(game);
+            game.Tap("SettingController", "SyncClicked");
+            Assert.True(game.Find<MelleVel.Scenes.Game.Popups.FacebookConnect.FacebookConnectPopup>().IsVisible);
+            game.Tap("FacebookConnectPopup", "Connect_Clicked");
+            var facebook = game.Get<FacebookManager>();
+            Assert.True(facebook.IsConnected && FB.IsLoggedIn);
+            // The token's save must have answered before logging out (its answer reads the token).
+            Assert.True(game.WaitFor(() => facebook.LastSavedTokenOnServer == AccessToken.CurrentAccessToken.TokenString, 10));
+            settings.Refresh();
+            Assert.True(settings.LogoutContainer.activeSelf);
+            game.Tap("SettingController", "LogoutClicked");
+            Assert.False(facebook.IsConnected || FB.IsLoggedIn);
+            Assert.False(settings.LogoutContainer.activeSelf);
+            Assert.Equal("off", PlayerPrefs.GetString("FBConnected"));
+            game.AssertNoExceptions();
+        }
+
+        // 44
+        [Fact]
+        public void FriendsPopupShowsTheLeaderboardFromTheServer()
+        {
+            using var game = new GameSession();
+            SkipTutorial(game);
+            var players = game.Get<PlayerStateManager>();
+            players.State.Season = 1;
+            // The scene asks for the friends on start; the popup answers from that answer.
+            Assert.True(game.WaitFor(() => players.FriendsState.Leaderboard != null, 10));
+            game.Tap("GameScene", "ToggleFriends");
+            var popup = game.Find<FriendsLeaderboardPopup>();
+            Assert.NotNull(popup);
+            Assert.True(game.WaitFor(() => popup.ContainerContent.activeSelf, 10));
+            Assert.True(game.Server.WasCalled("players/friends/leaderboard"));
+            Assert.Contains(popup.GetComponentsInChildren<FriendItemUI>(), f => f.gameObject.activeSelf);
+            game.AssertNoExceptions();
+        }
+
+        // 44: an invited friend who plays shows up; their gift is claimed and one is sent back.
+        [Fact]
+        public void InvitedFriendsGiftIsClaimedAndAGiftSentBack()
+        {
+            using var game = new GameSession();
+            var players = game.Get<PlayerStateManager>();
+            string friend = Post(game, "players/session/start", new JsonObject())["playerID"].GetValue<string>();
+            Post(game, "players/state/save", new JsonObject { ["playerID"] = friend, ["facebookID"] = "fb-friend", ["saveID"] = "s1", ["deviceID"] = "d2", ["gameData"] = "{}" });
+            Post(game, "players/friends/sendGift", new JsonObject { ["playerID"] = friend, ["friendID"] = "[\"" + players.GetPlayerID() + "\"]" });
+            SkipTutorial(game);
+            players.State.Season = 1;
+            Assert.True(game.WaitFor(() => players.FriendsState.Leaderboard != null, 10));
+            game.Tap("GameScene", "ToggleFriends");
+            var popup = game.Find<FriendsLeaderboardPopup>();
+            Assert.True(game.WaitFor(() => popup.ContainerContent.activeSelf, 10));
+
+            FB.InviteRecipients.Add("fb-friend");
+            game.Tap(popup.name, "InviteWithFacebook");
+            Assert.True(game.WaitFor(() => players.FriendsState.GiftCount.Value == 1, 10));
+            var inbox = popup.GetComponentsInChildren<InboxItemUI>().Single(i => i.gameObject.activeSelf && i.Gift != null);
+            inbox.OnClaimClicked();
+            Assert.Equal(0, players.FriendsState.GiftCount.Value);
+            Assert.Equal(1, players.CurrentLocationState.TotalGiftsReceived);
+
+            var row = popup.CreatedFriends.Single();
+            Assert.Equal(friend, row.Represent.PlayerID);
+            row.OnGiftSendClicked();
+            Assert.True(game.WaitFor(() => players.CurrentLocationState.TotalGiftsSent == 1, 10));
+            var back = Post(game, "players/friends/leaderboard", new JsonObject { ["playerID"] = friend, ["friends"] = "[]" });
+            Assert.Equal(players.GetPlayerID(), back["gifts"][0]["id"].GetValue<string>());
+            game.AssertNoExceptions();
+        }
+
+        // 45: a gift queued by the operator arrives with the next session start.
+        [Fact]
+        public void OperatorGiftArrivesAtNextStartAndIsAccepted()
+        {
+            string dir;
+            string id;
+            using (var first = new GameSession())
+            {
+                id = first.Get<PlayerStateManager>().GetPlayerID();
+                first.Server.QueueAdminGift(id, "{\"title\":\"Sorry\",\"message\":\"For the outage\",\"gifts\":[{\"type\":\"Gem\",\"count\":\"40\"}]}");
+                first.Stop();
+                dir = Path.Combine(Path.GetTempPath(), "mellevel-test-" + Guid.NewGuid().ToString("N"));
+                CopyDir(first.Dir, dir);
+            }
+            using var game = new GameSession(dir);
+            var players = game.Get<PlayerStateManager>();
+            Assert.Equal(id, players.GetPlayerID());
+            SkipTutorial(game);
+            MelleVel.Scenes.Game.Popups.AdminGift.AdminGiftPopup popup = null;
+            Assert.True(game.WaitFor(() => (popup = game.Find<MelleVel.Scenes.Game.Popups.AdminGift.AdminGiftPopup>()) != null, 5));
+            var gems = players.State.Gems.Value;
+            game.Tap(popup.name, "OnAcceptClicked");
+            Assert.Equal(gems + 40, players.State.Gems.Value);
+            Assert.True(game.WaitFor(() => !popup.IsVisible, 5));
+            Assert.Null(players.StateMeta.CacheGift);
+            game.AssertNoExceptions();
+        }
+
+        static void CopyDir(string from, string to)
+        {
+            foreach (var f in Directory.GetFiles(from, "*", SearchOption.AllDirectories))
+            {
+                var target = Path.Combine(to, Path.GetRelativePath(from, f));
+                Directory.CreateDirectory(Path.GetDirectoryName(target));
+                File.Copy(f, target);
+            }
+        }
+
+        // 45: checking gifts from the settings asks the server; with none, a toast says so.
+        [Fact]
+        public void CheckGiftsFromSettingsShowsTheGiftOrSaysNone()
+        {
+            using var game = new GameSession();
+            var players = game.Get<PlayerStateManager>();
+            OpenSettings(game);
+            game.Tap("SettingController", "CheckGiftsClicked");
+            Assert.True(game.WaitFor(() => game.Server.WasCalled("players/gift/get"), 10));
+            game.Wait(1);
+            Assert.Null(game.Find<MelleVel.Scenes.Game.Popups.AdminGift.AdminGiftPopup>());
+
+            game.Server.QueueAdminGift(players.GetPlayerID(), "{\"gifts\":[{\"type\":\"Coin\",\"count\":\"500\"}]}");
+            game.Tap("SettingController", "CheckGiftsClicked");
+            MelleVel.Scenes.Game.Popups.AdminGift.AdminGiftPopup popup = null;
+            Assert.True(game.WaitFor(() => (popup = game.Find<MelleVel.Scenes.Game.Popups.AdminGift.AdminGiftPopup>()) != null, 10));
+            var money = players.CurrentLocationState.Money.Value;
+            game.Tap(popup.name, "OnAcceptClicked");
+            Assert.Equal(money + 500, players.CurrentLocationState.Money.Value);
+            game.AssertNoExceptions();
+        }
+
+        static RedeemCommunityCodePopup OpenRedeem(GameSession game, string code)
+        {
+            OpenSettings(game);
+            game.Tap("[Preset] Settings Redeem Code(Clone)", "OnClicked");
+            var popup = game.Find<RedeemCommunityCodePopup>();
+            popup.InputCode.text = code;
+            game.Tap(popup.name, "OnClaimClicked");
+            return popup;
+        }
+
+        // 46
+        [Fact]
+        public void CommunityCodeRewardsAreClaimed()
+        {
+            using var game = new GameSession();
+            game.Server.AddCode("SPRING", "[{\"type\":\"Gems\",\"value\":\"25\"}]");
+            var players = game.Get<PlayerStateManager>();
+            OpenRedeem(game, "spring");
+            RedeemCommunityCodeRewardPopup reward = null;
+            Assert.True(game.WaitFor(() => (reward = game.Find<RedeemCommunityCodeRewardPopup>()) != null, 10));
+            var gems = players.State.Gems.Value;
+            game.Tap(reward.name, "OnClaimClicked");
+            Assert.Equal(gems + 25, players.State.Gems.Value);
+            game.AssertNoExceptions();
+        }
+
+        // 46: an unknown code ends in an alert and no reward; an empty one is refused before asking the server.
+        [Fact]
+        public void CommunityCodeErrorsShowAnAlert()
+        {
+            using var game = new GameSession();
+            var popup = OpenRedeem(game, "NOPE");
+            MelleVel.Scenes.Game.Popups.CurrencyConfirmation.CurrencyConfirmationPopup alert = null;
+            Assert.True(game.WaitFor(() => (alert = game.Find<MelleVel.Scenes.Game.Popups.CurrencyConfirmation.CurrencyConfirmationPopup>()) != null, 10));
+            Assert.Null(game.Find<RedeemCommunityCodeRewardPopup>());
+            Assert.False(popup.IsVisible);
+            game.Tap(alert.name, "ManualHide");
+            game.Tap("[Preset] Settings Redeem Code(Clone)", "OnClicked");
+            popup.InputCode.text = "";
+            game.Tap(popup.name, "OnClaimClicked");
+            Assert.True(popup.RootMessagePopup.activeSelf);
+            Assert.Single(game.Server.Received, r => r.Route == "players/codes/claim");
+            game.AssertNoExceptions();
+        }
+
+        // 47: the menu button opens the sign-up page; once the page has set the address the reward comes once.
+        [Fact]
+        public void NewsletterSignUpGivesItsRewardOnce()
+        {
+            using var game = new GameSession();
+            var players = game.Get<PlayerStateManager>();
+            OpenSettings(game);
+            game.Tap("NewsletterMenuButtonController", "OnButtonClicked");
+            var token = Convert.ToBase64String(System.Text.Encoding.UTF8.GetBytes(players.GetPlayerID()));
+            Assert.Contains("https://content.example/newsletter?token=" + token, Opened);
+
+            players.State.NewsletterEmailAddress.Value = "player@mail.example"; // set by the sign-up page (not in src)
+            MelleVel.Scenes.Game.Popups.NewsLetter.NewsletterRewardPopup popup = null;
+            game.Tap("GameScene", "ToggleMenu");
+            Assert.True(game.WaitFor(() => (popup = game.Find<MelleVel.Scenes.Game.Popups.NewsLetter.NewsletterRewardPopup>()) != null, 10));
+            Assert.True(game.Server.WasCalled("players/newsletter/assign"));
+            var gems = players.State.Gems.Value;
+            game.Tap(popup.name, "OnClaimClicked");
+            game.Wait(1);
+            Assert.Equal(gems + 25, players.State.Gems.Value);
+            Assert.True(players.State.NewsletterRewardAwarded);
+            game.AssertNoExceptions();
+        }
+
+        // 48: leaving the game schedules the local reminders; turning reminders off in the settings stops them.
+        [Fact]
+        public void RemindersAreScheduledOnQuitUnlessTurnedOff()
+        {
+            using (var game = new GameSession())
+            {
+                AndroidNotices.CancelAll();
+                game.Stop();
+                Assert.NotEmpty(AndroidNotices.Scheduled);
+            }
+            using (var game = new GameSession())
+            {
+                var settings = OpenSettings(game);
+                game.Tap("SettingController", "PushReminderClicked");
+                Assert.False(game.Get<MelleVel.Notification.NotificationManager>().SubscribedForNotifications);
+                Assert.True(settings.PushReminderOff.activeSelf);
+                AndroidNotices.CancelAll();
+                game.Stop();
+                Assert.Empty(AndroidNotices.Scheduled);
+            }
+        }
+
+        // 49
+        [Fact]
+        public void SettingsTogglesSoundAndOpensLinks()
+        {
+            using var game = new GameSession();
+            var settings = OpenSettings(game);
+            var sound = game.Get<MelleVel.Sound.SoundManager>();
+            bool music = sound.MusicState.Value;
+            game.Tap("SettingController", "MusicClicked");
+            Assert.NotEqual(music, sound.MusicState.Value);
+            Assert.Equal(music, settings.MusicOff.activeSelf);
+            game.Tap("SettingController", "PrivacyPolicyClicked");
+            game.Tap("SettingController", "SupportClicked");
+            game.Tap("SettingController", "CreditsClicked");
+            Assert.Contains("https://content.example/privacy", Opened);
+            Assert.Contains(Opened, u => u.StartsWith("mailto:support@content.example?subject=") && u.Contains(game.Get<PlayerStateManager>().GetPlayerID()));
+            Assert.Contains("https://content.example/credits", Opened);
+            game.Tap("SettingController", "StatsClicked");
+            Assert.NotNull(game.Find<MelleVel.Scenes.Game.Popups.GameStats.GameStatsPopup>());
+            game.AssertNoExceptions();
+        }
+
+        // 49
+        [Fact]
+        public void LanguageIsChangedFromTheSettings()
+        {
+            using var game = new GameSession();
+            OpenSettings(game);
+            game.Tap("[Preset] Settings Language(Clone)", "OnClicked");
+            var popup = game.Find<ChangeLanguagePopup>();
+            popup.LangugesItems.Single(i => i.Language == SystemLanguage.French).OnClicked();
+            Assert.Equal(SystemLanguage.French, game.Get<LocalizationManager>().ActiveLanguage);
+            game.AssertNoExceptions();
+        }
+
+        // 50: the first visit of each page gives its gems, later visits only open the page.
+        [Fact]
+        public void SocialPagesGiveGemsOnlyOnce()
+        {
+            using var game = new GameSession();
+            var players = game.Get<PlayerStateManager>();
+            OpenSettings(game);
+            var gems = players.State.Gems.Value;
+            game.Tap("MenuManager", "FacebookClicked");
+            game.Tap("MenuManager", "TwitterClicked");
+            game.Tap("MenuManager", "InstragramClicked");
+            Assert.Equal(gems + 30, players.State.Gems.Value);
+            Assert.True(players.State.FacebookLiked && players.State.TwitterFollowed && players.State.InstagramFollowed);
+            game.Tap("MenuManager", "FacebookClicked");
+            game.Tap("MenuManager", "RedditClicked");
+            Assert.Equal(gems + 30, players.State.Gems.Value);
+            Assert.Equal(2, Opened.Count(u => u == "https://content.example/social/facebook"));
+            Assert.Contains("https://content.example/social/reddit", Opened);
+            game.AssertNoExceptions();
+        }
+
+        // 51
+        [Fact]
+        public void RateGameOpensTheStorePage()
+        {
+            using var game = new GameSession();
+            OpenSettings(game);
+            game.Tap("SettingController", "RateGameClicked");
+            game.Tap("RateGamePopup", "Rate_Game_Button_Click");
+            Assert.Contains("https://content.example/rate/android", Opened);
+            game.Tap("SettingController", "RateGameClicked");
+            game.Tap("RateGamePopup", "Bugs_Button_Click");
+            Assert.Contains("https://content.example/support/bugs", Opened);
+            game.AssertNoExceptions();
+        }
+
+        // 52
+        [Fact]
+        public void CropCollectionScreenshotIsShared()
+        {
+            using var game = new GameSession();
+            SkipTutorial(game);
+            NativeShare.Shared.Clear();
+            game.Tap("PopupManager", "ShowCropCollection");
+            game.Tap("CropCollection", "ShareButtonClicked");
+            Assert.True(game.WaitFor(() => game.Find<MelleVel.Scenes.Game.Popups.ScreenshotShare.ScreenshotSharePopup>() != null, 5));
+            game.Tap("ScreenshotSharePopup", "ShareClicked");
+            var file = Path.Combine(game.Dir, "screenshot.jpg");
+            Assert.True(File.Exists(file));
+            Assert.Contains(NativeShare.Shared, s => s.Contains("files=" + file));
+            game.AssertNoExceptions();
+        }
+
+        // 53
+        [Fact]
+        public void NewsAreShownAndMarkedRead()
+        {
+            using var game = new GameSession();
+            SkipTutorial(game);
+            var news = game.Find<NewsController>();
+            Assert.True(game.WaitFor(() => news.IsNewsReady.Value, 10));
+            Assert.True(news.Button.activeSelf);
+            Assert.True(news.IsUnread.Value);
+            game.Tap("NewsController", "OnNewsButtonClicked");
+            Assert.False(news.IsUnread.Value);
+            Assert.True(game.Get<PlayerStateManager>().State.LastSeenNews > DateTime.UtcNow.AddMinutes(-1));
+            var item = game.Find<MelleVel.Scenes.Game.Popups.News.UINewsItem>();
+            Assert.NotNull(item);
+            item.VisitClicked();
+            Assert.Contains("https://news.example/festival", Opened);
+            game.AssertNoExceptions();
+        }
+
+        static void AcceptTerms(GameSession game)
+        {
+            game.Find<GameScene>().ControllerSettings.PopupManager.TermsOfServicePopup.Show();
+            game.Wait(0.1f);
+            game.Tap("TermsOfServicePopup(Clone)", "OnAcceptButtonClicked");
+        }
+
+        // 54: the terms popup (its show trigger is not in src) records acceptance and gives consent to the services.
+        [Fact]
+        public void AcceptingTermsGivesConsent()
+        {
+            using var game = new GameSession();
+            var players = game.Get<PlayerStateManager>();
+            Assert.False(players.TermsAccepted);
+            Assert.True(Amplitude.Instance.OptOut);
+            game.Find<GameScene>().ControllerSettings.PopupManager.TermsOfServicePopup.Show();
+            game.Wait(0.1f);
+            game.Tap("TermsOfServicePopup(Clone)", "OnPrivacyButtonClicked");
+            game.Tap("TermsOfServicePopup(Clone)", "OnTermsButtonClicked");
+            Assert.Contains("https://content.example/privacy", Opened);
+            Assert.Contains("https://content.example/terms", Opened);
+            game.Tap("TermsOfServicePopup(Clone)", "OnAcceptButtonClicked");
+            Assert.True(players.TermsAccepted && players.State.TermsAccepted);
+            Assert.True(players.State.TermsAcceptanceDate > DateTime.UtcNow.AddMinutes(-1));
+            Assert.False(Amplitude.Instance.OptOut);
+            Assert.True(OneSignal.Consent);
+            Assert.True(UnityEngine.Analytics.Analytics.enabled);
+            game.AssertNoExceptions();
+        }
+
+        // 55
+        [Fact]
+        public void TutorialSkipIsConfirmedFirst()
+        {
+            using var game = new GameSession();
+            var players = game.Get<PlayerStateManager>();
+            Assert.True(game.Find<MelleVel.Scenes.Game.Popups.Welcome.WelcomePopup>().IsVisible);
+            game.Tap("WelcomePopup", "ManualHide");
+            Assert.Equal(TutorialSteps.Show_WelcomePopup + 1, players.State.TutorialStep.Value);
+            game.Tap("SkipTutorialButtonController", "OnClicked");
+            game.Tap("SkipTutorialPopup(Clone)", "OnCancelClicked");
+            Assert.True(players.State.IsTutorialActive);
+            game.Tap("SkipTutorialButtonController", "OnClicked");
+            game.Tap("SkipTutorialPopup(Clone)", "OnContinueClicked");
+            Assert.Equal(TutorialSteps.Completed, players.State.TutorialStep.Value);
+            Assert.False(players.State.IsTutorialActive);
+            game.AssertNoExceptions();
+        }
+
+        // 56
+        [Fact]
+        public void BackKeyAsksThenQuits()
+        {
+            using var game = new GameSession();
+            SkipTutorial(game);
+            Input.SimulateKeyDown(KeyCode.Escape);
+            game.Wait(0.1f);
+            var quit = game.Find<MelleVel.Scenes.Game.Popups.QuitGame.QuitGamePopup>();
+            Assert.NotNull(quit);
+            game.Tap("QuitGamePopup", "OnConfirmClicked");
+            Assert.True(EngineHost.HasQuit);
+        }
+
+        // 57: with consent given, play events go to analytics and the app's state changes to the crash log.
+        [Fact]
+        public void GameEventsReachCrashLogsAndAnalytics()
+        {
+            using var game = new GameSession();
+            Assert.Contains(Fabric.Crashlytics.Crashlytics.Logs, l => l.Contains("[GameSceneLoaded]"));
+            AcceptTerms(game);
+            Amplitude.Instance.Events.Clear();
+            SkipTutorial(game);
+            Assert.Contains(Amplitude.Instance.Events, e => e.Key == "TutorialStep" && e.Value.TryGetValue("_Message", out var m) && "Skipped".Equals(m));
+            Assert.Contains(Amplitude.Instance.Events, e => e.Key == "TutorialComplete");
+            Commands.Run("pause");
+            Assert.Contains(Fabric.Crashlytics.Crashlytics.Logs, l => l.Contains("GamePaused"));
+            game.AssertNoExceptions();
+        }
+    }
+}
