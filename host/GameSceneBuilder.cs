@@ -132,8 +132,14 @@ namespace Host
             SceneFill.FieldCompanions["PlantingComponent.PanelTransform"] = new[] { typeof(SortingGroupOffset) };
             SceneFill.FieldCompanions["MachinePartAnimation.DropImageTransform"] = new[] { typeof(SpriteRenderer) };
             SceneFill.FieldCompanions["ItemDecorationCard.ButtonPurchase"] = new[] { typeof(Image), typeof(Button) };
+            SceneFill.FieldCompanions["GameLayoutReferences.PlantingButton"] = new[] { typeof(Image), typeof(Button) };
+            // The event's collect screen: its button in a row, its cards in a scroll view (the code hides their parents).
+            SceneFill.InRow.Add("DestinationEventProgressPopup.CollectButton");
+            SceneFill.Nested["DestinationEventProgressPopup.CollectRewardCardsRoot"] = new[] { "CollectScroll", "Viewport", "Content" };
             SceneFill.FieldCompanions["GrowGoalPopup.Container"] = new[] { typeof(CanvasGroup) };
             SceneFill.FieldCompanions["CloudConflictPopup.Container"] = new[] { typeof(VerticalLayoutGroup) };
+            // Each save card's label lies in a row the card hides when the value is empty.
+            SceneFill.InRow.UnionWith(new[] { "Coins", "Cash", "Gems", "GoldBars", "Level", "Season", "DJBoost", "LedBoost", "Strains", "ItemDecoration" }.Select(n => "StateComponent.Text" + n));
             SceneFill.FieldCompanions["CrateOpenPopup.PresetCrate"] = new[] { typeof(SkinnedCrateIcon), typeof(Animator), typeof(CrateAnimationController) };
             SceneFill.Unset.UnionWith(new[] { "CrateOpenPopup.CurrentCrate", "CrateOpenPopup.CurrentCard", "CrateOpenPopup.CurrentCrateSkin" });
             SceneFill.FieldCompanions["BorrowUIGameObject.Container"] = new[] { typeof(BorrowUIGameObjectTrigger) };

@@ -89,6 +89,12 @@ namespace Host
 
         /// <summary>Prefab fields whose prefab is saved inactive: the code sets up each copy before showing it.</summary>
         public static readonly HashSet<string> InactivePresets = new HashSet<string>();
+
+        /// <summary>Fields ("Type.Field") whose object sits in a row of its own (the code shows or hides the label's parent).</summary>
+        public static readonly HashSet<string> InRow = new HashSet<string>();
+
+        /// <summary>Fields ("Type.Field") whose object sits under containers of these names, outermost first (the code hides a parent further up).</summary>
+        public static readonly Dictionary<string, string[]> Nested = new Dictionary<string, string[]>();
         static bool sInPrefab;
 
         /// <summary>Forgets the shared objects of the previous scene.</summary>
@@ -142,6 +148,8 @@ namespace Host
                     f.SetValue(target, made);
                     var go = (made as Component)?.gameObject ?? made as GameObject;
                     if (inScene) go.SetActive(false);
+                    if (go != null && InRow.Contains(key)) go.transform.SetParent(Obj(f.Name + "Row", go.transform.parent).transform, false);
+                    if (go != null && Nested.TryGetValue(key, out var path)) go.transform.SetParent(path.Aggregate(go.transform.parent, (p, n) => Obj(n, p).transform), false);
                     if (go != null && FieldCompanions.TryGetValue(key, out var with))
                     {
                         foreach (var w in with.Where(w => go.GetComponent(w) == null))

@@ -40,6 +40,18 @@ namespace MelleVel.Tests
 
         static void OpenLocations(GameSession game) => game.Tap("LocationButtonController", "OnClicked");
 
+        /// <summary>A traveller who joined the event, is there and closed its tutorial.</summary>
+        internal static GameSession TravellerAtEvent()
+        {
+            var game = Traveller();
+            OpenLocations(game);
+            game.Tap("PresetEventCard(Clone)", "CardClicked");
+            game.Tap("DestinationEventJoinPopup(Clone)", "OnJoinClicked");
+            Assert.True(game.WaitFor(() => game.Find<DestinationEventTutorial>() != null, 10));
+            game.Tap("DestinationEventTutorial(Clone)", "Close");
+            return game;
+        }
+
         [Fact]
         public void JoiningTheEventTravelsThereAndTheHomeCardTravelsBack()
         {
@@ -143,6 +155,117 @@ namespace MelleVel.Tests
             Assert.Equal("Grower", player.State.Nickname);
             game.Tap("DestinationEventProgress", "OnEventLeaderBoardClicked");
             Assert.True(game.WaitFor(() => game.Find<DestinationEventLeaderboardPopup>() != null, 5));
+            game.AssertNoExceptions();
+        }
+
+        /// <summary>The clock as the server tells it on the next resume: a minute past the event's end.</summary>
+        static void EndEvent(GameSession game, MelleVel.Settings.Elements.DestinationEvent.DestinationEventSetting festival)
+        {
+            var end = festival.EndTime + 60;
+            game.Server.Clock = () => System.DateTimeOffset.FromUnixTimeSeconds(end).UtcDateTime;
+            Commands.Run("pause");
+            Commands.Run("resume");
+        }
+
+        [Fact]
+        public void SkinBundlesAreServedFromTheDownloadCache()
+        {
+            using var game = Traveller();
+            var assets = game.Get<MelleVel.RemoteAssets.RemoteAssetsManager>();
+            var skin = game.Get<GameSettingsManager>().Setting.DestinationEvents.Single().SkinBundle.SkinID;
+            Assert.True(assets.HasAssetBundleInCache(skin));
+            MelleVel.DestinationEvent.DestinationEventSkin served = null;
+            assets.LoadPrefab<MelleVel.DestinationEvent.DestinationEventSkin>(skin, 40, s => served = s, null);
+            Assert.NotNull(served);
+            Assert.Contains(served.Prefabs, p => p.GetComponent<DestinationEventProgressPopup>() != null);
+            Assert.False(assets.HasAssetBundleInCache("NoSuchSkin"));
+            game.AssertNoExceptions();
+        }
+
+        [Fact]
+        public void EndedEventCollectsEarnedRewardsAndTravelsHome()
+        {
+            using var game = TravellerAtEvent();
+            var player = game.Get<PlayerStateManager>();
+            var festival = game.Get<GameSettingsManager>().Setting.DestinationEvents.Single();
+            player.AddSeeds(6); // the gems (1) and bronze crate (5) tiers
+            var gems = player.State.Gems.Value.ToInt();
+            EndEvent(game, festival);
+            Assert.True(game.WaitFor(() => game.Find<DestinationEventProgressPopup>()?.CollectButton.activeInHierarchy == true, 10));
+
+            game.Tap(game.Find<DestinationEventProgressPopup>().name, "CollectClick");
+            var crate = false;
+            for (int i = 0; i < 20 && !(player.CurrentLocationID == "Default" && Boot.GameRunning); i++)
+            {
+                game.Wait(2);
+                var c = game.Find<MelleVel.Scenes.Game.Popups.CrateOpen.CrateOpenPopup>();
+                if (c != null && c.IsVisible) { crate = true; game.Tap(c.name, "OnPlayerTap"); }
+            }
+            Assert.True(crate, "the bronze crate was not opened");
+            Assert.Equal("Default", player.CurrentLocationID);
+            Assert.True(player.State.Gems.Value.ToInt() >= gems + 25); // the gems tier (the crate may hold more)
+            game.AssertNoExceptions();
+        }
+
+        [Fact]
+        public void RewardCardShowsItsCrateInfoAndReminderTeasesTheEvent()
+        {
+            using var game = Traveller();
+            // Left idle at home, the reminder teases the event not yet joined.
+            Assert.True(game.WaitFor(() => game.Find<MelleVel.Scenes.Game.Popups.EventReminder.EventReminderPopup>() != null, 120));
+            game.Tap(game.Find<MelleVel.Scenes.Game.Popups.EventReminder.EventReminderPopup>().name, "OnCloseClick");
+
+            OpenLocations(game);
+            game.Tap("PresetEventCard(Clone)", "CardClicked");
+            game.Tap("DestinationEventJoinPopup(Clone)", "OnJoinClicked");
+            Assert.True(game.WaitFor(() => game.Find<DestinationEventTutorial>() != null, 10));
+            game.Tap("DestinationEventTutorial(Clone)", "Close");
+            game.Tap("DestinationEventProgress", "OnClicked");
+            var card = game.Find<DestinationEventProgressPopup>().RewardCardsRoot.GetComponentsInChildren<MelleVel.DestinationEvent.DestinationEventRewardCard>()
+                .Single(c => c.Reward.RewardType == MelleVel.Settings.Elements.RewardType.BronzeCrate);
+            card.OnClick();
+            Assert.True(game.WaitFor(() => game.Find<MelleVel.Scenes.Game.Popups.GrowGoal.CrateInfoPopup>() != null, 5));
+            game.AssertNoExceptions();
+        }
+
+        [Fact]
+        public void EndedEventTimeIsExtendedWithGems()
+        {
+            using var game = TravellerAtEvent();
+            var player = game.Get<PlayerStateManager>();
+            var festival = game.Get<GameSettingsManager>().Setting.DestinationEvents.Single();
+            player.AddSeeds(1);
+            player.State.UserGroup = "A"; // the group offered the gems price
+            player.AddGems((int)festival.TimeExtension.DefaultPrice + 10);
+            EndEvent(game, festival);
+            Assert.True(game.WaitFor(() => game.Find<DestinationEventProgressPopup>()?.BuyExtraTimeButton.activeInHierarchy == true, 10));
+
+            game.Tap(game.Find<DestinationEventProgressPopup>().name, "BuyExtraTimeClick");
+            game.Tap(game.Find<MelleVel.Scenes.Game.Popups.DestinationEvent.ExtendDestinationEvent.ExtendDestinationEventPopup>().name, "BuyExtraTime");
+
+            Assert.True(game.WaitFor(() => player.CurrentLocationID == "Amsterdam" && Boot.GameRunning, 10));
+            Assert.True(festival.IsActive);
+            Assert.InRange(festival.EventState.BuyExtraDuration, festival.TimeExtension.Duration + 60, festival.TimeExtension.Duration + 62);
+            Assert.Equal(10, player.State.Gems.Value.ToInt());
+            game.AssertNoExceptions();
+        }
+
+        [Fact]
+        public void ExtendingWithTooFewGemsAsksForGemsAndKeepsTheEventEnded()
+        {
+            using var game = TravellerAtEvent();
+            var player = game.Get<PlayerStateManager>();
+            var festival = game.Get<GameSettingsManager>().Setting.DestinationEvents.Single();
+            player.AddSeeds(1);
+            player.State.UserGroup = "A";
+            EndEvent(game, festival);
+            Assert.True(game.WaitFor(() => game.Find<DestinationEventProgressPopup>()?.BuyExtraTimeButton.activeInHierarchy == true, 10));
+            game.Tap(game.Find<DestinationEventProgressPopup>().name, "BuyExtraTimeClick");
+            game.Tap(game.Find<MelleVel.Scenes.Game.Popups.DestinationEvent.ExtendDestinationEvent.ExtendDestinationEventPopup>().name, "BuyExtraTime");
+
+            Assert.NotNull(game.Find<MelleVel.Scenes.Game.Popups.NeedMoreGems.NeedMoreGemsPopup>());
+            Assert.Equal(0, festival.EventState.BuyExtraDuration);
+            Assert.False(festival.IsActive);
             game.AssertNoExceptions();
         }
     }

@@ -233,5 +233,131 @@ namespace MelleVel.Tests
             Assert.True(game.WaitFor(() => game.Server.WasCalled("players/session/resume") && MelleVel.GameTime.TimeManager.Time >= new DateTimeOffset(ahead).ToUnixTimeSeconds(), 10f));
             game.AssertNoExceptions();
         }
-    }
+    
+        /// <summary>Another device's save of this account, sent signed straight to the server stand-in.</summary>
+        static void SaveFromOtherDevice(GameSession game, string gameData)
+        {
+            var data = new System.Text.Json.Nodes.JsonObject { ["playerID"] = PlayerID(game), ["deviceID"] = "other-device", ["deviceName"] = "Tablet",
+                ["saveID"] = Guid.NewGuid().ToString("N"), ["gameData"] = gameData }.ToJsonString();
+            game.Server.Handle("players/state/save", new System.Text.Json.Nodes.JsonObject { ["data"] = data, ["secure"] = GameServer.Server.MD5(game.Server.Sugar + data) }.ToJsonString());
+        }
+
+        /// <summary>Plays up to the conflict popup: the other device saved gems+500, this one has gems+750; a resume's cloud save meets the conflict.</summary>
+        static (Currency Other, Currency Local) OpenConflict(GameSession game)
+        {
+            game.Tap("WelcomePopup", "ManualHide");
+            var state = game.Get<PlayerStateManager>();
+            state.AddGems(500, false, false);
+            var other = state.State.Gems.Value;
+            SaveFromOtherDevice(game, state.PlayerStateSaveManager.GetSerializedState());
+            state.AddGems(250, false, false);
+            Commands.Run("pause");
+            Commands.Run("resume");
+            Assert.True(game.WaitFor(() => Shown("CloudConflictPopup"), 10f), "no conflict popup");
+            game.Wait(0.5f);
+            return (other, state.State.Gems.Value);
+        }
+
+        static void Choose(GameSession game, bool server)
+        {
+            var card = EngineHost.AllObjects.Where(g => g.name == "PresetComponent(Clone)" && g.activeInHierarchy).Select(g => g.GetComponent<MelleVel.Scenes.Game.Popups.CloudConflict.StateComponent>())
+                .Single(c => c.ContainerRemote[0].activeSelf == server);
+            card.OnClicked();
+            game.Tap("CurrencyConfirmationPopup(Clone)", "Confirm_Clicked");
+        }
+
+        [Fact]
+        public void CloudConflictChoosingTheServerCopyLoadsIt()
+        {
+            using var game = new GameSession();
+            var (other, _) = OpenConflict(game);
+            Assert.Equal(2, EngineHost.AllObjects.Count(g => g.name == "PresetComponent(Clone)" && g.activeInHierarchy));
+            Choose(game, server: true);
+            Assert.True(game.WaitFor(() => Boot.GameRunning && Resolve<PlayerStateManager>().State.Gems.Value == other, 30f), "the server copy was not loaded");
+            Assert.False(Resolve<PlayerStateManager>().PlayerStateSaveManager.HasConflict);
+            game.AssertNoExceptions();
+        }
+
+        [Fact]
+        public void CloudSavesWaitWhileAConflictIsOpen()
+        {
+            using var game = new GameSession();
+            OpenConflict(game);
+            int Saves() => game.Server.Received.Count(r => r.Route == "players/state/save");
+            var saves = Saves();
+            Commands.Run("pause");
+            Commands.Run("resume");
+            game.Get<PlayerStateManager>().AddGems(5);
+            game.Wait(3);
+            Assert.Equal(saves, Saves());
+            Assert.True(Shown("CloudConflictPopup"));
+        }
+
+        [Fact]
+        public void CloudConflictChoosingTheLocalCopySavesIt()
+        {
+            using var game = new GameSession();
+            var (_, local) = OpenConflict(game);
+            Choose(game, server: false);
+            Assert.True(game.WaitFor(() => !Shown("CloudConflictPopup"), 10f), "the popup stayed");
+            Assert.False(game.Get<PlayerStateManager>().PlayerStateSaveManager.HasConflict);
+            Assert.Contains("\"gems\":\"" + local.ToString(false) + "\"", game.Server.SavedGameData(PlayerID(game)));
+            game.AssertNoExceptions();
+        }
+
+        /// <summary>Unlocks plot 0 as the player does and automates it if asked (what an auto-collect card does).</summary>
+        static GrowLocationState FarmWithPlot(GameSession game, bool automated = true)
+        {
+            game.Tap("WelcomePopup", "ManualHide");
+            var location = game.Get<PlayerStateManager>().CurrentLocationState;
+            game.Tap("PlotComponent #0", "Interact", "Down", "Gameplay");
+            game.Tap("PresetItem(Clone)", "OnClicked");
+            location.Plots.GetByIndex(0).AutoProduce = automated;
+            return location;
+        }
+
+        /// <summary>Moves the server clock ahead, pauses and resumes; returns the Unix time the resume brings the farm near to.</summary>
+        static long AwayFor(GameSession game, double seconds)
+        {
+            var ahead = DateTime.UtcNow.AddSeconds(seconds);
+            game.Server.Clock = () => ahead;
+            Commands.Run("pause");
+            Commands.Run("resume");
+            return new DateTimeOffset(ahead).ToUnixTimeSeconds() - 2;
+        }
+
+        [Fact]
+        public void IdleIncomePopupNeedsAnAutomatedPlotAndAnAbsenceOverTheCooldown()
+        {
+            foreach (var (seconds, automated) in new[] { (7200.0, false), (120.0, true) })
+            {
+                using var game = new GameSession();
+                var location = FarmWithPlot(game, automated);
+                var back = AwayFor(game, seconds);
+                Assert.True(game.WaitFor(() => location.TimeSynced.Value >= back, 10f), "the resume did not catch up the time away");
+                game.Wait(1);
+                Assert.False(Shown("IdleIncome"), $"idle popup after {seconds} s, automated {automated}");
+                Assert.Equal(0, location.IdleTime.Value);
+            }
+        }
+
+        [Fact]
+        public void IdleIncomeAfterAResumeIsAddedAndDoubledByAnAd()
+        {
+            using var game = new GameSession();
+            var location = FarmWithPlot(game);
+            var plot = location.Plots.GetByIndex(0);
+            var grown = plot.ProductionAmount.Value;
+            AwayFor(game, 7200);
+            Assert.True(game.WaitFor(() => Shown("IdleIncome"), 10f), "no idle income popup");
+            Assert.True(plot.ProductionAmount.Value > grown, "no income for the time away");
+            var popup = Active<MelleVel.Scenes.Game.Popups.IdleIncome.IdleIncomePopup>("IdleIncome");
+            var income = Currency.Parse(popup.IncomeText.text);
+            Assert.Equal(income * 2, Currency.Parse(popup.AdsIncomeText.text));
+            var money = location.Money.Value;
+            game.Tap("IdleIncome", "DoDoubleClicked");
+            Assert.True(game.WaitFor(() => location.Money.Value - money >= income, 10f), "the rewarded video did not double the income");
+            game.AssertNoExceptions();
+        }
+}
 }
