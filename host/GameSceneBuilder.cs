@@ -236,7 +236,8 @@ namespace Host
         {
             menu.gameObject.SetActive(false);
             SceneFill.Obj("[List] Left Buttons", SceneFill.Obj("[Container] Buttons", menu.transform).transform);
-            menu.TabContainer = SceneFill.Add<TabsContainer>(menu.transform, "TabContainer");
+            // The tabs' buttons lie in the menu's "Container" (the boulder tutorial takes its first child's).
+            menu.TabContainer = SceneFill.Add<TabsContainer>(SceneFill.Obj("Container", menu.transform).transform, "TabContainer");
             var tabs = new[] { ("General", "GeneralUpgradeList"), ("Coins", "MoneyUpgradeList"), ("Cash", "SeedUpgradeList"), ("Gems", "GemUpgradeList"),
                 ("GemsPlot", "GemsUpgradePlotList"), ("GoldBar", "GoldPlotList"), ("IAP", "IAPUpgradeList"), ("Settings", null) };
             foreach (var (tab, list) in tabs)

@@ -57,6 +57,17 @@ namespace Host
                             return tutorial.gameObject;
                         });
                     }
+                    // The boulder tutorial's eight pages, each its step's data; its slide comes in at steps 4, 5 and 7.
+                    foreach (var tutorial in skin.Prefabs.Select(p => p.GetComponent<BoulderTutorialPopup>()).Where(x => x != null))
+                    {
+                        EngineHost.BuildPrefab("Host/" + name + " Tutorial Steps", () =>
+                        {
+                            tutorial.StepData = Enumerable.Range(1, 8).Select(i => SceneFill.Obj("Step " + i, tutorial.StepContentRoot)).ToArray();
+                            var slide = tutorial.SlideData[0];
+                            tutorial.SlideData = Enumerable.Range(1, 8).Select(i => i == 4 || i == 5 || i == 7 ? slide : null).ToArray();
+                            return tutorial.gameObject;
+                        });
+                    }
                 }
                 if (skin is RemoteProduct product) product.Prefab = Plant(name);
                 EngineHost.RegisterPrefab(name, skin.gameObject);

@@ -95,6 +95,14 @@ namespace MelleVel.Tests
             Assert.True(toronto.HasPlayerJoined);
             Assert.Equal(0, player.State.Cash.Value.ToInt());
             Assert.True(game.WaitFor(() => player.CurrentLocationID == "Toronto" && Boot.GameRunning, 10));
+            // The first visit walks through the menus, a page a step: the menu and plot upgrade steps wait for their buttons.
+            Assert.True(game.WaitFor(() => game.Find<MelleVel.Boulder.Popups.BoulderTutorialPopup>() != null, 5));
+            foreach (var step in new[] { "OnButtonClicked", "OnButtonClicked", "OnMenuButtonClicked", "OnButtonClicked", "OnButtonClicked", "OnPlotUpgradeButtonClicked", "OnButtonClicked", "OnButtonClicked" })
+            {
+                Assert.False(toronto.BoulderState.HasSeenTutorial);
+                game.Tap("BoulderTutorialPopup(Clone)", step);
+            }
+            Assert.True(toronto.BoulderState.HasSeenTutorial);
             game.AssertNoExceptions();
         }
 
