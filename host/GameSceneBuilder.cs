@@ -174,10 +174,21 @@ namespace Host
                 f.SetValue(popups, SceneFill.Share(SceneFill.AddWith(SceneFill.Obj(f.Name, popups.transform, false), f.FieldType)));
             }
             BuildMenu(scene.ControllerSettings.MenuManager);
+            // The tournament collect popup's prize card is its leaderboard's current prize.
+            var collect = popups.GoalTournamentCollectRewardsPopup;
+            collect.Leaderboard = SceneFill.Add<GoalTournamentLeaderboard>(collect.transform, "Leaderboard");
+            collect.Prize = collect.Leaderboard.CurrentPrize;
             foreach (var c in controllers.Select(f => (Component)f.GetValue(scene.ControllerSettings))) SceneFill.Fill(c, c.transform, 0);
             // The watering slide is planting mode's panel: shown, and its OnEnable run, in that mode only.
             scene.ControllerSettings.WateringModeSlideComponent.gameObject.AddComponent<GameInterfaceBasedVisibility>().PlantingMode = true;
             foreach (var c in popups.GetComponentsInChildren<BasePopup>(true)) { SceneFill.Fill(c, c.transform, 0); SceneFill.Animate(c.gameObject); }
+            // Each tournament leaderboard filled, with rows for the top three and the five around the player (what the server sends).
+            foreach (var board in popups.GetComponentsInChildren<GoalTournamentLeaderboard>(true))
+            {
+                if (board.ContentRoot == null) SceneFill.Fill(board, board.transform, 0);
+                foreach (var (list, rows) in new[] { (board.LeaderboardTop3Root, 3), (board.LeaderboardSurroundingRoot, 5) })
+                    for (int i = 0; i < rows; i++) SceneFill.Add<TournamentLeaderboardRow>(list, "Row").DefaultProfilePictures = new[] { new Sprite() };
+            }
             // Each popup lies on its overlay (BasePopup.Overlay looks it up among the children).
             foreach (var c in popups.GetComponentsInChildren<BasePopup>(true).Where(c => c.Overlay == null)) SceneFill.Add<PopupOverlayComponent>(c.transform, "Overlay");
             // The crate info's drop template is the first entry of its list.

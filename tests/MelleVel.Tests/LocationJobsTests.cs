@@ -126,8 +126,21 @@ namespace MelleVel.Tests
             game.AssertNoExceptions();
         }
 
+        /// <summary>Taps open each crate the popups show, and closes the event's teaser when it comes up meanwhile.</summary>
+        static void OpenCrates(GameSession game)
+        {
+            for (int i = 0; i < 10; i++)
+            {
+                game.Wait(2);
+                var c = game.Find<MelleVel.Scenes.Game.Popups.CrateOpen.CrateOpenPopup>();
+                if (c != null && c.IsVisible) game.Tap(c.name, "OnPlayerTap");
+                var teaser = game.Find<MelleVel.Scenes.Game.Popups.EventReminder.EventReminderPopup>();
+                if (teaser != null) game.Tap(teaser.name, "OnCloseClick");
+            }
+        }
+
         [Fact]
-        public void JoiningTheTournamentSendsTheNicknameAndKeepsTheGroup()
+        public void JoinedTournamentScoresGoalsAndPaysThePrizeOfTheRankAtItsEnd()
         {
             using var game = Traveller();
             var player = game.Get<PlayerStateManager>();
@@ -139,6 +152,39 @@ namespace MelleVel.Tests
             Assert.True(game.WaitFor(() => player.State.GoalTournamentState?.JoinedLeaderboardId != null, 10));
             Assert.True(game.Server.WasCalled("players/tournament/join"));
             Assert.Equal("Grower", player.State.Nickname);
+            // A grow goal claimed scores its crate's points.
+            game.Tap("GrowGoalButtonController", "OnButtonClicked");
+            var card = UnityEngine.Object.FindObjectsOfType<MelleVel.Scenes.Game.Popups.GrowGoal.GrowGoalCard>().First(c => c.GrowGoalSlot.IsAssigned);
+            card.GrowGoalSlot.GrowGoalState.HasHitTargetValue = true;
+            game.Tap(card.name, "Claim_Clicked");
+            OpenCrates(game);
+            Assert.True(game.WaitFor(() => game.Server.WasCalled("players/tournament/score"), 10));
+            // The running tournament's board shows the player's row and current prize.
+            game.Tap("GoalTournamentJoinButtonController", "OnButtonClicked");
+            var board = game.Find<GoalTournamentActivePopup>().GetComponent<GoalTournamentLeaderboard>();
+            Assert.True(game.WaitFor(() => board.ContentRoot.activeInHierarchy, 10));
+            Assert.Contains(board.LeaderboardTop3Root.GetComponentsInChildren<TournamentLeaderboardRow>(), r => r.NameLabel.text == "Grower");
+            Assert.Equal(1, board.CurrentPrize.Reward.RankMin);
+            game.Tap("GoalTournamentActivePopup", "ManualHide");
+
+            var tournaments = game.Get<MelleVel.GoalTournament.GoalTournamentManager>();
+            var tournament = tournaments.ActiveTournamentEvent;
+            game.Server.Clock = () => System.DateTimeOffset.FromUnixTimeSeconds(tournament.EndTime + 60).UtcDateTime;
+            Commands.Run("pause");
+            Commands.Run("resume");
+            Assert.True(game.WaitFor(() => tournaments.PlayerHasUncollectedReward, 10));
+            game.Tap("GoalTournamentJoinButtonController", "OnButtonClicked");
+            var popup = game.Find<GoalTournamentCollectRewardsPopup>();
+            Assert.True(game.WaitFor(() => popup.Leaderboard.ContentRoot.activeInHierarchy, 10));
+            Assert.True(popup.ContainerRewardAvailable.activeInHierarchy);
+            var prize = tournament.GetRewardByRank(player.State.GoalTournamentState.JoinedTier, 1);
+            var gems = player.State.Gems.Value;
+            game.Tap(popup.name, "OnCollectClicked");
+            OpenCrates(game);
+
+            Assert.Null(player.State.GoalTournamentState);
+            Assert.True(player.State.Gems.Value >= gems + prize.DropQuantity1); // the gems drop (crates may hold more)
+            Assert.False(player.PlayerStateSaveManager.IsPaused);
             game.AssertNoExceptions();
         }
 
