@@ -143,6 +143,9 @@ namespace Host
             SceneFill.FieldCompanions["CrateOpenPopup.PresetCrate"] = new[] { typeof(SkinnedCrateIcon), typeof(Animator), typeof(CrateAnimationController) };
             SceneFill.Unset.UnionWith(new[] { "CrateOpenPopup.CurrentCrate", "CrateOpenPopup.CurrentCard", "CrateOpenPopup.CurrentCrateSkin" });
             SceneFill.FieldCompanions["BorrowUIGameObject.Container"] = new[] { typeof(BorrowUIGameObjectTrigger) };
+            // The turntable's countdown label keeps its "{time}" filled through its LocalizedText; the gift a finger taps is the global gift's.
+            SceneFill.FieldCompanions["TurntableBoostComponent.TimeLeftBeforeForceEndText"] = new[] { typeof(MelleVel.Localization.LocalizedText) };
+            SceneFill.FieldCompanions["GlobalGiftController.GiftContainer"] = new[] { typeof(GlobalGiftComponent) };
         }
 
         public static void Build()
@@ -232,6 +235,7 @@ namespace Host
             for (int i = 0; i < world.Count; i++) Touchable(world[i], i * 1.4f - 2.1f, 1.5f);
             Touchable(vehicle, 0, 3.5f);
             foreach (var drone in scene.ControllerSettings.GameSkinManager.DefaultSkin.AllDrones) Touchable(drone, 0, 0);
+            Touchable(scene.ControllerSettings.GlobalGiftController.GiftContainer.transform, 2.1f, 3.5f);
             SceneFill.Fill(scene, go.transform, 0);
 
             var installer = root.AddComponent<GameSceneInstaller>();

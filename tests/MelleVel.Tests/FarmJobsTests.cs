@@ -337,6 +337,21 @@ namespace MelleVel.Tests
         }
 
         [Fact]
+        public void TurntableStartedAfterAVideoCountsDownToItsForcedEnd()
+        {
+            using var game = new GameSession();
+            var player = Start(game);
+            Unlock(game, 0);
+            game.Touch("TurntableBoostComponent");
+            game.Tap("TurntableMultiplierPopup(Clone)", "OnActivateClicked");
+
+            Assert.True(game.WaitFor(() => player.CurrentLocationState.GetBoost(BoostTypes.Turntable).IsActive, 10), "the turntable did not start");
+            game.Wait(2);
+            Assert.Matches(@"^Turntable boost: 1h 59m \d+s left$", game.Find<MelleVel.Scenes.Game.Elements.TurntableBoostComponent>().TimeLeftBeforeForceEndText.text);
+            game.AssertNoExceptions();
+        }
+
+        [Fact]
         public void LevelUpFromCropStarsGivesGemsAndShowsTheSlide()
         {
             using var game = new GameSession();

@@ -192,6 +192,29 @@ namespace MelleVel.Tests
             }
         }
 
+        // 45: a gift for every player comes with the config (cached from an earlier download); a finger's touch on it opens it.
+        [Fact]
+        public void GlobalGiftIsTouchedAndAcceptedOnce()
+        {
+            var dir = Path.Combine(Path.GetTempPath(), "mellevel-test-" + Guid.NewGuid().ToString("N"));
+            Directory.CreateDirectory(dir);
+            string Text(string asset) => Resources.Load<TextAsset>(asset).text;
+            var config = "{\"Settings\": " + Text("Settings/Setting") + ", \"Languages\": " + Text("Languages") + ", \"globalGifts\": [{\"key\": \"launch\", "
+                + "\"startsAt\": 0, \"expiresIn\": 4000000000, \"gifts\": [{\"type\": \"Gem\", \"count\": \"25\"}]}]}";
+            File.WriteAllText(Path.Combine(dir, "PlayerPrefs.json"), new JsonObject { ["ConfigData"] = config }.ToJsonString());
+            using var game = new GameSession(dir);
+            var players = game.Get<PlayerStateManager>();
+            game.Tap("WelcomePopup", "ManualHide");
+            game.Touch("GiftContainer");
+            Assert.True(game.WaitFor(() => game.Find<MelleVel.Scenes.Game.Popups.AdminGift.AdminGiftPopup>() != null, 5));
+            game.Tap("AdminGiftPopup", "OnAcceptClicked");
+
+            Assert.Equal(25, players.State.Gems.Value.ToInt());
+            game.Wait(1);
+            Assert.Null(game.Find<MelleVel.Scenes.Game.Elements.GlobalGiftComponent>());
+            game.AssertNoExceptions();
+        }
+
         // 45: checking gifts from the settings asks the server; with none, a toast says so.
         [Fact]
         public void CheckGiftsFromSettingsShowsTheGiftOrSaysNone()
