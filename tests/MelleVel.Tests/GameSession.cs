@@ -19,13 +19,15 @@ namespace MelleVel.Tests
         readonly TextWriter mError = Console.Error;
         readonly StringWriter mCaught = new StringWriter();
 
-        public GameSession(string dir = null)
+        /// <summary>Boots the game; a first start's terms popup is accepted, as a player would, unless acceptTerms is false.</summary>
+        public GameSession(string dir = null, bool acceptTerms = true)
         {
             mDir = dir ?? Path.Combine(Path.GetTempPath(), "mellevel-test-" + Guid.NewGuid().ToString("N"));
             Console.SetError(mCaught);
             Boot.Start(mDir);
             Assert.True(Boot.RunUntil(() => Boot.GameRunning, 90f), "the Game scene did not start");
             EngineHost.RunFrames(2);
+            if (acceptTerms && Find<Mellevel.Scenes.Game.Popups.TermsOfServicePopup>() != null) Tap("TermsOfServicePopup(Clone)", "OnAcceptButtonClicked");
         }
 
         public string Dir => mDir;

@@ -413,23 +413,15 @@ namespace MelleVel.Tests
             game.AssertNoExceptions();
         }
 
-        static void AcceptTerms(GameSession game)
-        {
-            game.Find<GameScene>().ControllerSettings.PopupManager.TermsOfServicePopup.Show();
-            game.Wait(0.1f);
-            game.Tap("TermsOfServicePopup(Clone)", "OnAcceptButtonClicked");
-        }
-
-        // 54: the terms popup (its show trigger is not in src) records acceptance and gives consent to the services.
+        // 54: a first start asks for the terms before the welcome; accepting gives consent to the services and the farm takes taps.
         [Fact]
-        public void AcceptingTermsGivesConsent()
+        public void TermsAreAskedFirstAndAcceptingGivesConsent()
         {
-            using var game = new GameSession();
+            using var game = new GameSession(acceptTerms: false);
             var players = game.Get<PlayerStateManager>();
             Assert.False(players.TermsAccepted);
             Assert.True(Amplitude.Instance.OptOut);
-            game.Find<GameScene>().ControllerSettings.PopupManager.TermsOfServicePopup.Show();
-            game.Wait(0.1f);
+            Assert.Null(game.Find<MelleVel.Scenes.Game.Popups.Welcome.WelcomePopup>());
             game.Tap("TermsOfServicePopup(Clone)", "OnPrivacyButtonClicked");
             game.Tap("TermsOfServicePopup(Clone)", "OnTermsButtonClicked");
             Assert.Contains("https://content.example/privacy", Opened);
@@ -440,6 +432,11 @@ namespace MelleVel.Tests
             Assert.False(Amplitude.Instance.OptOut);
             Assert.True(OneSignal.Consent);
             Assert.True(UnityEngine.Analytics.Analytics.enabled);
+            Assert.True(game.Get<AttributionManager>().IsConnected);
+            game.Tap("WelcomePopup", "ManualHide");
+            Assert.Equal(GameInterfaceType.Gameplay, game.Find<GameScene>().GameInterface.Value);
+            game.Tap("PlotComponent #0", "Interact", "Down", "Gameplay");
+            Assert.NotNull(game.Find<MelleVel.Scenes.Game.Popups.BusinessSelection.BusinessSelectionPopup>());
             game.AssertNoExceptions();
         }
 
@@ -476,13 +473,12 @@ namespace MelleVel.Tests
             Assert.True(EngineHost.HasQuit);
         }
 
-        // 57: with consent given, play events go to analytics and the app's state changes to the crash log.
+        // 57: with consent given at the first start, play events go to analytics and the app's state changes to the crash log.
         [Fact]
         public void GameEventsReachCrashLogsAndAnalytics()
         {
             using var game = new GameSession();
             Assert.Contains(Fabric.Crashlytics.Crashlytics.Logs, l => l.Contains("[GameSceneLoaded]"));
-            AcceptTerms(game);
             Amplitude.Instance.Events.Clear();
             SkipTutorial(game);
             Assert.Contains(Amplitude.Instance.Events, e => e.Key == "TutorialStep" && e.Value.TryGetValue("_Message", out var m) && "Skipped".Equals(m));

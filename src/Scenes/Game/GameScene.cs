@@ -253,6 +253,12 @@ namespace MelleVel.Scenes.Game
             // Initialize Components.
             ControllerSettings.PopupManager.Initialize();
             ControllerSettings.MenuManager.Initialize();
+            // Terms not accepted yet (a new install, or reset by GameSceneLoader when updated) are
+            // asked first: the popup can't be auto-hidden, so the welcome popup waits behind it.
+            if (!PlayerStateManager.TermsAccepted)
+            {
+                ControllerSettings.PopupManager.TermsOfServicePopup.Show();
+            }
             ControllerSettings.TutorialManager.Initialize();
 
             // Initialzie Different Intefaces in Game.

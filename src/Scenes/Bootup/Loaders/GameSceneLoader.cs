@@ -93,7 +93,7 @@ namespace MelleVel.Scenes.Bootup.Loaders {
 		public void CheckTermOfServicesUpdated() {
 			//Always check Latest
 			if (IsTermsOfServiceUpdated) {
-				//Terms are updated, show upgrade prompt
+				//Terms are updated: not accepted until the prompt the game scene shows is accepted
 				PlayerStateManager.State.TermsAcceptedVersion = this.GameSettingsManager.Setting.Defaults.TermsVersion;
 				PlayerStateManager.TermsAccepted = false;
 			}

@@ -26,6 +26,11 @@ namespace Mellevel.Scenes.Game.Popups
         protected StageManager StageManager;
         protected AdsManager AdsManager;
 
+        /// <summary>
+        /// Other popups wait in the queue until the terms are answered.
+        /// </summary>
+        public override bool IsAutoHideTriggerAllowed { get { return false; } }
+
         public void OnAcceptButtonClicked()
         {
             // Accepting more than once leaves the first acceptance date and consent refresh
