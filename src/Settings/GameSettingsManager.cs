@@ -82,9 +82,11 @@ namespace MelleVel.Settings
 			{
 				if (mConfig == null)
 				{
-					// First access falls back to the cached or bundled config and raises the
-					// loaded event, so reading Setting early can trigger GameSettingsLoaded.
+					// First access falls back to the cached or bundled config, with its languages,
+					// and raises the loaded event, so reading Setting early can trigger
+					// GameSettingsLoaded.
 					mConfig = DefaultConfig;
+					LocalizationManager.LoadLanguages(mConfig.Languages);
 					OnConfigLoaded();
 				}
 				return mConfig;

@@ -163,6 +163,11 @@ namespace MelleVel.Tests
             finally { Boot.Stop(); Directory.Delete(dir, true); }
         }
 
+        /// <summary>What a download of Config.json would have left in the cache: the bundled settings and languages with one text replaced in each.</summary>
+        static string CachedConfig(string setting, string newSetting, string text = null, string newText = null) =>
+            "{\"Settings\": " + File.ReadAllText(Path.Combine(AppContext.BaseDirectory, "Resources", "Settings", "Setting.json")).Replace(setting, newSetting)
+                + ", \"Languages\": " + File.ReadAllText(Path.Combine(AppContext.BaseDirectory, "Resources", "Languages.json")).Replace(text ?? "{", newText ?? "{") + "}";
+
         [Fact]
         public void RemoteConfigFallsBackToBundledThenPrefersTheCachedCopy()
         {
@@ -171,14 +176,12 @@ namespace MelleVel.Tests
             var settings = first.Get<GameSettingsManager>();
             Assert.Equal(5, settings.Setting.Defaults.mLevelUpGems);
             Assert.Equal("Grower tip", first.Get<LocalizationManager>().Resolve("Grower tip", null));
-            // What a download of Config.json would have left in the cache: the bundled config with one value changed.
-            var config = "{\"Settings\": " + File.ReadAllText(Path.Combine(AppContext.BaseDirectory, "Resources", "Settings", "Setting.json")).Replace("\"levelUpGems\": 5", "\"levelUpGems\": 7")
-                + ", \"Languages\": " + File.ReadAllText(Path.Combine(AppContext.BaseDirectory, "Resources", "Languages.json")) + "}";
-            PlayerPrefs.SetString("ConfigData", config);
+            PlayerPrefs.SetString("ConfigData", CachedConfig("\"levelUpGems\": 5", "\"levelUpGems\": 7", "\"Level 1\"", "\"Seedling\""));
             first.Stop();
             using (var second = new GameSession(dir))
             {
                 Assert.Equal(7, second.Get<GameSettingsManager>().Setting.Defaults.mLevelUpGems);
+                Assert.Equal("Seedling", Active<TextMeshProUGUI>("LevelName").text);
                 PlayerPrefs.SetString("ConfigData", "{broken");
                 second.Stop();
             }
