@@ -191,6 +191,28 @@ namespace MelleVel.Tests
             third.AssertNoExceptions();
         }
 
+        // 55: the tutorial's goals are the settings' amounts, here a downloaded config's 5 coins for the first coin goal.
+        [Fact]
+        public void TutorialCoinGoalIsTheSettingsAmount()
+        {
+            var dir = NewDir();
+            using var first = new GameSession(dir);
+            PlayerPrefs.SetString("ConfigData", CachedConfig("\"tutorialCoins1\": 16", "\"tutorialCoins1\": 5"));
+            first.Stop();
+            using var game = new GameSession(dir);
+            var state = game.Get<PlayerStateManager>().State;
+            game.Tap("WelcomePopup", "ManualHide");
+            game.Tap("PlotComponent #0", "Interact", "Down", "Gameplay");
+            game.Tap("PresetItem(Clone)", "OnClicked");
+            Assert.Equal(MelleVel.Scenes.Game.Tutorial.TutorialSteps.Collect_16Coins, state.TutorialStep.Value);
+            game.Wait(3);
+            game.Tap("PlotComponent #0", "Interact", "Down", "Gameplay");
+            game.Wait(0.1f);
+            Assert.InRange(state.Money.Value.ToInt(), 5, 15);
+            Assert.Equal(MelleVel.Scenes.Game.Tutorial.TutorialSteps.Water_FirstPlot_5Times, state.TutorialStep.Value);
+            game.AssertNoExceptions();
+        }
+
         [Fact]
         public void LocalSaveIsWrittenOnTimeAndLoadedOnTheNextStart()
         {

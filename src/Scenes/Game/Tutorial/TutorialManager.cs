@@ -4,6 +4,7 @@ using MelleVel.Base;
 using MelleVel.Localization;
 using MelleVel.Persisting;
 using MelleVel.Scenes.Game.Popups.Welcome;
+using MelleVel.Settings;
 using MelleVel.Settings.Elements;
 using MelleVel.State;
 using MelleVel.State.Elements;
@@ -16,15 +17,12 @@ namespace MelleVel.Scenes.Game.Tutorial
     /// Drives the first-session tutorial. The current step lives in the player state
     /// (PlayerState.TutorialStep); each step is a goal on the home location that, once reached,
     /// moves the tutorial to the next step, until Completed. Skipping, after confirmation, jumps
-    /// straight to Completed.
+    /// straight to Completed. The goals' amounts come from the settings' defaults (tutorialWater,
+    /// tutorialCoins1-4).
     /// </summary>
     public class TutorialManager : MonoBehaviour
     {
-        /// <summary>
-        /// Levels the first plot must gain over its starting level in Water_FirstPlot_5Times.
-        /// </summary>
-        protected const int FirstPlotWaterLevels = 5;
-
+        protected GameSettingsManager GameSettingsManager;
         protected PlayerStateManager PlayerStateManager;
         protected AnalyticsManager AnalyticsManager;
         protected AssetResources AssetResources;
@@ -33,6 +31,8 @@ namespace MelleVel.Scenes.Game.Tutorial
         protected bool IsInitialized;
 
         protected PlayerState State => PlayerStateManager.State;
+
+        protected DefaultSettings Defaults => GameSettingsManager.DefaultLocationDefaults;
 
         public TutorialSteps CurrentStep => State.TutorialStep.Value;
 
@@ -122,23 +122,23 @@ namespace MelleVel.Scenes.Game.Tutorial
                 case TutorialSteps.Unlock_FirstPlot:
                     return IsPlotInUse(0);
                 case TutorialSteps.Collect_16Coins:
-                    return State.Money.Value >= 16;
+                    return State.Money.Value >= Defaults.tutorialCoins1;
                 case TutorialSteps.Water_FirstPlot_5Times:
-                    return FirstPlotLevelsGained() >= FirstPlotWaterLevels;
+                    return FirstPlotLevelsGained() >= Defaults.tutorialWater;
                 case TutorialSteps.Unlock_SecondPlot:
                     return IsPlotInUse(1);
                 case TutorialSteps.Collect_1200_Coins:
-                    return State.Money.Value >= 1200;
+                    return State.Money.Value >= Defaults.tutorialCoins2;
                 case TutorialSteps.Automate_FirstPlot:
                     return IsPlotInUse(0) && State.Plots.GetByIndex(0).AutoProduce;
                 case TutorialSteps.Turn_On_Lights:
                     return State.GetBoost(BoostTypes.Lights).IsActive;
                 case TutorialSteps.Collect_100K_Coins:
-                    return State.Money.Value >= 100000;
+                    return State.Money.Value >= Defaults.tutorialCoins3;
                 case TutorialSteps.Turn_On_Music:
                     return State.GetBoost(BoostTypes.Music).IsActive;
                 case TutorialSteps.Collect_21M_Coins:
-                    return State.Money.Value >= 21000000;
+                    return State.Money.Value >= Defaults.tutorialCoins4;
                 case TutorialSteps.Show_Harvest_Toast:
                     // The toast itself is the step: it points the player to the harvest.
                     GameScene.ShowLevelUpToast(AssetResources.GetIcon(RewardType.Cash, false), (LocalizedTextParameters)"[#Tutorial.HarvestToast]");
@@ -187,8 +187,9 @@ namespace MelleVel.Scenes.Game.Tutorial
         }
 
         [Inject]
-        public void Construct(PlayerStateManager playerStateManager, AnalyticsManager analyticsManager, AssetResources assetResources, GameScene gameScene)
+        public void Construct(GameSettingsManager gameSettingsManager, PlayerStateManager playerStateManager, AnalyticsManager analyticsManager, AssetResources assetResources, GameScene gameScene)
         {
+            this.GameSettingsManager = gameSettingsManager;
             this.PlayerStateManager = playerStateManager;
             this.AnalyticsManager = analyticsManager;
             this.AssetResources = assetResources;
