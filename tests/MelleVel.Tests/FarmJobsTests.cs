@@ -241,6 +241,29 @@ namespace MelleVel.Tests
             game.AssertNoExceptions();
         }
 
+        // 16: after purchases the Coins tab holds only its own cards; the General tab's card stays in its list.
+        [Fact]
+        public void CoinsTabKeepsOnlyItsOwnCardsAfterPurchases()
+        {
+            using var game = new GameSession();
+            var player = Start(game);
+            Unlock(game, 0);
+            game.Tap("SkipTutorialButtonController", "OnClicked");
+            game.Tap("SkipTutorialPopup(Clone)", "OnContinueClicked");
+            player.AddMoney(1000000);
+            game.Tap("GameScene", "ToggleMenu");
+            CardComponent[] InList(string list) => Object.FindObjectsOfType<CardComponent>().Where(c => c.gameObject.activeInHierarchy && c.transform.parent.name == list).ToArray();
+            for (int i = 0; i < 2; i++)
+            {
+                InList("MoneyUpgradeList").OrderBy(c => c.CardSetting.Price).First().OnClicked();
+                game.Wait(0.1f);
+            }
+            var coins = InList("MoneyUpgradeList").Select(c => c.CardSetting.Key).ToList();
+            Assert.Equal(coins.Distinct(), coins);
+            Assert.Single(InList("GeneralUpgradeList"), c => c.CardSetting.CurrencyType == CurrencyTypes.Money);
+            game.AssertNoExceptions();
+        }
+
         [Fact]
         public void GemCardAsksFirstAndWithoutGemsPointsToTheGemStore()
         {

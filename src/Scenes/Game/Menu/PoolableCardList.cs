@@ -72,8 +72,9 @@ namespace MelleVel.Scenes.Game.Menu
         }
 
         /// <summary>
-        /// Reuses a pooled view of the type when there is one, otherwise instantiates Preset under
-        /// Parent. The view is left inactive for the caller to set up and show.
+        /// Reuses a pooled view of the type when there is one, moved last under Parent as a new one
+        /// would be (another list may have pooled it), otherwise instantiates Preset under Parent.
+        /// The view is left inactive for the caller to set up and show.
         /// </summary>
         public TCard Pull<TCard>(DiContainer Container, TCard Preset, RectTransform Parent) where TCard : T
         {
@@ -81,6 +82,8 @@ namespace MelleVel.Scenes.Game.Menu
             if (GeneratedCard != null)
             {
                 PooledList.Remove(GeneratedCard);
+                GeneratedCard.transform.SetParent(Parent, false);
+                GeneratedCard.transform.SetAsLastSibling();
             }
             else
             {
