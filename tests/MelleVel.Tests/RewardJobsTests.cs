@@ -111,6 +111,7 @@ namespace MelleVel.Tests
             player.AddGems(10);
             game.Tap("GrowGoalButtonController", "OnButtonClicked");
             TapOn<GrowGoalPopup>(game, "SwitchToCrateStoreTab");
+            Assert.DoesNotContain(UnityEngine.Object.FindObjectsOfType<CrateStoreCard>(), c => c.StoreItem.Gems == 0);
             Press(UnityEngine.Object.FindObjectsOfType<CrateStoreCard>().First(c => c.StoreItem.CrateId == "bronze"), "OnBuyClicked");
             Assert.Null(game.Find<CurrencyConfirmationPopup>());
             Assert.True(game.Find<MelleVel.Scenes.Game.Popups.NeedMoreGems.NeedMoreGemsPopup>().IsVisible);
