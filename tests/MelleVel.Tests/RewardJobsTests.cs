@@ -189,6 +189,21 @@ namespace MelleVel.Tests
             game.AssertNoExceptions();
         }
 
+        // 23: reopening the goals popup keeps one card per goal slot.
+        [Fact]
+        public void GrowGoalCardsAreNotAddedAgainOnReopen()
+        {
+            using var game = new GameSession();
+            var player = Farm(game, 2);
+            for (int i = 0; i < 2; i++)
+            {
+                game.Tap("GrowGoalButtonController", "OnButtonClicked");
+                Assert.Equal(player.State.GrowGoalSlots.Count, game.Find<GrowGoalPopup>().GrowGoalCardRoot.GetComponentsInChildren<GrowGoalCard>(true).Length);
+                TapOn<GrowGoalPopup>(game, "ManualHide");
+            }
+            game.AssertNoExceptions();
+        }
+
         [Fact]
         public void ReachedAchievementTierPaysItsReward()
         {

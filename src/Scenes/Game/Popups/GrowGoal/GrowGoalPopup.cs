@@ -89,7 +89,7 @@ namespace MelleVel.Scenes.Game.Popups.GrowGoal
             GrowGoalManager.AssignAvailableGoals();
             GrowGoalSlotCollection GrowGoalSlots = PlayerStateManager.State.GrowGoalSlots;
 
-            GrowGoalCard[] UnassignedGoalCards = GrowGoalCardRoot.GetComponentsInChildren<GrowGoalCard>();
+            GrowGoalCard[] UnassignedGoalCards = GrowGoalCardRoot.GetComponentsInChildren<GrowGoalCard>(true);
             int SlotsToAdd = GrowGoalSlots.Count - UnassignedGoalCards.Length;
             for (int i = 0; i < SlotsToAdd && i < GrowGoalSlots.Count; i++)
             {
@@ -101,7 +101,7 @@ namespace MelleVel.Scenes.Game.Popups.GrowGoal
 
 
 
-            UnassignedGoalCards = GrowGoalCardRoot.GetComponentsInChildren<GrowGoalCard>();
+            UnassignedGoalCards = GrowGoalCardRoot.GetComponentsInChildren<GrowGoalCard>(true);
             for(int i = 0; i < UnassignedGoalCards.Length && i < GrowGoalSlots.Count; i++)
             {
                 GrowGoalCard GoalCard = UnassignedGoalCards[i];
