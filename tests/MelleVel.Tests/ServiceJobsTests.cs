@@ -214,6 +214,22 @@ namespace MelleVel.Tests
             game.AssertNoExceptions();
         }
 
+        // 45: a gift for another location found by "Check gifts" is kept for that location, as at a session start.
+        [Fact]
+        public void CheckedGiftForAnotherLocationIsKeptForIt()
+        {
+            using var game = new GameSession();
+            var players = game.Get<PlayerStateManager>();
+            OpenSettings(game);
+            game.Server.QueueAdminGift(players.GetPlayerID(), "{\"location\":\"Toronto\",\"gifts\":[{\"type\":\"Gem\",\"count\":\"40\"}]}");
+            game.Tap("SettingController", "CheckGiftsClicked");
+            Assert.True(game.WaitFor(() => game.Server.WasCalled("players/gift/get"), 10));
+            game.Wait(1);
+            Assert.Null(game.Find<MelleVel.Scenes.Game.Popups.AdminGift.AdminGiftPopup>());
+            Assert.Equal("Toronto", players.StateMeta.CacheGift?.LocationID);
+            game.AssertNoExceptions();
+        }
+
         static RedeemCommunityCodePopup OpenRedeem(GameSession game, string code)
         {
             OpenSettings(game);

@@ -230,10 +230,14 @@ namespace MelleVel.Scenes.Game.Menu.Elements
         }
 
         private void OnGiftReceivedCallBack(GiftGet Request, GiftGetResponse Response) {
-            // A gift for another location is treated as no gift, so it is not shown here.
+            // A gift for another location is not shown here: as at session start, it is kept in
+            // StateMeta.CacheGift until that location is active (the server no longer holds it).
             if (Response.Gift != null && Response.Gift.LocationID == PlayerStateManager.CurrentLocationID) {
                 GameScene.ControllerSettings.PopupManager.AdminGiftPopup.ReleaseCallBack<AdminGiftPopup>().Show(new PopupTrigger() { Priority = PopupTrigger.Priorities.AdminGiftReward, DelayedExecution = true, HidePreviousPopupOnShow = true }, Response.Gift);
             } else {
+                if (Response.Gift != null) {
+                    PlayerStateManager.StateMeta.CacheGift = Response.Gift;
+                }
                 // Reuses the failure path so the player sees the same "no gifts" toast.
                 OnGiftFailedCallBack(new ServerError());
             }
