@@ -111,6 +111,7 @@ namespace MelleVel.Tests
             player.AddGems(10);
             game.Tap("GrowGoalButtonController", "OnButtonClicked");
             TapOn<GrowGoalPopup>(game, "SwitchToCrateStoreTab");
+            Assert.DoesNotContain(UnityEngine.Object.FindObjectsOfType<CrateStoreCard>(), c => c.StoreItem.Gems == 0);
             Press(UnityEngine.Object.FindObjectsOfType<CrateStoreCard>().First(c => c.StoreItem.CrateId == "bronze"), "OnBuyClicked");
             Assert.Null(game.Find<CurrencyConfirmationPopup>());
             Assert.True(game.Find<MelleVel.Scenes.Game.Popups.NeedMoreGems.NeedMoreGemsPopup>().IsVisible);
@@ -185,6 +186,21 @@ namespace MelleVel.Tests
             Assert.False(slot.IsAssigned);
             Assert.Equal(1, player.CurrentLocationState.TotalGrowGoalsCleared);
             Assert.True(game.Find<CrateOpenPopup>().IsVisible);
+            game.AssertNoExceptions();
+        }
+
+        // 23: reopening the goals popup keeps one card per goal slot.
+        [Fact]
+        public void GrowGoalCardsAreNotAddedAgainOnReopen()
+        {
+            using var game = new GameSession();
+            var player = Farm(game, 2);
+            for (int i = 0; i < 2; i++)
+            {
+                game.Tap("GrowGoalButtonController", "OnButtonClicked");
+                Assert.Equal(player.State.GrowGoalSlots.Count, game.Find<GrowGoalPopup>().GrowGoalCardRoot.GetComponentsInChildren<GrowGoalCard>(true).Length);
+                TapOn<GrowGoalPopup>(game, "ManualHide");
+            }
             game.AssertNoExceptions();
         }
 

@@ -163,6 +163,11 @@ namespace MelleVel.Tests
             finally { Boot.Stop(); Directory.Delete(dir, true); }
         }
 
+        /// <summary>What a download of Config.json would have left in the cache: the bundled settings and languages with one text replaced in each.</summary>
+        static string CachedConfig(string setting, string newSetting, string text = null, string newText = null) =>
+            "{\"Settings\": " + File.ReadAllText(Path.Combine(AppContext.BaseDirectory, "Resources", "Settings", "Setting.json")).Replace(setting, newSetting)
+                + ", \"Languages\": " + File.ReadAllText(Path.Combine(AppContext.BaseDirectory, "Resources", "Languages.json")).Replace(text ?? "{", newText ?? "{") + "}";
+
         [Fact]
         public void RemoteConfigFallsBackToBundledThenPrefersTheCachedCopy()
         {
@@ -171,14 +176,12 @@ namespace MelleVel.Tests
             var settings = first.Get<GameSettingsManager>();
             Assert.Equal(5, settings.Setting.Defaults.mLevelUpGems);
             Assert.Equal("Grower tip", first.Get<LocalizationManager>().Resolve("Grower tip", null));
-            // What a download of Config.json would have left in the cache: the bundled config with one value changed.
-            var config = "{\"Settings\": " + File.ReadAllText(Path.Combine(AppContext.BaseDirectory, "Resources", "Settings", "Setting.json")).Replace("\"levelUpGems\": 5", "\"levelUpGems\": 7")
-                + ", \"Languages\": " + File.ReadAllText(Path.Combine(AppContext.BaseDirectory, "Resources", "Languages.json")) + "}";
-            PlayerPrefs.SetString("ConfigData", config);
+            PlayerPrefs.SetString("ConfigData", CachedConfig("\"levelUpGems\": 5", "\"levelUpGems\": 7", "\"Level 1\"", "\"Seedling\""));
             first.Stop();
             using (var second = new GameSession(dir))
             {
                 Assert.Equal(7, second.Get<GameSettingsManager>().Setting.Defaults.mLevelUpGems);
+                Assert.Equal("Seedling", Active<TextMeshProUGUI>("LevelName").text);
                 PlayerPrefs.SetString("ConfigData", "{broken");
                 second.Stop();
             }
@@ -186,6 +189,28 @@ namespace MelleVel.Tests
             Assert.Equal(5, third.Get<GameSettingsManager>().Setting.Defaults.mLevelUpGems);
             Assert.False(PlayerPrefs.HasKey("ConfigData"));
             third.AssertNoExceptions();
+        }
+
+        // 55: the tutorial's goals are the settings' amounts, here a downloaded config's 5 coins for the first coin goal.
+        [Fact]
+        public void TutorialCoinGoalIsTheSettingsAmount()
+        {
+            var dir = NewDir();
+            using var first = new GameSession(dir);
+            PlayerPrefs.SetString("ConfigData", CachedConfig("\"tutorialCoins1\": 16", "\"tutorialCoins1\": 5"));
+            first.Stop();
+            using var game = new GameSession(dir);
+            var state = game.Get<PlayerStateManager>().State;
+            game.Tap("WelcomePopup", "ManualHide");
+            game.Tap("PlotComponent #0", "Interact", "Down", "Gameplay");
+            game.Tap("PresetItem(Clone)", "OnClicked");
+            Assert.Equal(MelleVel.Scenes.Game.Tutorial.TutorialSteps.Collect_16Coins, state.TutorialStep.Value);
+            game.Wait(3);
+            game.Tap("PlotComponent #0", "Interact", "Down", "Gameplay");
+            game.Wait(0.1f);
+            Assert.InRange(state.Money.Value.ToInt(), 5, 15);
+            Assert.Equal(MelleVel.Scenes.Game.Tutorial.TutorialSteps.Water_FirstPlot_5Times, state.TutorialStep.Value);
+            game.AssertNoExceptions();
         }
 
         [Fact]
