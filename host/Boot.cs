@@ -32,12 +32,15 @@ namespace Host
         // Held here: Resources.FindObjectsOfTypeAll (how the game finds them) only sees live assets.
         static TextAsset[] sServerAssets;
 
+        /// <summary>The server stand-in's state file (null: server.json in the data folder); players of several data folders given one file meet on one server.</summary>
+        public static string ServerState { get; set; }
+
         public static void Start(string persistentDataPath)
         {
             Directory.CreateDirectory(persistentDataPath);
             Application.persistentDataPath = persistentDataPath;
             EngineHost.ResourcesPath = Path.Combine(AppContext.BaseDirectory, "Resources");
-            Server = new GameServer.Server(stateFile: Path.Combine(persistentDataPath, "server.json")).Start();
+            Server = new GameServer.Server(stateFile: ServerState ?? Path.Combine(persistentDataPath, "server.json")).Start();
             sServerAssets = new[]
             {
                 new TextAsset(Server.ServerAssetText) { name = "Server" },
@@ -45,6 +48,7 @@ namespace Host
             };
             BuildProjectContext();
             SkinBundles.Register();
+            NativeAdsList.Register();
             EngineHost.RegisterScene("Bootup", BootupSceneBuilder.Build);
             EngineHost.RegisterScene("Game", GameSceneBuilder.Build);
             EngineHost.RegisterScene("Prestige", PrestigeSceneBuilder.Build);

@@ -47,7 +47,7 @@ namespace Host
         /// </summary>
         public static void Tap(string name, string method, params string[] args)
         {
-            var objects = EngineHost.AllObjects.Where(g => g.name == name && g.activeInHierarchy).ToList();
+            var objects = Named(name);
             if (objects.Count == 0) throw new ArgumentException("no active object named " + name);
             if (method == null)
             {
@@ -65,6 +65,24 @@ namespace Host
                 found.m.Invoke(found.c, args.Select((a, i) => TypeDescriptor.GetConverter(types[i]).ConvertFromInvariantString(a)).ToArray());
             }
             EngineHost.Step();
+        }
+
+        /// <summary>
+        /// The active objects of that name; "Name@n" picks the n-th (from 0) of them in the order
+        /// the screen command lists them.
+        /// </summary>
+        static System.Collections.Generic.List<GameObject> Named(string name)
+        {
+            var at = Regex.Match(name, "^(.+)@(\\d+)$");
+            if (!at.Success) return EngineHost.AllObjects.Where(g => g.name == name && g.activeInHierarchy).ToList();
+            var listed = new System.Collections.Generic.List<GameObject>();
+            void Walk(Transform t)
+            {
+                if (t.name == at.Groups[1].Value) listed.Add(t.gameObject);
+                for (int i = 0; i < t.childCount; i++) if (t.GetChild(i).gameObject.activeSelf) Walk(t.GetChild(i));
+            }
+            foreach (var go in EngineHost.AllObjects.Where(g => g.transform.parent == null && g.activeInHierarchy)) Walk(go.transform);
+            return listed.Skip(int.Parse(at.Groups[2].Value)).Take(1).ToList();
         }
 
         /// <summary>

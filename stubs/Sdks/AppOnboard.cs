@@ -1,5 +1,7 @@
-// Stand-in for the AppOnboard ads SDK: no zone is ever ready, so nothing is shown.
+// Stand-in for the AppOnboard ads SDK: the zones given at init are ready; a presentation shown in a
+// ready zone begins on the next frame and is played to its end (no store visit) a few frames later.
 using System;
+using System.Collections.Generic;
 using UnityEngine;
 
 public class AppOnboard
@@ -9,7 +11,25 @@ public class AppOnboard
     public event Action OnExperienceBegan;
     public event Action<bool, bool> OnExperienceCompleted;
 
-    public void InitWithAppIdZoneIds(string appId, string[] zoneIds) { Debug.Log("[AppOnboard] init " + appId); }
-    public bool IsZoneIdReady(string zoneId) { return false; }
-    public void ShowPresentationForZoneId(string zoneId) { Debug.Log("[AppOnboard] zone not ready: " + zoneId); }
+    readonly HashSet<string> mZones = new HashSet<string>();
+
+    public void InitWithAppIdZoneIds(string appId, string[] zoneIds)
+    {
+        foreach (var zone in zoneIds) if (!string.IsNullOrEmpty(zone)) mZones.Add(zone);
+        Debug.Log("[AppOnboard] init " + appId + " zones " + string.Join(", ", mZones));
+    }
+
+    public bool IsZoneIdReady(string zoneId) { return zoneId != null && mZones.Contains(zoneId); }
+
+    public void ShowPresentationForZoneId(string zoneId)
+    {
+        if (!IsZoneIdReady(zoneId))
+        {
+            Debug.Log("[AppOnboard] zone not ready: " + zoneId);
+            return;
+        }
+        Debug.Log("[AppOnboard] presentation " + zoneId);
+        Sdks.Later.Run(1, () => OnExperienceBegan?.Invoke());
+        Sdks.Later.Run(3, () => OnExperienceCompleted?.Invoke(true, false));
+    }
 }

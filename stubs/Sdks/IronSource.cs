@@ -1,5 +1,6 @@
-// Stand-in for the IronSource ads SDK: a rewarded video that is available after init and always
-// completes (opened, started, ended, rewarded, closed on the next frames); no offerwall.
+// Stand-in for the IronSource ads SDK: after init, a rewarded video that always completes (opened,
+// started, ended, rewarded, closed on the next frames) and an offerwall whose one offer is completed
+// each time it is shown (opened, credited with OfferCredits, closed).
 using System;
 using System.Collections.Generic;
 using UnityEngine;
@@ -7,6 +8,9 @@ using UnityEngine;
 public class IronSource
 {
     public static IronSource Agent { get; } = new IronSource();
+
+    /// <summary>What the offerwall's offer credits when completed.</summary>
+    public const int OfferCredits = 20;
 
     public bool Initialized { get; private set; }
     public string UserId { get; private set; }
@@ -17,6 +21,7 @@ public class IronSource
         Initialized = true;
         Debug.Log("[IronSource] init " + appKey);
         Sdks.Later.Run(1, () => IronSourceEvents.RaiseAvailability(true));
+        Sdks.Later.Run(1, () => IronSourceEvents.RaiseOfferwallAvailability(true));
     }
 
     public void setUserId(string userId) { UserId = userId; }
@@ -24,7 +29,7 @@ public class IronSource
     public void validateIntegration() { }
     public void onApplicationPause(bool paused) { }
     public bool isRewardedVideoAvailable() { return Initialized; }
-    public bool isOfferwallAvailable() { return false; }
+    public bool isOfferwallAvailable() { return Initialized; }
 
     public void showRewardedVideo(string placementName)
     {
@@ -39,7 +44,13 @@ public class IronSource
 
     public void showOfferwall()
     {
-        Sdks.Later.Run(1, () => IronSourceEvents.RaiseOfferwallShowFailed(new IronSourceError(509, "Offerwall not available")));
+        Debug.Log("[IronSource] showOfferwall");
+        if (!Initialized)
+        {
+            Sdks.Later.Run(1, () => IronSourceEvents.RaiseOfferwallShowFailed(new IronSourceError(509, "Offerwall not available")));
+            return;
+        }
+        IronSourceEvents.PlayOfferwall(OfferCredits);
     }
 }
 
@@ -86,6 +97,17 @@ public class IronSourceEvents
     internal static void RaiseAvailability(bool available) { onRewardedVideoAvailabilityChangedEvent?.Invoke(available); }
     internal static void RaiseShowFailed(IronSourceError error) { onRewardedVideoAdShowFailedEvent?.Invoke(error); }
     internal static void RaiseOfferwallShowFailed(IronSourceError error) { onOfferwallShowFailedEvent?.Invoke(error); }
+    internal static void RaiseOfferwallAvailability(bool available) { onOfferwallAvailableEvent?.Invoke(available); }
+    static int sTotalCredits;
+
+    internal static void PlayOfferwall(int credits)
+    {
+        sTotalCredits += credits;
+        var credited = new Dictionary<string, object> { { "credits", credits }, { "totalCredits", sTotalCredits }, { "totalCreditsFlag", false } };
+        Sdks.Later.Run(1, () => onOfferwallOpenedEvent?.Invoke());
+        Sdks.Later.Run(2, () => onOfferwallAdCreditedEvent?.Invoke(credited));
+        Sdks.Later.Run(3, () => onOfferwallClosedEvent?.Invoke());
+    }
 
     // One callback per frame, in the SDK's order.
     internal static void PlayRewardedVideo(string placementName)

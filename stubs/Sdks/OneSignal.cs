@@ -1,5 +1,6 @@
-// Stand-in for the OneSignal push SDK: records tags and settings and prints them; no push
-// permission here, so the prompt answers false and there is no push token.
+// Stand-in for the OneSignal push SDK: records tags and settings and prints them; once initialised
+// the device has a push token (kept in push-token.txt in the data folder); the permission prompt
+// answers false.
 using System.Collections.Generic;
 using UnityEngine;
 
@@ -10,6 +11,7 @@ public class OneSignal
     public static string AppId { get; private set; }
     public static bool Consent { get; private set; }
     public static bool Subscribed { get; private set; }
+    public static bool Initialized { get; private set; }
     public static readonly Dictionary<string, string> Tags = new Dictionary<string, string>();
 
     public static UnityBuilder StartInit(string appId, string googleProjectNumber = null)
@@ -35,7 +37,8 @@ public class OneSignal
 
     public static OSPermissionSubscriptionState GetPermissionSubscriptionState()
     {
-        return new OSPermissionSubscriptionState { subscriptionStatus = new OSSubscriptionState { pushToken = null } };
+        var token = Initialized ? Sdks.Device.Lines("push-token.txt", "push-")[0].Trim() : null;
+        return new OSPermissionSubscriptionState { subscriptionStatus = new OSSubscriptionState { pushToken = token } };
     }
 
     public class UnityBuilder
@@ -44,7 +47,7 @@ public class OneSignal
         public Dictionary<string, bool> InitSettings;
         public UnityBuilder SetRequiresUserPrivacyConsent(bool required) { RequiresConsent = required; return this; }
         public UnityBuilder Settings(Dictionary<string, bool> settings) { InitSettings = settings; return this; }
-        public void EndInit() { Debug.Log("[OneSignal] init " + AppId); }
+        public void EndInit() { Initialized = true; Debug.Log("[OneSignal] init " + AppId); }
     }
 }
 

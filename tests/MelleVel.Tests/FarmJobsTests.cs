@@ -330,6 +330,7 @@ namespace MelleVel.Tests
             game.Tap("LongBoostComponent", "Clicked", "Gameplay");
             Assert.True(Popups(game).RainMultiplier.IsVisible);
             game.Tap("RainMultiplier", "OnActivateClicked");
+            game.WatchHouseAd();
 
             Assert.True(game.WaitFor(() => lights.IsActive, 10), "the lights did not come on");
             Assert.True(lights.TimeLeft() > 0);

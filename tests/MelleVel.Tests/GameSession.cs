@@ -45,6 +45,14 @@ namespace MelleVel.Tests
 
         public bool WaitFor(Func<bool> condition, float maxSeconds = 30f) => Boot.RunUntil(condition, maxSeconds);
 
+        /// <summary>Sits through the house ad the game shows for a rewarded ad: its countdown, then its close.</summary>
+        public void WatchHouseAd()
+        {
+            Assert.True(WaitFor(() => Find<MelleVel.Monetization.NativeAds.NativeAdsPopup>() != null, 5), "no house ad");
+            Wait(5);
+            Tap(Find<MelleVel.Monetization.NativeAds.NativeAdsPopup>().name, "Hide");
+        }
+
         /// <summary>What the game logged as errors and exceptions so far.</summary>
         public string Errors => mCaught.ToString();
 

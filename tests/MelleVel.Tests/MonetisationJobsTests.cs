@@ -1,8 +1,6 @@
 using System;
-using System.Collections.Generic;
 using System.IO;
 using System.Linq;
-using System.Reflection;
 using MelleVel.Monetization;
 using MelleVel.Monetization.NativeAds;
 using MelleVel.Persisting;
@@ -21,7 +19,7 @@ using Xunit;
 
 namespace MelleVel.Tests
 {
-    /// <summary>Jobs 28-36: ads, offer wall, partner ads, in-app purchases, offers, VIP, albums.</summary>
+    /// <summary>Jobs 28-36 (and 18's partner boost): ads, offer wall, partner ads, in-app purchases, offers, VIP, albums.</summary>
     public class MonetisationJobsTests
     {
         public MonetisationJobsTests() { TestStore.Reset(); }
@@ -47,98 +45,107 @@ namespace MelleVel.Tests
             return game;
         }
 
-        // 28: the music boost's "watch ad" runs a rewarded video through IronSource (AppOnboard's
-        // zone is never ready) and its reward callback adds the boost time.
+        /// <summary>Unlocks the first plots, their crops paid with money given for it.</summary>
+        static void Plant(GameSession game, int plots)
+        {
+            for (int i = 0; i < plots; i++)
+            {
+                game.Get<PlayerStateManager>().AddMoney(100000);
+                game.Tap("PlotComponent #" + i, "Interact", "Down", "Gameplay");
+                game.Wait(0.5f);
+                game.Tap("PresetItem(Clone)", "OnClicked");
+                game.Wait(0.5f);
+            }
+        }
+
+        // 28, 30: the music boost's rewarded ad is the house ad (enabled, first in priority, from
+        // the list the device cached): once its countdown ends its banner opens the ad's address,
+        // and closing it counts the view and gives the boost.
         [Fact]
-        public void RewardedVideoGivesTheBoostAndCountsTheView()
+        public void HouseAdOnTheMusicBoostOpensItsAddressAndClosingGivesTheBoost()
         {
             using var game = Start();
             var state = game.Get<PlayerStateManager>();
-            var boost = state.CurrentLocationState.GetBoost(BoostTypes.Music);
             int viewed = state.State.AdsViewed;
-            game.Tap("ShortBoostComponent", "OnClicked");
-            game.Wait(0.5f);
-            game.Tap("SunMultiplier", "OnActivateClicked");
-            Assert.True(game.WaitFor(() => state.State.AdsViewed > viewed, 5));
-            Assert.True(boost.TimeLeft() > 0);
-            Assert.Equal(1f, Time.timeScale);
-            NoExceptions(game);
-        }
-    
-        // 29: the offer wall is never available here: the free gems button stays hidden and a tap
-        // on it shows the video error and credits nothing.
-        [Fact]
-        public void FreeGemsWithoutAnOfferWallShowsTheVideoError()
-        {
-            using var game = Start(true);
-            var state = game.Get<PlayerStateManager>();
-            var gems = state.State.Gems.Value;
-            Assert.False(game.Find<FreeGemsController>().FreeGemsButton.activeSelf);
-            game.Tap("FreeGemsController", "FreeGemsClicked");
-            game.Wait(0.5f);
-            Assert.True(game.Find<GameScene>().ControllerSettings.PopupManager.VideoErrorPopup.IsVisible);
-            Assert.Equal(gems, state.State.Gems.Value);
-            NoExceptions(game);
-        }
-
-        // 29: credits the offer wall reports reach the player's gems; zero credits give nothing.
-        [Fact]
-        public void OfferWallCreditsBecomeGems()
-        {
-            using var game = Start(true);
-            var state = game.Get<PlayerStateManager>();
-            var adapter = game.Get<AdsManager>().IronSourceAdapter;
-            var credited = typeof(IronSourceAdapter).GetMethod("OfferwallAdCreditedEvent", BindingFlags.Instance | BindingFlags.NonPublic);
-            var gems = state.State.Gems.Value;
-            credited.Invoke(adapter, new object[] { new Dictionary<string, object> { { "credits", "30" } } });
-            credited.Invoke(adapter, new object[] { new Dictionary<string, object> { { "credits", 0 } } });
-            game.Wait(1f);
-            Assert.Equal(gems + 30, state.State.Gems.Value);
-            NoExceptions(game);
-        }
-
-        // 30: the partner (AppOnboard) button opens its boost popup; with no zone ready no ad is
-        // shown and no boost is given.
-        [Fact]
-        public void PartnerBoostWithoutAReadyZoneGivesNothing()
-        {
-            using var game = Start(true);
-            var state = game.Get<PlayerStateManager>();
-            game.Tap("AppOnboardButtonController", "OnClick");
-            game.Wait(0.5f);
-            Assert.True(game.Find<GameScene>().ControllerSettings.PopupManager.AppOnboardMultiplier.IsVisible);
-            TapOn<AppOnboardMultiplierPopup>(game, "OnActivateClicked");
-            game.Wait(1f);
-            Assert.Equal(0, state.CurrentLocationState.GetBoost(BoostTypes.AppOnboard).TimeLeft());
-            Assert.False(game.Find<AppOnboardButtonController>().AppOnboardButton.gameObject.activeSelf);
-            NoExceptions(game);
-        }
-
-        // 30: a house (native) ad from the cached list plays in its popup; the banner opens the
-        // ad's address and closing it gives the boost.
-        [Fact]
-        public void NativeAdBannerOpensItsAddressAndClosingRewards()
-        {
-            using var game = Start(true);
-            var ads = game.Get<AdsManager>();
-            game.Get<GameSettingsManager>().Setting.Defaults.NativeAdsEnabled = true;
-            PlayerPrefs.SetString("nativeAds", "{\"nativeAds\":[{\"platform\":\"Android\",\"type\":\"Image\",\"androidUrl\":\"https://promo.example/game\",\"time\":2,\"chances\":1}]}");
-            ads.NativeAdsAdapter.Initialize();
-            Assert.True(game.WaitFor(() => ads.NativeAdsAdapter.AdAvailable(AdPlacement.MusicBoost), 20));
-            var state = game.Get<PlayerStateManager>();
+            Assert.True(game.WaitFor(() => game.Get<AdsManager>().NativeAdsAdapter.AdAvailable(AdPlacement.MusicBoost), 20));
             game.Tap("ShortBoostComponent", "OnClicked");
             game.Wait(0.5f);
             game.Tap("SunMultiplier", "OnActivateClicked");
             var popup = game.Find<NativeAdsPopup>();
             Assert.NotNull(popup);
-            game.Wait(3f);
+            game.Wait(5f);
             var output = new StringWriter();
             var console = Console.Out;
             Console.SetOut(output);
             try { game.Tap(popup.name, "OnClickBanner"); } finally { Console.SetOut(console); }
             Assert.Contains("[OpenURL] https://promo.example/game", output.ToString());
             game.Tap(popup.name, "Hide");
+            Assert.Equal(viewed + 1, state.State.AdsViewed);
             Assert.True(state.CurrentLocationState.GetBoost(BoostTypes.Music).TimeLeft() > 0);
+            Assert.Equal(1f, Time.timeScale);
+            NoExceptions(game);
+        }
+
+        // 29: before enough plots are in use the offer wall is closed and a tap on free gems shows
+        // the video error; then the button shows and the wall's completed offer is credited as gems.
+        [Fact]
+        public void FreeGemsOfferWallCreditsItsOfferAsGems()
+        {
+            using var game = Start(true);
+            var state = game.Get<PlayerStateManager>();
+            game.Tap("FreeGemsController", "FreeGemsClicked");
+            game.Wait(0.5f);
+            var error = game.Find<GameScene>().ControllerSettings.PopupManager.VideoErrorPopup;
+            Assert.True(error.IsVisible);
+            game.Tap(error.name, "ManualHide");
+            Plant(game, 2);
+            var gems = state.State.Gems.Value;
+            Assert.True(game.WaitFor(() => game.Find<FreeGemsController>().FreeGemsButton.activeSelf, 12));
+            game.Tap("FreeGemsController", "FreeGemsClicked");
+            Assert.True(game.WaitFor(() => state.State.Gems.Value > gems, 5));
+            Assert.Equal(gems + IronSource.OfferCredits, state.State.Gems.Value);
+            NoExceptions(game);
+        }
+
+        // 18: with plots in use the partner button shows after its start-up delay; its popup plays
+        // the partner's demo and gives the partner boost, counted against the daily limit.
+        [Fact]
+        public void PartnerBoostIsGivenAfterItsDemo()
+        {
+            using var game = Start(true);
+            var state = game.Get<PlayerStateManager>();
+            Plant(game, 2);
+            game.Wait(30f);
+            Assert.True(game.WaitFor(() => game.Find<AppOnboardButtonController>().AppOnboardButton.gameObject.activeSelf, 16));
+            game.Tap("AppOnboardButtonController", "OnClick");
+            game.Wait(0.5f);
+            TapOn<AppOnboardMultiplierPopup>(game, "OnActivateClicked");
+            var boost = state.CurrentLocationState.GetBoost(BoostTypes.AppOnboard);
+            Assert.True(game.WaitFor(() => boost.TimeLeft() > 0, 5));
+            Assert.Equal(1, state.State.AppOnBoardDailyLimit.Value);
+            NoExceptions(game);
+        }
+
+        // 30: while the partner's in-app zone is ready the gem card that supports it plays the
+        // demo in place of a purchase and gives the card's gems (the first doubled: the
+        // first-purchase sale is on); past the daily limit the card is bought from the store.
+        [Fact]
+        public void GemCardPlaysThePartnerDemoUpToTheDailyLimit()
+        {
+            using var game = Start(true);
+            var state = game.Get<PlayerStateManager>();
+            game.Tap("GameScene", "ToggleIAPMenu");
+            game.Wait(0.5f);
+            var gems = state.State.Gems.Value;
+            for (int i = 1; i <= 3; i++)
+            {
+                game.Tap("IAPCardComponentPreset(Clone)@2", "OnClicked");
+                Assert.True(game.WaitFor(() => state.State.AppOnBoardDailyLimit.Value == i, 5));
+                game.Wait(0.5f);
+            }
+            Assert.Equal(gems + 4 * 1200, state.State.Gems.Value);
+            BuyUnpaidThenPaid(game, "gems_pack_large", () => game.Tap("IAPCardComponentPreset(Clone)@2", "OnClicked"), () => state.State.Gems.Value > gems + 4 * 1200);
+            Assert.Equal(gems + 5 * 1200, state.State.Gems.Value);
             NoExceptions(game);
         }
 
@@ -159,8 +166,9 @@ namespace MelleVel.Tests
             game.Wait(0.5f);
             game.Tap("IAPCardComponentPreset(Clone)", "OnClicked");
             Assert.True(game.WaitFor(() => state.State.Gems.Value > gems, 5));
-            Assert.Equal(gems + 100, state.State.Gems.Value);
-            Assert.Equal(gems + 100, state.State.PaidGems);
+            // Twice the pack's 100: the first-purchase sale is on.
+            Assert.Equal(gems + 200, state.State.Gems.Value);
+            Assert.Equal(gems + 200, state.State.PaidGems);
             NoExceptions(game);
         }
     
@@ -233,9 +241,6 @@ namespace MelleVel.Tests
         public void FirstPurchaseInTheSaleGivesDoubleGems()
         {
             using var game = Start(true);
-            var defaults = game.Get<GameSettingsManager>().Setting.Defaults;
-            defaults.Sale2xFirstPurchaseStartTime = MelleVel.GameTime.TimeManager.Time - 60;
-            defaults.Sale2xFirstPurchaseDuration = 86400;
             game.Wait(1.5f);
             Assert.True(game.Find<Sale2xFirstPurchaseButtonController>().contentRoot.activeSelf);
             game.Tap("Sale2xFirstPurchaseButtonController", "OnButtonClicked");

@@ -251,7 +251,7 @@ namespace MelleVel.Tests
             var state = Farm(game, 1).CurrentLocationState;
             game.Tap("PopupManager", "ShowUnpaidSalaries");
             TapOn<UnpaidSalariesPopup>(game, "PaySalaries_Clicked");
-            game.Wait(2);
+            game.WatchHouseAd();
             Assert.True(state.GetBoost(BoostTypes.Friends).IsActive);
             Assert.False(game.Find<UnpaidSalariesPopup>()?.IsVisible ?? false);
             game.AssertNoExceptions();

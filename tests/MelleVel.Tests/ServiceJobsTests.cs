@@ -33,7 +33,6 @@ namespace MelleVel.Tests
         {
             Console.SetOut(mOut);
             FB.LogOut();
-            FB.InviteRecipients.Clear();
         }
 
         /// <summary>The addresses the game opened (the engine's OpenURL prints them).</summary>
@@ -121,37 +120,84 @@ namespace MelleVel.Tests
             game.AssertNoExceptions();
         }
 
-        // 44: an invited friend who plays shows up; their gift is claimed and one is sent back.
+        // 44: two players on one server, each on a data folder of its own that names the other as
+        // a Facebook friend: the first invites the second, who doesn't play yet; the second finds
+        // the first on the friends board and sends a gift; back in the game the first finds the
+        // second on the board and claims the gift.
         [Fact]
-        public void InvitedFriendsGiftIsClaimedAndAGiftSentBack()
+        public void FriendsOnOneServerSendAndClaimAGift()
         {
-            using var game = new GameSession();
-            var players = game.Get<PlayerStateManager>();
-            string friend = Post(game, "players/session/start", new JsonObject())["playerID"].GetValue<string>();
-            Post(game, "players/state/save", new JsonObject { ["playerID"] = friend, ["facebookID"] = "fb-friend", ["saveID"] = "s1", ["deviceID"] = "d2", ["gameData"] = "{}" });
-            Post(game, "players/friends/sendGift", new JsonObject { ["playerID"] = friend, ["friendID"] = "[\"" + players.GetPlayerID() + "\"]" });
-            SkipTutorial(game);
-            players.State.Season = 1;
-            Assert.True(game.WaitFor(() => players.FriendsState.Leaderboard != null, 10));
+            var root = Path.Combine(Path.GetTempPath(), "mellevel-test-" + Guid.NewGuid().ToString("N"));
+            string first = Path.Combine(root, "ann-first"), ann = Path.Combine(root, "ann"), bob = Path.Combine(root, "bob");
+            Directory.CreateDirectory(first);
+            Directory.CreateDirectory(bob);
+            File.WriteAllText(Path.Combine(first, "facebook.txt"), "fb-ann Ann\nfb-bob Bob\n");
+            File.WriteAllText(Path.Combine(bob, "facebook.txt"), "fb-bob Bob\nfb-ann Ann\n");
+            Boot.ServerState = Path.Combine(root, "server.json");
+            try
+            {
+                string annID;
+                using (var game = new GameSession(first))
+                {
+                    annID = game.Get<PlayerStateManager>().GetPlayerID();
+                    var popup = FriendsBoard(game, true);
+                    game.Tap(popup.name, "InviteWithFacebook");
+                    Assert.True(game.WaitFor(() => popup.GetComponentsInChildren<FacebookFriendItemUI>().Any(f => f.gameObject.activeSelf), 10));
+                    game.Stop();
+                    CopyDir(first, ann);
+                }
+                using (var game = new GameSession(bob))
+                {
+                    var players = game.Get<PlayerStateManager>();
+                    var popup = FriendsBoard(game, true);
+                    game.Tap(popup.name, "InviteWithFacebook");
+                    Assert.True(game.WaitFor(() => popup.CreatedFriends.Any(f => f.Represent.PlayerID == annID), 10));
+                    Assert.True(game.WaitFor(() => popup.ContainerSendGiftsAllFriends.activeSelf, 5));
+                    game.Tap(popup.name, "OnSendAllClicked");
+                    Assert.True(game.WaitFor(() => players.CurrentLocationState.TotalGiftsSent == 1, 10));
+                }
+                using (var game = new GameSession(ann))
+                {
+                    var players = game.Get<PlayerStateManager>();
+                    var popup = FriendsBoard(game, false);
+                    Assert.True(game.WaitFor(() => players.FriendsState.GiftCount.Value == 1, 10));
+                    Assert.Single(popup.CreatedFriends);
+                    game.Wait(0.5f);
+                    game.Tap(popup.GetComponentsInChildren<InboxItemUI>().Single(i => i.gameObject.activeSelf && i.Gift != null).name, "OnClaimClicked");
+                    Assert.Equal(0, players.FriendsState.GiftCount.Value);
+                    Assert.Equal(1, players.CurrentLocationState.TotalGiftsReceived);
+                    game.AssertNoExceptions();
+                }
+            }
+            finally
+            {
+                Boot.ServerState = null;
+                try { Directory.Delete(root, true); } catch (IOException) { }
+            }
+        }
+
+        /// <summary>Opens the friends board; at a first start two plots are played first and Facebook is connected from the board.</summary>
+        static FriendsLeaderboardPopup FriendsBoard(GameSession game, bool firstStart)
+        {
+            if (firstStart)
+            {
+                game.Tap("WelcomePopup", "ManualHide");
+                SkipTutorial(game);
+                for (int i = 0; i < 2; i++)
+                {
+                    game.Get<PlayerStateManager>().AddMoney(100000);
+                    game.Tap("PlotComponent #" + i, "Interact", "Down", "Gameplay");
+                    game.Tap("PresetItem(Clone)", "OnClicked");
+                    game.Wait(0.5f);
+                }
+                game.Tap("GameScene", "ToggleFriends");
+                game.Tap(game.Find<FriendsLeaderboardPopup>().name, "OnFacebookConnectClicked");
+                Assert.True(game.WaitFor(() => game.Server.Received.Any(r => r.Route == "players/state/save" && r.Data.Contains(AccessToken.CurrentAccessToken.UserId)), 10));
+            }
             game.Tap("GameScene", "ToggleFriends");
             var popup = game.Find<FriendsLeaderboardPopup>();
             Assert.True(game.WaitFor(() => popup.ContainerContent.activeSelf, 10));
-
-            FB.InviteRecipients.Add("fb-friend");
-            game.Tap(popup.name, "InviteWithFacebook");
-            Assert.True(game.WaitFor(() => players.FriendsState.GiftCount.Value == 1, 10));
-            var inbox = popup.GetComponentsInChildren<InboxItemUI>().Single(i => i.gameObject.activeSelf && i.Gift != null);
-            inbox.OnClaimClicked();
-            Assert.Equal(0, players.FriendsState.GiftCount.Value);
-            Assert.Equal(1, players.CurrentLocationState.TotalGiftsReceived);
-
-            var row = popup.CreatedFriends.Single();
-            Assert.Equal(friend, row.Represent.PlayerID);
-            row.OnGiftSendClicked();
-            Assert.True(game.WaitFor(() => players.CurrentLocationState.TotalGiftsSent == 1, 10));
-            var back = Post(game, "players/friends/leaderboard", new JsonObject { ["playerID"] = friend, ["friends"] = "[]" });
-            Assert.Equal(players.GetPlayerID(), back["gifts"][0]["id"].GetValue<string>());
-            game.AssertNoExceptions();
+            return popup;
         }
 
         // 45: a gift queued by the operator arrives with the next session start.
@@ -283,7 +329,8 @@ namespace MelleVel.Tests
             game.AssertNoExceptions();
         }
 
-        // 48: leaving the game schedules the local reminders; turning reminders off in the settings stops them.
+        // 48: leaving the game schedules the local reminders, the event's from the sections its
+        // settings name; turning reminders off in the settings stops them.
         [Fact]
         public void RemindersAreScheduledOnQuitUnlessTurnedOff()
         {
@@ -291,7 +338,8 @@ namespace MelleVel.Tests
             {
                 AndroidNotices.CancelAll();
                 game.Stop();
-                Assert.NotEmpty(AndroidNotices.Scheduled);
+                Assert.Contains(AndroidNotices.Scheduled, n => n.EndsWith("Amsterdam Festival - The festival is half over."));
+                Assert.DoesNotContain("Failed to find PN", mPrinted.ToString());
             }
             using (var game = new GameSession())
             {
@@ -303,6 +351,19 @@ namespace MelleVel.Tests
                 game.Stop();
                 Assert.Empty(AndroidNotices.Scheduled);
             }
+        }
+
+        // 48: the device's push token reaches the server once the player is known (here when the game is resumed).
+        [Fact]
+        public void PushTokenIsSavedOnTheServer()
+        {
+            using var game = new GameSession();
+            string token = File.ReadAllText(Path.Combine(game.Dir, "push-token.txt")).Trim(), id = game.Get<PlayerStateManager>().GetPlayerID();
+            Commands.Run("pause");
+            Commands.Run("resume");
+            Assert.True(game.WaitFor(() => PlayerPrefs.GetString("PnLastTokenSaved") == token, 10));
+            Assert.Contains(game.Server.Received, r => r.Route == "players/data/notifsSaveToken" && r.Data.Contains(token) && r.Data.Contains(id));
+            game.AssertNoExceptions();
         }
 
         // 49

@@ -356,6 +356,7 @@ namespace MelleVel.Tests
             Assert.Equal(income * 2, Currency.Parse(popup.AdsIncomeText.text));
             var money = location.Money.Value;
             game.Tap("IdleIncome", "DoDoubleClicked");
+            game.WatchHouseAd();
             Assert.True(game.WaitFor(() => location.Money.Value - money >= income, 10f), "the rewarded video did not double the income");
             game.AssertNoExceptions();
         }

@@ -34,7 +34,7 @@ namespace UnityEngine
     {
         public static ILocalUser localUser { get; } = new LocalUser();
 
-        // The device's signed-in player: signing in always succeeds with a local id.
+        // The device's signed-in player: signing in always succeeds with the data folder's own id (games-user.txt).
         class LocalUser : ILocalUser
         {
             public string id { get; private set; } = "0";
@@ -43,7 +43,7 @@ namespace UnityEngine
             public void Authenticate(Action<bool> callback)
             {
                 authenticated = true;
-                id = "local-" + Environment.UserName;
+                id = Sdks.Device.Lines("games-user.txt", "g")[0].Trim();
                 Debug.Log("Social: local user signed in as " + id);
                 callback?.Invoke(true);
             }
