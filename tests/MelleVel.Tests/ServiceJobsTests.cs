@@ -1,7 +1,6 @@
 using System;
 using System.IO;
 using System.Linq;
-using System.Text.Json.Nodes;
 using Facebook.Unity;
 using Host;
 using MelleVel.Facebook;
@@ -50,17 +49,6 @@ namespace MelleVel.Tests
             game.Tap("GameScene", "ToggleMenu");
             game.Tap("MenuManager", "ToggleSettings");
             return game.Find<SettingsController>();
-        }
-
-        /// <summary>Posts to the server stand-in as another player's game would.</summary>
-        static JsonObject Post(GameSession game, string route, JsonObject data)
-        {
-            bool api = route != "players/session/start";
-            if (api) data["endpoint"] = route;
-            string json = data.ToJsonString();
-            var body = new JsonObject { ["data"] = json, ["secure"] = GameServer.Server.MD5(game.Server.Sugar + json) }.ToJsonString();
-            var reply = JsonNode.Parse(game.Server.Handle(api ? "api" : route, body));
-            return JsonNode.Parse(reply["data"].GetValue<string>()) as JsonObject;
         }
 
         // 43
