@@ -1,6 +1,7 @@
 using System;
 using System.IO;
 using System.Linq;
+using System.Text.Json.Nodes;
 using Facebook.Unity;
 using Host;
 using MelleVel.Facebook;
