@@ -1,6 +1,7 @@
 // Stand-in for Unity IAP (UnityEngine.Purchasing): the billing store here initialises with the
-// products it is given and answers every purchase unpaid (cancelled by the user). Only a test's
-// own TestStore.Approve(productId) makes the next purchase of that product paid.
+// products it is given (without store metadata) and answers every purchase unpaid (cancelled by
+// the user), printing each answer. Only a test's own TestStore.Approve(productId) makes the next
+// purchase of that product paid.
 using System;
 using System.Collections.Generic;
 using System.Linq;
@@ -23,8 +24,7 @@ namespace UnityEngine.Purchasing
         public ProductDefinition(string id, ProductType type) : this(id, id, type) { }
     }
 
-    // The store here has no catalogue of its own: titles and prices are empty, so the game
-    // shows its own defaults.
+    // A store's catalogue entry (title, price, currency) for a product.
     public class ProductMetadata
     {
         public string localizedPriceString { get; } = string.Empty;
@@ -37,7 +37,9 @@ namespace UnityEngine.Purchasing
     public class Product
     {
         public ProductDefinition definition { get; }
-        public ProductMetadata metadata { get; } = new ProductMetadata();
+        // The store here has no catalogue of its own, so a product has no metadata and the game
+        // shows its own title, price and currency.
+        public ProductMetadata metadata { get; }
         public bool availableToPurchase { get; } = true;
         public bool hasReceipt { get { return !string.IsNullOrEmpty(receipt); } }
         public string receipt { get; internal set; }
@@ -133,9 +135,13 @@ namespace UnityEngine.Purchasing
                 if (product == null || products.WithID(product.definition.id) != product)
                     mListener.OnPurchaseFailed(product, PurchaseFailureReason.ProductUnavailable);
                 else if (!Approved.Remove(product.definition.id))
+                {
+                    Debug.Log("[Purchasing] " + product.definition.id + ": unpaid");
                     mListener.OnPurchaseFailed(product, PurchaseFailureReason.UserCancelled);
+                }
                 else
                 {
+                    Debug.Log("[Purchasing] " + product.definition.id + ": paid");
                     product.transactionID = "GPA." + (++mOrders).ToString("D4") + "-" + Guid.NewGuid().ToString("N").Substring(0, 12);
                     product.receipt = Receipt(product);
                     mListener.ProcessPurchase(new PurchaseEventArgs(product));

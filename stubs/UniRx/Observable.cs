@@ -17,8 +17,9 @@ namespace UniRx
 
         static void Hook()
         {
-            EngineHost.OnFrame -= Tick; // re-hooked on each use, so EngineHost.Reset cannot drop it
-            EngineHost.OnFrame += Tick;
+            // Re-hooked on each use, so EngineHost.Reset cannot drop it; under the lock, as Post comes from
+            // worker threads and two interleaved re-hooks would hook Tick twice (timers at double speed).
+            lock (posts) { EngineHost.OnFrame -= Tick; EngineHost.OnFrame += Tick; }
         }
 
         // The frame count going back means EngineHost.Reset ran: steps from before it are dropped.
