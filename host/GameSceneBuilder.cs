@@ -220,6 +220,10 @@ namespace Host
             for (int i = 0; i < plots.PlotsPlaceHolders.Length; i++) plots.PlotsPlaceHolders[i].transform.position = new Vector3(i % 2 * 2.8f - 1.4f, i / 2 * 1.6f - 4f, 0);
             for (int i = 0; i < world.Count; i++) Touchable(world[i], i * 1.4f - 2.1f, 1.5f);
             Touchable(vehicle, 0, 3.5f);
+            // The skin's promo drone, the settings' drone "FacebookIncentive".
+            var promo = (Drone)SceneFill.Prefab(typeof(FacebookIncentiveDrone), "FacebookIncentiveDrone");
+            promo.DroneID = "FacebookIncentive";
+            scene.ControllerSettings.GameSkinManager.DefaultSkin.Drones = new List<Drone> { promo };
             foreach (var drone in scene.ControllerSettings.GameSkinManager.DefaultSkin.AllDrones) Touchable(drone, 0, 0);
             SceneFill.Fill(scene, go.transform, 0);
 
@@ -309,6 +313,11 @@ namespace Host
                 if (assets.PopupPrefabs.Any(x => x != null && x.GetType() == t)) continue;
                 assets.PopupPrefabs.Add((BasePopup)SceneFill.Prefab(t, t.Name));
             }
+            // The decoration store's card lists: one per item type its misc container doesn't hold.
+            var store = assets.GetPopupPrefab<ItemStorePopup>();
+            if (store.CardsContainer.Length == 0)
+                store.CardsContainer = new[] { ItemDecorationType.Ride, ItemDecorationType.LED, ItemDecorationType.Drone }
+                    .Select(type => new ItemStorePopupStoreList { ItemType = type, Container = SceneFill.Obj(type + "Cards", store.transform).transform }).ToArray();
         }
     }
 }

@@ -2,15 +2,20 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 using System.Text;
+using MelleVel.Album;
+using MelleVel.Album.Popups;
 using MelleVel.Boulder;
 using MelleVel.Boulder.Popups;
 using MelleVel.Build;
 using MelleVel.DestinationEvent;
 using MelleVel.DestinationEvent.Popups;
 using MelleVel.EventReminder;
+using MelleVel.ItemDecoration.Elements;
 using MelleVel.RemoteAssets.RemoteComponents;
 using MelleVel.Scenes.Game.Popups.DestinationEvent;
 using MelleVel.RemoteAssets.Serializable;
+using MelleVel.SpecialOffers.Remote;
+using MelleVel.Subscription;
 using Newtonsoft.Json;
 using Newtonsoft.Json.Linq;
 using UnityEngine;
@@ -18,11 +23,12 @@ using UnityEngine;
 namespace Host
 {
     /// <summary>
-    /// The skins the settings name (boulders' and events' "skin", events' "eventReminderSkin", businesses' "remotePrefab") as
-    /// the asset bundles the build's manifest (Resources/Manifest) lists: each bundle holds one skin
-    /// prefab (a BoulderSkin or DestinationEventSkin carrying the popups of its kind, or a
-    /// RemoteEventReminder or RemoteProduct), and sits in the engine's download cache as on a device that fetched
-    /// it before; the CDN itself is not reachable here.
+    /// The skins the settings name (boulders', events' and albums' "skin", events' "eventReminderSkin", businesses'
+    /// "remotePrefab", offers' and subscriptions' "skinID", decorations' "prefab") as the asset bundles the build's
+    /// manifest (Resources/Manifest) lists: each bundle holds one skin prefab (a BoulderSkin, DestinationEventSkin or
+    /// AlbumBundleSkin carrying the popups of its kind, a RemoteEventReminder, RemoteProduct, RemoteSpecialOffer,
+    /// RemoteSubscription or the decoration of its item type), and sits in the engine's download cache as on a device
+    /// that fetched it before; the CDN itself is not reachable here.
     /// </summary>
     public static class SkinBundles
     {
@@ -38,12 +44,18 @@ namespace Host
                 if (e["eventReminderSkin"] != null) skins[(string)e["eventReminderSkin"]] = typeof(RemoteEventReminder);
             }
             foreach (var b in settings.SelectTokens("locationSettings.*.businesses[?(@.remotePrefab)]")) skins[(string)b["remotePrefab"]] = typeof(RemoteProduct);
+            foreach (var o in settings.SelectTokens("locationSettings.*.specialOffers[*].skinID")) skins[(string)o] = typeof(RemoteSpecialOffer);
+            foreach (var v in settings.SelectTokens("locationSettings.*.subscriptions[*].skinID")) skins[(string)v] = typeof(RemoteSubscription);
+            foreach (var a in settings["albums"] ?? new JArray()) skins[(string)a["skin"]] = typeof(AlbumBundleSkin);
+            foreach (var d in settings["itemDecorations3"] ?? new JArray())
+                skins[(string)d["prefab"]] = typeof(RemoteDecorationItem).Assembly.GetType(typeof(RemoteDecorationItem).Namespace + ".Remote" + d["itemType"] + "DecorationItem");
             foreach (var bundle in manifest.Contents)
             {
                 var (name, type) = skins.FirstOrDefault(s => s.Key.ToLower() == bundle.BundleName);
                 if (name == null) continue;
                 var skin = (Mellevel.Assets.AssetContainer)SceneFill.Prefab(type, name);
-                var popups = type == typeof(BoulderSkin) ? typeof(BaseBoulderPopup) : type == typeof(DestinationEventSkin) ? typeof(BaseDestinationEventPopup) : null;
+                var popups = type == typeof(BoulderSkin) ? typeof(BaseBoulderPopup) : type == typeof(DestinationEventSkin) ? typeof(BaseDestinationEventPopup)
+                    : type == typeof(AlbumBundleSkin) ? typeof(BaseAlbumPopup) : null;
                 if (popups != null)
                 {
                     skin.Prefabs = popups.Assembly.GetTypes().Where(t => t.IsSubclassOf(popups) && !t.IsAbstract)

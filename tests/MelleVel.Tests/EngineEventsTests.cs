@@ -22,6 +22,8 @@ namespace MelleVel.Tests
             game.Tap("PresetItem(Clone)", "OnClicked");
             Assert.True(plot.IsUnlocked.Value);
             game.Wait(10);
+            // Meanwhile the starter offer opened on its own; the player closes it.
+            game.Tap("SpecialOfferPopup", "ManualHide");
             Currency grown = plot.ProductionAmount.Value;
             Assert.True(grown > 0);
             // The touch that opened the selection ended under the popup, so the plot still counts

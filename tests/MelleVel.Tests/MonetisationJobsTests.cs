@@ -198,9 +198,9 @@ namespace MelleVel.Tests
             NoExceptions(game);
         }
 
-        // 33: the first plot brings the starter offer; its button opens the offer popup (whose
-        // skin comes from the CDN, so its buy button's call is made here); paid, the offer's
-        // contents are given, the offer is spent and the popup closes.
+        // 33: the first plot brings the starter offer; its button opens the offer popup with its
+        // skin's content and the game's own prices; its buy button reaches billing (unpaid, then
+        // paid): the offer's contents are given, the offer is spent and the popup closes.
         [Fact]
         public void SpecialOfferGivesItsContentsWhenPaid()
         {
@@ -217,13 +217,31 @@ namespace MelleVel.Tests
             game.Wait(0.5f);
             var popup = game.Find<SpecialOfferPopup>();
             Assert.True(popup.IsVisible);
+            var content = game.Find<MelleVel.SpecialOffers.Remote.SpecialOfferComponent>();
+            Assert.Equal("$2.99", content.TextPrice[0].text);
+            Assert.Equal("<s color=#FF0000>4.98 USD", content.TextDisountPrice[0].text);
             var gems = state.State.Gems.Value;
             var jars = state.CurrentLocationState.Jars.Value;
-            BuyUnpaidThenPaid(game, "offer_starter_pack", () => popup.BuyOffer(offer), () => offer.OfferState.Purchased);
+            BuyUnpaidThenPaid(game, "offer_starter_pack", () => game.Tap(content.name, "OnBuyClicked"), () => offer.OfferState.Purchased);
             Assert.Equal(gems + 150, state.State.Gems.Value);
             Assert.Equal(jars + 5, state.CurrentLocationState.Jars.Value);
             game.Wait(0.5f);
             Assert.False(popup.IsVisible);
+            NoExceptions(game);
+        }
+
+        // 33: left idle, the starter offer opens on its own once the idle time (5 s) has passed.
+        [Fact]
+        public void StarterOfferOpensItselfAfterTheIdleTime()
+        {
+            using var game = Start(true);
+            game.Get<PlayerStateManager>().AddMoney(100000);
+            game.Tap("PlotComponent #0", "Interact", "Down", "Gameplay");
+            game.Tap("PresetItem(Clone)", "OnClicked");
+            game.Wait(4.5f);
+            Assert.Null(game.Find<SpecialOfferPopup>());
+            game.Wait(1f);
+            Assert.True(game.Find<SpecialOfferPopup>().IsVisible);
             NoExceptions(game);
         }
 
@@ -254,35 +272,43 @@ namespace MelleVel.Tests
             NoExceptions(game);
         }
 
-        // 35: the VIP subscription (its popup's skin comes from the CDN, so its buy button's call
-        // is made here): paid, the player is subscribed, a reward is claimable and the receipt is
-        // tracked on the game server.
+        // 35: the VIP button of the menu opens the subscription popup; its buy button reaches
+        // billing (unpaid, then paid): the player is subscribed, a reward is claimable and the
+        // receipt is tracked on the game server.
         [Fact]
         public void SubscriptionWhenPaidSubscribesAndTracksTheReceipt()
         {
             using var game = Start(true);
             var vip = game.Get<GameSettingsManager>().CurrentLocationSettings.SubscriptionSettings.Single();
-            var iap = game.Get<MelleVel.IAP.IAPManager>();
-            BuyUnpaidThenPaid(game, "vip_weekly", () => iap.BuyProductID(vip), () => vip.SubscriptionState.IsSubscribed.Value);
+            game.Tap("GameScene", "ToggleMenu");
+            game.Tap("ButtonController(Clone)", "OnActivateClicked");
+            game.Wait(0.5f);
+            Assert.True(game.Find<MelleVel.Subscription.Popup.SubscriptionPopup>().IsVisible);
+            BuyUnpaidThenPaid(game, "vip_weekly", () => game.Tap("ContainerSubscriptionActivate", "OnBuyClicked"), () => vip.SubscriptionState.IsSubscribed.Value);
             Assert.True(vip.SubscriptionState.ClaimableCount.Value > 0);
             Assert.True(game.WaitFor(() => game.Server.WasCalled("players/subscription/track"), 10));
             NoExceptions(game);
         }
 
-        // 36: a music album (its popups' skin comes from the CDN, so the description popup's
-        // purchase call is made here): paid, the album is owned, with its download address and
-        // its bundled decoration.
+        // 36: the album button (shown once the album's skin is in) opens its description popup,
+        // whose purchase reaches billing (unpaid, then paid): the album is owned, with its
+        // bundled decoration, and its download popup opens.
         [Fact]
         public void AlbumWhenPaidIsOwnedWithItsDecoration()
         {
             using var game = Start(true);
             var album = game.Get<GameSettingsManager>().Setting.AlbumSettings.Single();
-            var iap = game.Get<MelleVel.IAP.IAPManager>();
-            Assert.Same(album, game.Get<MelleVel.Album.AlbumManager>().ActiveAlbum.Value);
-            BuyUnpaidThenPaid(game, "album_summer", () => iap.BuyProductID(album), () => album.IsPurchased);
+            Assert.True(game.WaitFor(() => game.Find<MelleVel.Album.AlbumButtonController>().Container.activeSelf, 5));
+            BuyUnpaidThenPaid(game, "album_summer", () =>
+            {
+                game.Tap("AlbumButtonController", "OnClick");
+                Assert.True(game.Find<MelleVel.Album.Popups.AlbumDescriptionPopup>().IsVisible);
+                game.Tap("AlbumDescriptionPopup(Clone)", "PurchaseClicked");
+            }, () => album.IsPurchased);
             Assert.StartsWith("GPA.", album.AlbumState.TransactionID);
             var led = game.Get<MelleVel.ItemDecoration.ItemDecorationManager>().ItemCollectionSetting.Single(x => x.ItemID == "led-festival");
             Assert.True(led.ItemState.Purchased.Value);
+            Assert.True(game.Find<MelleVel.Album.Popups.AlbumDownloadPopup>().IsVisible);
             NoExceptions(game);
         }
     }

@@ -5,6 +5,8 @@ using MelleVel.ItemDecoration;
 using MelleVel.ItemDecoration.Popups;
 using MelleVel.Scenes.Game;
 using MelleVel.Scenes.Game.Controllers;
+using MelleVel.Scenes.Game.Elements.Doopers;
+using MelleVel.Scenes.Game.Popups.FacebookConnect;
 using MelleVel.Scenes.Game.Popups.CrateOpen;
 using MelleVel.Scenes.Game.Popups.CurrencyConfirmation;
 using MelleVel.Scenes.Game.Popups.CropCollection.Elements;
@@ -124,6 +126,9 @@ namespace MelleVel.Tests
             using var game = new GameSession();
             var player = Farm(game, 2);
             player.AddGems(100);
+            // The starter offer opens on its own after a few idle seconds (it would hide the crate): it is closed first.
+            game.Wait(5);
+            game.Tap("SpecialOfferPopup", "ManualHide");
             game.Tap("GrowGoalButtonController", "OnButtonClicked");
             TapOn<GrowGoalPopup>(game, "SwitchToCrateStoreTab");
             var card = UnityEngine.Object.FindObjectsOfType<CrateStoreCard>().First(c => c.StoreItem.CrateId == "bronze");
@@ -168,6 +173,38 @@ namespace MelleVel.Tests
             game.Tap(doopers.ActiveDrone.name, "Interact", "Down", "Gameplay");
             Assert.Equal(1, state.TotalDroneTaps);
             Assert.True(before != (state.Money.Value, player.State.Gems.Value) || game.Find<CrateOpenPopup>() != null);
+            game.AssertNoExceptions();
+        }
+
+        // 22: the promo drone flies to a player not on Facebook; a touch shows its reward, whose
+        // connect button logs in; back in the game (started again, within the reward's time) the
+        // popup's claim pays the reward once.
+        [Fact]
+        public void PromoDroneRewardIsClaimedAfterConnecting()
+        {
+            var first = new GameSession();
+            try
+            {
+                Farm(first, 1);
+                var doopers = first.Find<DoopersController>();
+                for (int i = 0; i < 1500 && !(doopers.ActiveDrone is FacebookIncentiveDrone); i++) first.Wait(1);
+                Assert.IsType<FacebookIncentiveDrone>(doopers.ActiveDrone);
+                // The offers' and the VIP popups that opened on their own are closed first.
+                foreach (var open in UnityEngine.Object.FindObjectsOfType<MelleVel.Base.BasePopup>().Where(p => p.IsVisible)) first.Tap(open.name, "ManualHide");
+                first.Touch(doopers.ActiveDrone.name);
+                TapOn<FacebookPromotionalDronePopup>(first, "Connect_Clicked");
+                Assert.True(first.Get<MelleVel.Facebook.FacebookManager>().IsConnected);
+                first.AssertNoExceptions();
+            }
+            finally { first.Stop(); }
+            using var game = new GameSession(first.Dir);
+            var player = game.Get<PlayerStateManager>();
+            Assert.True(game.WaitFor(() => game.Find<FacebookPromotionalDronePopup>()?.IsVisible == true, 5));
+            var gems = player.State.Gems.Value;
+            TapOn<FacebookPromotionalDronePopup>(game, "Claim_Clicked");
+            Assert.True(game.WaitFor(() => player.State.FacebookIncentiveRewarded, 5));
+            Assert.Equal(gems + 20, player.State.Gems.Value);
+            Assert.Null(game.Find<FacebookPromotionalDronePopup>());
             game.AssertNoExceptions();
         }
 
@@ -241,6 +278,32 @@ namespace MelleVel.Tests
             TapOn<ItemPurchaseConfirmationPopup>(game, "Confirm_Clicked");
             Assert.True(game.Get<ItemDecorationManager>().IsItemUnlocked(card.ItemSetting));
             Assert.Equal(money - 50000, state.Money.Value);
+            game.AssertNoExceptions();
+        }
+
+        // 26: with gold bars the store's button shows; the store lists the LED lights in their own
+        // list, each card leaving its loader once its skin is in; the gem-priced one is bought with
+        // gems, put on and its boost used.
+        [Fact]
+        public void DecorationStoreSellsTheLedLightsForGems()
+        {
+            using var game = new GameSession();
+            var player = Farm(game, 1);
+            var gems = player.State.Gems.Value + 150;
+            player.AddGems(150);
+            player.AddMetacurrency(1);
+            Assert.True(game.WaitFor(() => game.Find<ItemDecorationButtonController>().ParentContainer.activeSelf, 5));
+            game.Tap("ItemDecorationButtonController", "OnClicked");
+            var cards = UnityEngine.Object.FindObjectsOfType<ItemDecorationCard>();
+            Assert.Equal(new[] { "led-basic", "led-festival" }, cards.Where(c => c.ItemSetting.ItemType == ItemDecorationType.LED).Select(c => c.ItemSetting.ItemID));
+            var led = cards.Single(c => c.ItemSetting.ItemID == "led-festival");
+            Assert.True(game.WaitFor(() => led.ButtonPurchase.activeSelf, 10), led.TextMessage.text);
+            Press(led, "OnPurchaseClicked");
+            TapOn<MelleVel.Scenes.Game.Popups.CurrencyConfirmation.CurrencyConfirmationPopup>(game, "Confirm_Clicked");
+            Assert.Equal(gems - 150, player.State.Gems.Value);
+            Assert.True(game.WaitFor(() => led.ButtonUse.activeInHierarchy, 10));
+            Press(led, "OnUseClicked");
+            Assert.True(player.State.ItemDecorationState.IsBoostActiveForItem(led.ItemSetting));
             game.AssertNoExceptions();
         }
 
