@@ -368,6 +368,7 @@ namespace MelleVel.Tests
             Unlock(game, 0);
             game.Touch("TurntableBoostComponent");
             game.Tap("TurntableMultiplierPopup(Clone)", "OnActivateClicked");
+            game.WatchHouseAd();
 
             Assert.True(game.WaitFor(() => player.CurrentLocationState.GetBoost(BoostTypes.Turntable).IsActive, 10), "the turntable did not start");
             game.Wait(2);
