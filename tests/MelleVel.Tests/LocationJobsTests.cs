@@ -126,7 +126,7 @@ namespace MelleVel.Tests
             game.AssertNoExceptions();
         }
 
-        /// <summary>Taps open each crate the popups show, and closes the event's teaser when it comes up meanwhile.</summary>
+        /// <summary>Taps open each crate the popups show, and closes the other popups (the event's teaser, offers) that come up meanwhile.</summary>
         static void OpenCrates(GameSession game)
         {
             for (int i = 0; i < 10; i++)
@@ -134,8 +134,8 @@ namespace MelleVel.Tests
                 game.Wait(2);
                 var c = game.Find<MelleVel.Scenes.Game.Popups.CrateOpen.CrateOpenPopup>();
                 if (c != null && c.IsVisible) game.Tap(c.name, "OnPlayerTap");
-                var teaser = game.Find<MelleVel.Scenes.Game.Popups.EventReminder.EventReminderPopup>();
-                if (teaser != null) game.Tap(teaser.name, "OnCloseClick");
+                foreach (var open in UnityEngine.Object.FindObjectsOfType<MelleVel.Base.BasePopup>().Where(p => p.IsVisible && p != c))
+                    game.Tap(open.name, "ManualHide");
             }
         }
 
