@@ -34,6 +34,8 @@ namespace Host
 
         public static void Start(string persistentDataPath)
         {
+            // A new process: a clean engine, in a session of its own (the threads it starts work for it).
+            EngineHost.Reset();
             Directory.CreateDirectory(persistentDataPath);
             Application.persistentDataPath = persistentDataPath;
             EngineHost.ResourcesPath = Path.Combine(AppContext.BaseDirectory, "Resources");
@@ -43,6 +45,8 @@ namespace Host
                 new TextAsset(Server.ServerAssetText) { name = "Server" },
                 new TextAsset(Server.SugarAssetText) { name = "Sugar" },
             };
+            // The scene-fill tables (the Game scene builder's static constructor fills them) shape every prefab made below.
+            System.Runtime.CompilerServices.RuntimeHelpers.RunClassConstructor(typeof(GameSceneBuilder).TypeHandle);
             BuildProjectContext();
             SkinBundles.Register();
             EngineHost.RegisterScene("Bootup", BootupSceneBuilder.Build);

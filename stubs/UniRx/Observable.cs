@@ -13,7 +13,8 @@ namespace UniRx
     {
         class Item { public int frame; public Func<bool> step; }
         static readonly List<Item> items = new List<Item>();
-        static readonly Queue<KeyValuePair<Action<object>, object>> posts = new Queue<KeyValuePair<Action<object>, object>>();
+        // Work posted from other threads, with the session it was posted for (EngineHost.Session).
+        static readonly Queue<(Action<object> Action, object State, object Session)> posts = new Queue<(Action<object>, object, object)>();
 
         static void Hook()
         {
@@ -38,8 +39,19 @@ namespace UniRx
 
         internal static void Post(Action<object> action, object state)
         {
-            lock (posts) posts.Enqueue(new KeyValuePair<Action<object>, object>(action, state));
+            var session = EngineHost.Session;
+            if (!EngineHost.IsCurrentSession(session)) { Drop(action); return; }
+            lock (posts) posts.Enqueue((action, state, session));
             Hook();
+        }
+
+        // What an ended session posts ends with it. A device's threads end with its process; here a thread that
+        // waits for its post (on a wait handle the work would have set) is let go instead, without the work.
+        static void Drop(Action<object> action)
+        {
+            if (action.Target == null) return;
+            foreach (var f in action.Target.GetType().GetFields(System.Reflection.BindingFlags.Instance | System.Reflection.BindingFlags.Public | System.Reflection.BindingFlags.NonPublic))
+                if (f.GetValue(action.Target) is System.Threading.EventWaitHandle wait) wait.Set();
         }
 
         static void Tick()
@@ -47,9 +59,10 @@ namespace UniRx
             DropStale();
             while (true)
             {
-                KeyValuePair<Action<object>, object> p;
+                (Action<object> Action, object State, object Session) p;
                 lock (posts) { if (posts.Count == 0) break; p = posts.Dequeue(); }
-                try { p.Key(p.Value); }
+                if (!EngineHost.IsCurrentSession(p.Session)) { Drop(p.Action); continue; }
+                try { p.Action(p.State); }
                 catch (Exception e) { Debug.LogException(e); }
             }
             int frame = Time.frameCount;

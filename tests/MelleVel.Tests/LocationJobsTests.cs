@@ -33,8 +33,9 @@ namespace MelleVel.Tests
             finally { first.Stop(); }
             var game = new GameSession(first.Dir);
             var setting = game.Get<GameSettingsManager>().Setting;
-            Assert.True(game.WaitFor(() => setting.DestinationEvents.All(e => e.SkinBundle.HasDownloaded.Value)
-                && setting.BoulderSettings.All(b => b.SkinBundle.HasDownloaded.Value), 10), "the skins' bundles did not load");
+            // A failed start is stopped here, so the next test starts clean.
+            if (!game.WaitFor(() => setting.DestinationEvents.All(e => e.SkinBundle.HasDownloaded.Value)
+                && setting.BoulderSettings.All(b => b.SkinBundle.HasDownloaded.Value), 10)) { game.Dispose(); Assert.Fail("the skins' bundles did not load"); }
             return game;
         }
 

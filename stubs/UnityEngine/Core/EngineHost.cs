@@ -150,9 +150,24 @@ namespace UnityEngine
             }
         }
 
-        /// <summary>Destroys every object without messages and clears registrations, time and PlayerPrefs cache (for tests).</summary>
+        // The running session, new at each Reset. It flows from the main thread into the threads the game starts,
+        // so what a thread of an ended session posts to the main thread can be told apart (and dropped).
+        static object sSession = new object();
+        static readonly System.Threading.AsyncLocal<object> sSessionOf = new System.Threading.AsyncLocal<object>();
+
+        /// <summary>The session the calling thread works for.</summary>
+        public static object Session { get { return sSessionOf.Value ?? sSession; } }
+
+        public static bool IsCurrentSession(object session) { return session == sSession; }
+
+        /// <summary>
+        /// Ends the session as the engine ends a process: every object is destroyed (OnDisable, OnDestroy); then
+        /// clears registrations, time and PlayerPrefs cache, and begins a new session.
+        /// </summary>
         public static void Reset()
         {
+            foreach (var go in LiveGameObjects().Where(g => g.transform.parent == null)) DestroyNow(go);
+            sSessionOf.Value = sSession = new object();
             foreach (var go in sGameObjects) { go.mDestroyed = true; foreach (var c in go.mComponents) c.mDestroyed = true; }
             foreach (var w in sAllObjects) { if (w.TryGetTarget(out var o)) o.mDestroyed = true; }
             sGameObjects.Clear();
