@@ -11,14 +11,23 @@ using UnityEngine.UI;
 namespace Host
 {
     /// <summary>
-    /// The player's input, one command a line: tap, touch, wait, pause, resume, quit, screen (see Program).
+    /// The player's input, one command a line: tap, touch, key, wait, pause, resume, quit, screen (see Program).
     /// </summary>
     public static class Commands
     {
+        // Words, or "quoted words" for names with spaces.
+        static string[] Words(string line) => Regex.Matches(line, "\"([^\"]*)\"|(\\S+)").Select(m => m.Groups[1].Success ? m.Groups[1].Value : m.Value).ToArray();
+
+        /// <summary>The command can run now: a tap or touch once the object it names is shown.</summary>
+        public static bool Ready(string line)
+        {
+            var words = Words(line);
+            return !(words.Length >= 2 && (words[0] == "tap" || words[0] == "touch")) || Named(words[1]).Count > 0;
+        }
+
         public static void Run(string line)
         {
-            // Words, or "quoted words" for names with spaces.
-            var words = Regex.Matches(line, "\"([^\"]*)\"|(\\S+)").Select(m => m.Groups[1].Success ? m.Groups[1].Value : m.Value).ToArray();
+            var words = Words(line);
             if (words.Length == 0 || words[0].StartsWith("#")) return;
             try
             {
@@ -26,7 +35,9 @@ namespace Host
                 {
                     case "tap" when words.Length >= 2: Tap(words[1], words.ElementAtOrDefault(2), words.Skip(3).ToArray()); break;
                     case "touch" when words.Length == 2: Touch(words[1]); break;
-                    case "wait" when words.Length == 2: EngineHost.RunSeconds(float.Parse(words[1], System.Globalization.CultureInfo.InvariantCulture)); break;
+                    // Game time keeps to the clock, so the game's web requests answer within its own timeouts.
+                    case "wait" when words.Length == 2: Boot.RunUntil(() => false, float.Parse(words[1], System.Globalization.CultureInfo.InvariantCulture)); break;
+                    case "key" when words.Length == 2: Input.SimulateKeyDown(Enum.Parse<KeyCode>(words[1], true)); EngineHost.Step(); break;
                     case "pause": EngineHost.Pause(); EngineHost.Step(); break;
                     case "resume": EngineHost.Resume(); EngineHost.Step(); break;
                     case "quit": EngineHost.Quit(); break;
@@ -47,7 +58,7 @@ namespace Host
         /// </summary>
         public static void Tap(string name, string method, params string[] args)
         {
-            var objects = EngineHost.AllObjects.Where(g => g.name == name && g.activeInHierarchy).ToList();
+            var objects = Named(name);
             if (objects.Count == 0) throw new ArgumentException("no active object named " + name);
             if (method == null)
             {
@@ -73,7 +84,7 @@ namespace Host
         /// </summary>
         public static void Touch(string name)
         {
-            var go = EngineHost.AllObjects.FirstOrDefault(g => g.name == name && g.activeInHierarchy) ?? throw new ArgumentException("no active object named " + name);
+            var go = Named(name).FirstOrDefault() ?? throw new ArgumentException("no active object named " + name);
             var at = (Vector2)Camera.main.WorldToScreenPoint(go.transform.position);
             foreach (var phase in new[] { TouchPhase.Began, TouchPhase.Ended })
             {
@@ -82,11 +93,25 @@ namespace Host
             }
         }
 
+        /// <summary>The active objects of that name, in the screen's order; "Name#n", when no object is named so, the n-th of those named Name (from 1).</summary>
+        static System.Collections.Generic.List<GameObject> Named(string name)
+        {
+            var shown = Roots().SelectMany(Shown).ToList();
+            var named = shown.Where(g => g.name == name).ToList();
+            var nth = Regex.Match(name, "^(.*)#([0-9]+)$");
+            return named.Count > 0 || !nth.Success ? named : shown.Where(g => g.name == nth.Groups[1].Value).Skip(int.Parse(nth.Groups[2].Value) - 1).Take(1).ToList();
+        }
+
+        static System.Collections.Generic.IEnumerable<GameObject> Roots() => EngineHost.AllObjects.Where(g => g.transform.parent == null && g.activeInHierarchy);
+
+        static System.Collections.Generic.IEnumerable<GameObject> Shown(GameObject go) =>
+            Enumerable.Range(0, go.transform.childCount).Select(i => go.transform.GetChild(i).gameObject).Where(c => c.activeSelf).SelectMany(Shown).Prepend(go);
+
         /// <summary>Prints the active objects as an indented tree with the texts they show.</summary>
         public static void Screen()
         {
             var sb = new StringBuilder();
-            foreach (var go in EngineHost.AllObjects.Where(g => g.transform.parent == null && g.activeInHierarchy)) Print(go.transform, 0, sb);
+            foreach (var go in Roots()) Print(go.transform, 0, sb);
             Console.Write(sb.ToString());
         }
 

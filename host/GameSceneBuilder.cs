@@ -124,6 +124,9 @@ namespace Host
             SceneFill.PrefabFields.Add("DefaultSkin");
             SceneFill.Children[typeof(SelectLocationPopup)] = new[] { typeof(DefaultLocationCard) };
             SceneFill.Children[typeof(AdsGuard)] = SceneFill.Children[typeof(NativeAdsPopup)] = new[] { typeof(Canvas) };
+            // Each popup's close button (the back key closes a popup that has one, when it allows).
+            foreach (var t in typeof(BasePopup).Assembly.GetTypes().Where(t => t.IsSubclassOf(typeof(BasePopup))))
+                SceneFill.Children[t] = SceneFill.Children.GetValueOrDefault(t, Type.EmptyTypes).Append(typeof(ManualHideTrigger)).ToArray();
             SceneFill.Hidden.UnionWith(new[] { "AchievementsPopup.PresetItem", "GameStatsPopup.PresetItem", "CrateInfoPopup.CrateDropInfoPreset",
                 "CrateOpenPopup.PresetCard", "CrateOpenPopup.PresetCrate", "ExperienceController.LevelUpToastManager", "ToastManager.UnlockToastManager" });
             // Row templates the friends and language popups pool beside themselves.
@@ -180,6 +183,7 @@ namespace Host
             foreach (var c in popups.GetComponentsInChildren<BasePopup>(true)) { SceneFill.Fill(c, c.transform, 0); SceneFill.Animate(c.gameObject); }
             // Each popup lies on its overlay (BasePopup.Overlay looks it up among the children).
             foreach (var c in popups.GetComponentsInChildren<BasePopup>(true).Where(c => c.Overlay == null)) SceneFill.Add<PopupOverlayComponent>(c.transform, "Overlay");
+            foreach (var c in popups.GetComponentsInChildren<BasePopup>(true)) SceneFill.Add<ManualHideTrigger>(c.transform);
             // The crate info's drop template is the first entry of its list.
             var crateInfo = popups.CrateInfoPopup;
             crateInfo.CrateDropInfoPreset.transform.SetParent(crateInfo.CrateDropListRoot, false);

@@ -41,6 +41,7 @@ namespace MelleVel.Tests
 
         /// <summary>A finger's tap on the world object of that name (the host's touch command).</summary>
         public void Touch(string name) => Commands.Touch(name);
+        /// <summary>Runs game time at once (the host's wait keeps to the clock; a test need not).</summary>
         public void Wait(float seconds) => EngineHost.RunSeconds(seconds);
 
         public bool WaitFor(Func<bool> condition, float maxSeconds = 30f) => Boot.RunUntil(condition, maxSeconds);

@@ -464,12 +464,13 @@ namespace MelleVel.Tests
 
         // 56
         [Fact]
-        public void BackKeyAsksThenQuits()
+        public void BackKeyClosesThePopupThenAsksThenQuits()
         {
             using var game = new GameSession();
+            Commands.Run("key Escape");
+            Assert.Null(game.Find<MelleVel.Scenes.Game.Popups.Welcome.WelcomePopup>());
             SkipTutorial(game);
-            Input.SimulateKeyDown(KeyCode.Escape);
-            game.Wait(0.1f);
+            Commands.Run("key Escape");
             var quit = game.Find<MelleVel.Scenes.Game.Popups.QuitGame.QuitGamePopup>();
             Assert.NotNull(quit);
             game.Tap("QuitGamePopup", "OnConfirmClicked");
