@@ -159,15 +159,35 @@ namespace GameServer
             ["nickname"] = (TryParse(s.GameData) as JsonObject)?["nickname"]?.ToString(), ["stats"] = Stats(s),
         };
 
-        /// <summary>What the saved game data tells: level, gems, gold bars, when it was saved.</summary>
+        /// <summary>What the saved game data tells, in the fields the client's save card reads (the main location's, the player's, each boulder's and event's).</summary>
         static JsonObject Stats(Save s)
         {
-            var st = new JsonObject { ["lastSeen"] = s?.Time ?? 0 };
-            if (TryParse(s?.GameData) is not JsonObject g) return st;
-            if (g["playerLevel"] is JsonValue lv && lv.TryGetValue(out int level)) st["playerLevel"] = level;
-            foreach (var (from, to) in new[] { ("gems", "gems"), ("metacurrency", "goldBars") })
-                if (g[from] is JsonValue v) st[to] = v.TryGetValue(out string text) ? text : v.ToJsonString();
+            var g = TryParse(s?.GameData) as JsonObject;
+            var st = Location(g);
+            st["lastSeen"] = s?.Time ?? 0;
+            if (g == null) return st;
+            foreach (var (from, to) in new[] { ("gems", "gems"), ("metacurrency", "goldBars"), ("playerLevel", "playerLevel") })
+                if (g[from] != null) st[to] = g[from].DeepClone();
             if (g["startDateTime"] is JsonValue sd && sd.TryGetValue(out DateTime start)) st["firstSeen"] = Unix(start);
+            st["itemsPurchased"] = Items(g["itemDecorations"]?["itemStates"]).Count(i => i["purchased"]?.ToString() == "true");
+            st["boulderStates"] = new JsonArray(Items(g["boulderState"]?["boulderStates"]).Select(b => (JsonNode)Location(b, ("boulderID", "boulderID"))).ToArray());
+            st["eventsStates"] = new JsonArray(Items(g["destinationState"]?["eventStates"]).Select(e => (JsonNode)Location(e, ("eventId", "eventID"), ("lifetimeCash", "lifetimeCash"))).ToArray());
+            return st;
+        }
+
+        static IEnumerable<JsonObject> Items(JsonNode list) => (list as JsonArray ?? new JsonArray()).OfType<JsonObject>();
+
+        /// <summary>A location's saved state as the card's location stats: its counts, strains and the DJ (music or turntable) and lights boosts.</summary>
+        static JsonObject Location(JsonObject g, params (string From, string To)[] more)
+        {
+            var st = new JsonObject();
+            if (g == null) return st;
+            foreach (var (from, to) in new[] { ("locationID", "locationID"), ("timeSpend", "timeSpend"), ("season", "season"), ("money", "coins"), ("seeds", "cash"),
+                ("jars", "jars"), ("goldJars", "goldJars"), ("pps", "pps"), ("strainStatus", "strains"), ("strainsCount", "strainsCount") }.Concat(more))
+                if (g[from] != null) st[to] = g[from].DeepClone();
+            // A boost's key is left out for the first kind, Music.
+            foreach (var (key, to) in new[] { ("Music", "djBoost"), ("Turntable", "djBoost"), ("Lights", "ledBoost") })
+                if (Items(g["boosts"]).FirstOrDefault(b => (b["key"]?.ToString() ?? "Music") == key)?["overridenBoost"] is JsonNode boost) st[to] = boost.DeepClone();
             return st;
         }
 

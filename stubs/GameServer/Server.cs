@@ -30,7 +30,7 @@ namespace GameServer
         State S = new State();
 
         public int Port { get; private set; }
-        public string Sugar { get; }
+        public string Sugar => S.Sugar;
         /// <summary>Base address, e.g. "http://127.0.0.1:5123/".</summary>
         public string BaseUrl => $"http://127.0.0.1:{Port}/";
         /// <summary>The format string the client reads from the "Server" asset: string.Format(Url, route).</summary>
@@ -39,17 +39,21 @@ namespace GameServer
         public string SugarAssetText => Convert.ToBase64String(Encoding.UTF8.GetBytes(Sugar));
         /// <summary>The server clock (UTC); tests may replace it.</summary>
         public Func<DateTime> Clock { get; set; } = () => DateTime.UtcNow;
-        /// <summary>Clients older than this version are told they are obsolete (null: none).</summary>
-        public string MinVersion { get; set; }
+        /// <summary>Clients older than this version are told they are obsolete (null: none); "MinVersion" in the state file.</summary>
+        public string MinVersion => S.MinVersion;
         public int TournamentGroupSize { get; set; } = 50;
 
         /// <param name="stateFile">Optional JSON file keeping the state between runs.</param>
         public Server(string sugar = null, string stateFile = null)
         {
-            Sugar = string.IsNullOrEmpty(sugar) ? Convert.ToHexString(RandomNumberGenerator.GetBytes(16)).ToLowerInvariant() : sugar;
             mFile = stateFile;
             if (mFile != null && File.Exists(mFile))
                 S = JsonSerializer.Deserialize<State>(File.ReadAllText(mFile), FileJson) ?? new State();
+            if (!string.IsNullOrEmpty(sugar) || string.IsNullOrEmpty(S.Sugar))
+            {
+                S.Sugar = string.IsNullOrEmpty(sugar) ? Convert.ToHexString(RandomNumberGenerator.GetBytes(16)).ToLowerInvariant() : sugar;
+                Persist();
+            }
         }
 
         public Server Start(int port = 0)

@@ -5,6 +5,8 @@ namespace GameServer
 {
     public class State
     {
+        /// <summary>The shared key (kept, as a deployed server's is: the client's save is keyed with it) and the oldest version let in (null: any).</summary>
+        public string Sugar, MinVersion;
         public Dictionary<string, Player> Players = new Dictionary<string, Player>();
         public List<Save> Saves = new List<Save>();
         public Dictionary<string, Code> Codes = new Dictionary<string, Code>();

@@ -36,24 +36,37 @@ namespace MelleVel.Tests
 
         static T Resolve<T>() => ProjectContext.Instance.Container.Resolve<T>();
 
+        /// <summary>What a tester writes in the data folder's server state file: the oldest version the server lets in.</summary>
+        static void SetMinVersion(string dir, string version)
+        {
+            var file = Path.Combine(dir, "server.json");
+            var state = File.Exists(file) ? System.Text.Json.Nodes.JsonNode.Parse(File.ReadAllText(file)).AsObject() : new System.Text.Json.Nodes.JsonObject();
+            state["MinVersion"] = version;
+            Directory.CreateDirectory(dir);
+            File.WriteAllText(file, state.ToJsonString());
+        }
+
         [Fact]
         public void ForceUpdateBlocksPlayAndOpensTheStore()
         {
             var dir = NewDir();
-            var output = Console.Out;
+            var (input, output) = (Console.In, Console.Out);
             var printed = new StringWriter();
             try
             {
-                BootUntil(dir, () => Shown("ForceUpdatePopup"), server => server.MinVersion = "99.0");
-                Assert.Contains("99.0", Active<TextMeshProUGUI>("UpdateMessage").text);
-                Boot.RunUntil(() => false, 2f);
-                Assert.False(Boot.GameRunning);
+                SetMinVersion(dir, "99.0");
+                // The host reads the player's commands while it boots: the update button is tapped as soon as it shows.
+                Console.SetIn(new StringReader("tap UpdateButton\nscreen\nquit\n"));
                 Console.SetOut(printed);
-                Commands.Tap("UpdateButton", null);
-                Assert.Contains("[OpenURL] " + Resolve<GameSettingsManager>().Setting.Defaults.RateGameAndroidUrl, printed.ToString());
+                Program.Main(new[] { dir });
+                var text = printed.ToString();
+                Assert.Contains("UpdateMessage \"", text.Substring(text.IndexOf("[OpenURL] ")));
+                Assert.Contains("99.0", text.Substring(text.IndexOf("UpdateMessage \"")));
+                Assert.True(text.IndexOf("[OpenURL] ") < text.IndexOf("[host] the Game scene did not start"));
             }
             finally
             {
+                Console.SetIn(input);
                 Console.SetOut(output);
                 Boot.Stop();
                 Directory.Delete(dir, true);
@@ -66,8 +79,10 @@ namespace MelleVel.Tests
             var dir = NewDir();
             try
             {
-                BootUntil(dir, () => Shown("ForceUpdatePopup"), server => server.MinVersion = "99.0");
+                SetMinVersion(dir, "99.0");
+                BootUntil(dir, () => Shown("ForceUpdatePopup"));
                 Boot.Stop();
+                SetMinVersion(dir, null);
                 using var game = new GameSession(dir);
                 Assert.False(game.Get<PlayerStateManager>().StateMeta.IsObsolete);
                 Assert.Equal("", game.Get<PlayerStateManager>().StateMeta.MinVersion);
@@ -220,17 +235,24 @@ namespace MelleVel.Tests
             Assert.False(File.Exists(Path.Combine(dir, "save00.dat")));
             Assert.True(File.Exists(Path.Combine(dir, "save00.dat.unc")));
             Assert.True(File.Exists(Path.Combine(dir, "save00.enc")));
+            game.Stop();
+            // With the prefs gone, the next start reads the encrypted file, keyed with the server's sugar.
+            File.Delete(Path.Combine(dir, "PlayerPrefs.json"));
+            using var again = new GameSession(dir);
+            Assert.Equal(new Currency(4321), again.Get<PlayerStateManager>().State.Gems.Value);
         }
 
         [Fact]
-        public void ResumeTakesTheServerClock()
+        public void ResumeTakesTheServerClockFromASlowAnswer()
         {
             using var game = new GameSession();
             var ahead = DateTime.UtcNow.AddHours(2);
-            game.Server.Clock = () => ahead;
+            // Each answer takes a moment: the host's wait keeps to the clock, so they come within it.
+            game.Server.Clock = () => { System.Threading.Thread.Sleep(300); return ahead; };
             Commands.Run("pause");
             Commands.Run("resume");
-            Assert.True(game.WaitFor(() => game.Server.WasCalled("players/session/resume") && MelleVel.GameTime.TimeManager.Time >= new DateTimeOffset(ahead).ToUnixTimeSeconds(), 10f));
+            Commands.Run("wait 5");
+            Assert.True(game.Server.WasCalled("players/session/resume") && MelleVel.GameTime.TimeManager.Time >= new DateTimeOffset(ahead).ToUnixTimeSeconds());
             game.AssertNoExceptions();
         }
     
@@ -248,6 +270,7 @@ namespace MelleVel.Tests
             game.Tap("WelcomePopup", "ManualHide");
             var state = game.Get<PlayerStateManager>();
             state.AddGems(500, false, false);
+            state.AddMoney(120);
             var other = state.State.Gems.Value;
             SaveFromOtherDevice(game, state.PlayerStateSaveManager.GetSerializedState());
             state.AddGems(250, false, false);
@@ -258,11 +281,10 @@ namespace MelleVel.Tests
             return (other, state.State.Gems.Value);
         }
 
+        /// <summary>Taps a save card: the device's is the first, the server's the second.</summary>
         static void Choose(GameSession game, bool server)
         {
-            var card = EngineHost.AllObjects.Where(g => g.name == "PresetComponent(Clone)" && g.activeInHierarchy).Select(g => g.GetComponent<MelleVel.Scenes.Game.Popups.CloudConflict.StateComponent>())
-                .Single(c => c.ContainerRemote[0].activeSelf == server);
-            card.OnClicked();
+            game.Tap("PresetComponent(Clone)#" + (server ? 2 : 1), "OnClicked");
             game.Tap("CurrencyConfirmationPopup(Clone)", "Confirm_Clicked");
         }
 
@@ -271,7 +293,12 @@ namespace MelleVel.Tests
         {
             using var game = new GameSession();
             var (other, _) = OpenConflict(game);
-            Assert.Equal(2, EngineHost.AllObjects.Count(g => g.name == "PresetComponent(Clone)" && g.activeInHierarchy));
+            var cards = EngineHost.AllObjects.Where(g => g.name == "PresetComponent(Clone)" && g.activeInHierarchy).Select(g => g.GetComponent<MelleVel.Scenes.Game.Popups.CloudConflict.StateComponent>()).ToList();
+            Assert.Equal(2, cards.Count);
+            // The server's card shows the saved game's values as the device's card does (the coins here).
+            var remote = cards.Single(c => c.ContainerRemote[0].activeSelf);
+            Assert.True(remote.TextCoins.gameObject.activeInHierarchy);
+            Assert.Equal(cards.Single(c => c != remote).TextCoins.text, remote.TextCoins.text);
             Choose(game, server: true);
             Assert.True(game.WaitFor(() => Boot.GameRunning && Resolve<PlayerStateManager>().State.Gems.Value == other, 30f), "the server copy was not loaded");
             Assert.False(Resolve<PlayerStateManager>().PlayerStateSaveManager.HasConflict);
