@@ -139,12 +139,12 @@ namespace MelleVel.Tests
             var gems = state.State.Gems.Value;
             for (int i = 1; i <= 3; i++)
             {
-                game.Tap("IAPCardComponentPreset(Clone)@2", "OnClicked");
+                game.Tap("IAPCardComponentPreset(Clone)#3", "OnClicked");
                 Assert.True(game.WaitFor(() => state.State.AppOnBoardDailyLimit.Value == i, 5));
                 game.Wait(0.5f);
             }
             Assert.Equal(gems + 4 * 1200, state.State.Gems.Value);
-            BuyUnpaidThenPaid(game, "gems_pack_large", () => game.Tap("IAPCardComponentPreset(Clone)@2", "OnClicked"), () => state.State.Gems.Value > gems + 4 * 1200);
+            BuyUnpaidThenPaid(game, "gems_pack_large", () => game.Tap("IAPCardComponentPreset(Clone)#3", "OnClicked"), () => state.State.Gems.Value > gems + 4 * 1200);
             Assert.Equal(gems + 5 * 1200, state.State.Gems.Value);
             NoExceptions(game);
         }
