@@ -1,4 +1,6 @@
+using System;
 using System.Collections.Generic;
+using System.IO;
 using MelleVel.Localization;
 using Newtonsoft.Json.Linq;
 using UnityEngine;
@@ -6,8 +8,16 @@ using Xunit;
 
 namespace MelleVel.Tests
 {
-    public class LocalizationTests
+    public class LocalizationTests : IDisposable
     {
+        // The chosen language is kept in PlayerPrefs: in a folder of the test's own, removed after it.
+        readonly string mDir = Application.persistentDataPath = Path.Combine(Path.GetTempPath(), "mellevel-test-" + Guid.NewGuid().ToString("N"));
+
+        public void Dispose()
+        {
+            if (Directory.Exists(mDir)) Directory.Delete(mDir, true);
+        }
+
         static LocalizationManager Create()
         {
             var manager = new GameObject("Localization").AddComponent<LocalizationManager>();
