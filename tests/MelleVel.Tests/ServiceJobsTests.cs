@@ -183,10 +183,16 @@ namespace MelleVel.Tests
                 game.Tap(game.Find<FriendsLeaderboardPopup>().name, "OnFacebookConnectClicked");
                 Assert.True(game.WaitFor(() => game.Server.Received.Any(r => r.Route == "players/state/save" && r.Data.Contains(AccessToken.CurrentAccessToken.UserId)), 10));
             }
-            game.Tap("GameScene", "ToggleFriends");
-            var popup = game.Find<FriendsLeaderboardPopup>();
-            Assert.True(game.WaitFor(() => popup.ContainerContent.activeSelf, 10));
-            return popup;
+            // Opened while the start's own refresh is still out, the board says to try again: the player closes it and opens it again.
+            for (int tries = 0; ; tries++)
+            {
+                game.Tap("GameScene", "ToggleFriends");
+                var popup = game.Find<FriendsLeaderboardPopup>();
+                Assert.True(game.WaitFor(() => popup.ContainerContent.activeSelf || popup.ContainerError.activeSelf, 10));
+                if (popup.ContainerContent.activeSelf || tries == 2) { Assert.True(popup.ContainerContent.activeSelf); return popup; }
+                game.Tap(popup.name, "ManualHide");
+                game.Wait(1);
+            }
         }
 
         // 45: a gift queued by the operator arrives with the next session start.
