@@ -191,7 +191,7 @@ namespace GameServer
         }
 
         public static string MD5(string text) => Convert.ToHexString(System.Security.Cryptography.MD5.HashData(Encoding.UTF8.GetBytes(text))).ToLowerInvariant();
-        long Now => Unix(Clock());
+        long Now => Unix(Clock()) + S.ClockOffset;
         static long Unix(DateTime t) => (long)Math.Round((t.ToUniversalTime() - DateTime.UnixEpoch).TotalSeconds);
 
         /// <summary>A field as text (strings as they are, numbers and objects as JSON), or null when missing.</summary>

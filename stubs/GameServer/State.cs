@@ -7,6 +7,8 @@ namespace GameServer
     {
         /// <summary>The shared key (kept, as a deployed server's is: the client's save is keyed with it) and the oldest version let in (null: any).</summary>
         public string Sugar, MinVersion;
+        /// <summary>Seconds the server's clock runs ahead of the machine's (a tester's setting: an event's or tournament's end reached at the next start).</summary>
+        public long ClockOffset;
         public Dictionary<string, Player> Players = new Dictionary<string, Player>();
         public List<Save> Saves = new List<Save>();
         public Dictionary<string, Code> Codes = new Dictionary<string, Code>();
