@@ -170,9 +170,7 @@ namespace MelleVel.Tests
 
             var tournaments = game.Get<MelleVel.GoalTournament.GoalTournamentManager>();
             var tournament = tournaments.ActiveTournamentEvent;
-            game.Server.Clock = () => System.DateTimeOffset.FromUnixTimeSeconds(tournament.EndTime + 60).UtcDateTime;
-            Commands.Run("pause");
-            Commands.Run("resume");
+            PassTheEnd(game, tournament.EndTime);
             Assert.True(game.WaitFor(() => tournaments.PlayerHasUncollectedReward, 10));
             game.Tap("GoalTournamentJoinButtonController", "OnButtonClicked");
             var popup = game.Find<GoalTournamentCollectRewardsPopup>();
@@ -192,14 +190,9 @@ namespace MelleVel.Tests
         [Fact]
         public void EventLeaderboardAsksANicknameThenJoinsTheEventTournament()
         {
-            using var game = Traveller();
+            using var game = TravellerAtEvent();
             var player = game.Get<PlayerStateManager>();
             var festival = game.Get<GameSettingsManager>().Setting.DestinationEvents.Single();
-            OpenLocations(game);
-            game.Tap("PresetEventCard(Clone)", "CardClicked");
-            game.Tap("DestinationEventJoinPopup(Clone)", "OnJoinClicked");
-            Assert.True(game.WaitFor(() => game.Find<DestinationEventTutorial>() != null, 10));
-            game.Tap("DestinationEventTutorial(Clone)", "Close");
 
             game.Tap("DestinationEventProgress", "OnEventLeaderBoardClicked");
             game.Find<NicknamePromptPopup>().NicknamePrompt.text = "Grower";
@@ -213,10 +206,10 @@ namespace MelleVel.Tests
             game.AssertNoExceptions();
         }
 
-        /// <summary>The clock as the server tells it on the next resume: a minute past the event's end.</summary>
-        static void EndEvent(GameSession game, MelleVel.Settings.Elements.DestinationEvent.DestinationEventSetting festival)
+        /// <summary>The clock as the server tells it on the next resume: a minute past an event's or tournament's end.</summary>
+        static void PassTheEnd(GameSession game, long endTime)
         {
-            var end = festival.EndTime + 60;
+            var end = endTime + 60;
             game.Server.Clock = () => System.DateTimeOffset.FromUnixTimeSeconds(end).UtcDateTime;
             Commands.Run("pause");
             Commands.Run("resume");
@@ -245,7 +238,7 @@ namespace MelleVel.Tests
             var festival = game.Get<GameSettingsManager>().Setting.DestinationEvents.Single();
             player.AddSeeds(6); // the gems (1) and bronze crate (5) tiers
             var gems = player.State.Gems.Value.ToInt();
-            EndEvent(game, festival);
+            PassTheEnd(game, festival.EndTime);
             Assert.True(game.WaitFor(() => game.Find<DestinationEventProgressPopup>()?.CollectButton.activeInHierarchy == true, 10));
 
             game.Tap(game.Find<DestinationEventProgressPopup>().name, "CollectClick");
@@ -292,7 +285,7 @@ namespace MelleVel.Tests
             player.AddSeeds(1);
             player.State.UserGroup = "A"; // the group offered the gems price
             player.AddGems((int)festival.TimeExtension.DefaultPrice + 10);
-            EndEvent(game, festival);
+            PassTheEnd(game, festival.EndTime);
             Assert.True(game.WaitFor(() => game.Find<DestinationEventProgressPopup>()?.BuyExtraTimeButton.activeInHierarchy == true, 10));
 
             game.Tap(game.Find<DestinationEventProgressPopup>().name, "BuyExtraTimeClick");
@@ -313,7 +306,7 @@ namespace MelleVel.Tests
             var festival = game.Get<GameSettingsManager>().Setting.DestinationEvents.Single();
             player.AddSeeds(1);
             player.State.UserGroup = "A";
-            EndEvent(game, festival);
+            PassTheEnd(game, festival.EndTime);
             Assert.True(game.WaitFor(() => game.Find<DestinationEventProgressPopup>()?.BuyExtraTimeButton.activeInHierarchy == true, 10));
             game.Tap(game.Find<DestinationEventProgressPopup>().name, "BuyExtraTimeClick");
             game.Tap(game.Find<MelleVel.Scenes.Game.Popups.DestinationEvent.ExtendDestinationEvent.ExtendDestinationEventPopup>().name, "BuyExtraTime");
