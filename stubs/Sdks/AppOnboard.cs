@@ -29,7 +29,7 @@ public class AppOnboard
             return;
         }
         Debug.Log("[AppOnboard] presentation " + zoneId);
-        Sdks.Later.Run(1, () => Sdks.Later.Live(OnExperienceBegan)?.Invoke());
-        Sdks.Later.Run(3, () => Sdks.Later.Live(OnExperienceCompleted)?.Invoke(true, false));
+        Sdks.Later.Run(1, () => OnExperienceBegan?.Invoke());
+        Sdks.Later.Run(3, () => OnExperienceCompleted?.Invoke(true, false));
     }
 }

@@ -105,7 +105,7 @@ public class IronSourceEvents
         sTotalCredits += credits;
         var credited = new Dictionary<string, object> { { "credits", credits }, { "totalCredits", sTotalCredits }, { "totalCreditsFlag", false } };
         Sdks.Later.Run(1, () => onOfferwallOpenedEvent?.Invoke());
-        Sdks.Later.Run(2, () => Sdks.Later.Live(onOfferwallAdCreditedEvent)?.Invoke(credited));
+        Sdks.Later.Run(2, () => onOfferwallAdCreditedEvent?.Invoke(credited));
         Sdks.Later.Run(3, () => onOfferwallClosedEvent?.Invoke());
     }
 

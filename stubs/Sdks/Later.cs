@@ -1,5 +1,5 @@
 // Stand-in helper for the SDK stand-ins: runs an SDK callback a number of frames later, as the
-// real SDKs answer from their native side on a later frame, to the listeners still alive.
+// real SDKs answer from their native side on a later frame.
 using System;
 using System.Collections.Generic;
 using System.Linq;
@@ -19,15 +19,6 @@ namespace Sdks
                 action();
             };
             EngineHost.OnFrame += tick;
-        }
-
-        /// <summary>
-        /// The listeners of an SDK event that are still alive: a component destroyed without its
-        /// OnDisable (a previous run's, which the engine stand-in resets silently) is not called.
-        /// </summary>
-        public static T Live<T>(T listeners) where T : Delegate
-        {
-            return listeners == null ? null : (T)Delegate.Combine(listeners.GetInvocationList().Where(l => !(l.Target is UnityEngine.Object o) || o != null).ToArray());
         }
     }
 }
