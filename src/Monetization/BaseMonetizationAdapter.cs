@@ -161,7 +161,9 @@ namespace MelleVel.Monetization
 
         public virtual void OnAdStarted()
         {
-            PlayerStateManager.LastPausedReason = PlayerStatePauseReason.Ad;
+            // Only an ad that pauses the game leaves the app (a house ad is shown in it).
+            if (PauseGameOnShow)
+                PlayerStateManager.LastPausedReason = PlayerStatePauseReason.Ad;
 
             SoundManager.DisableSound();
 

@@ -387,6 +387,23 @@ namespace MelleVel.Tests
             }
         }
 
+        // 48: a house ad is shown inside the game, so the player's next leave schedules the reminders.
+        [Fact]
+        public void RemindersAreScheduledOnTheLeaveAfterAHouseAd()
+        {
+            using var game = new GameSession();
+            game.Tap("WelcomePopup", "ManualHide");
+            game.Tap("PlotComponent #0", "Interact", "Down", "Gameplay");
+            game.Tap("PresetItem(Clone)", "OnClicked");
+            game.Tap("LongBoostComponent", "Clicked", "Gameplay");
+            game.Tap("RainMultiplier", "OnActivateClicked");
+            game.WatchHouseAd();
+            AndroidNotices.CancelAll();
+            Commands.Run("pause");
+            Assert.NotEmpty(AndroidNotices.Scheduled);
+            game.AssertNoExceptions();
+        }
+
         // 48: the device's push token reaches the server once the player is known (here when the game is resumed).
         [Fact]
         public void PushTokenIsSavedOnTheServer()
