@@ -54,6 +54,13 @@ namespace MelleVel.Tests
         /// <summary>Taps a public method on one component among objects sharing a name (the tap command's call on that object).</summary>
         static void Press(Component c, string method) { c.GetType().GetMethod(method, Type.EmptyTypes).Invoke(c, null); EngineHost.Step(); }
 
+        /// <summary>Taps through the crate popup shown, if any, until it closes.</summary>
+        static void DealCrate(GameSession game)
+        {
+            var crate = game.Find<CrateOpenPopup>();
+            for (int i = 0; i < 20 && crate != null && crate.IsVisible; i++) { game.Wait(2); if (crate.IsVisible) TapOn<CrateOpenPopup>(game, "OnPlayerTap"); }
+        }
+
         /// <summary>Taps a public method on the first active component of type T.</summary>
         static void TapOn<T>(GameSession game, string method, params string[] args) where T : Component => game.Tap(game.Find<T>().name, method, args);
 
@@ -127,9 +134,6 @@ namespace MelleVel.Tests
             using var game = new GameSession();
             var player = Farm(game, 2);
             player.AddGems(100);
-            // The starter offer opens on its own after a few idle seconds (it would hide the crate): it is closed first.
-            game.Wait(5);
-            game.Tap("SpecialOfferPopup", "ManualHide");
             game.Tap("GrowGoalButtonController", "OnButtonClicked");
             TapOn<GrowGoalPopup>(game, "SwitchToCrateStoreTab");
             var card = UnityEngine.Object.FindObjectsOfType<CrateStoreCard>().First(c => c.StoreItem.CrateId == "bronze");
@@ -139,8 +143,13 @@ namespace MelleVel.Tests
             Assert.Equal(1, player.CurrentLocationState.TotalBronzeCratesOpened);
             var crate = game.Find<CrateOpenPopup>();
             var before = (player.CurrentLocationState.Money.Value, player.State.Gems.Value, player.CurrentLocationState.Jars.Value);
-            for (int i = 0; i < 20 && crate.IsVisible; i++) { game.Wait(2); if (crate.IsVisible) TapOn<CrateOpenPopup>(game, "OnPlayerTap"); }
+            // The starter offer and the VIP popup that open on their own meanwhile wait until every card is dealt.
+            game.Wait(35);
+            Assert.True(crate.IsVisible);
+            DealCrate(game);
             Assert.False(crate.IsVisible);
+            Assert.Equal("0", crate.CardsRemainingLabel.text);
+            Assert.True(game.WaitFor(() => game.Find<MelleVel.Scenes.Game.Popups.SpecialOffer.SpecialOfferPopup>() != null, 5));
             Assert.NotEqual(before, (player.CurrentLocationState.Money.Value, player.State.Gems.Value, player.CurrentLocationState.Jars.Value));
             game.AssertNoExceptions();
         }
@@ -250,6 +259,8 @@ namespace MelleVel.Tests
             for (int i = 0; i < 400 && doopers.ActiveDrone == null; i++) game.Wait(1);
             var drone = doopers.ActiveDrone;
             for (int i = 0; i < 5; i++) game.Tap(drone.name, "Interact", "Down", "Gameplay");
+            // A drone may drop a crate, whose cards are dealt before another popup shows.
+            DealCrate(game);
             var jars = state.Jars.Value;
             game.Tap("AchievementButtonController", "OnClick");
             var item = UnityEngine.Object.FindObjectsOfType<AchievementItem>().First(x => x.AchievementSetting.GoalType.ToString() == "DroneTaps");

@@ -285,6 +285,11 @@ namespace MelleVel.Scenes.Game.Popups.CrateOpen
             }
         }
 
+        /// <summary>
+        /// Other popups wait in the queue until every card is dealt.
+        /// </summary>
+        public override bool IsAutoHideTriggerAllowed { get { return false; } }
+
         public override ReactiveBool IsManualHideTriggerAllowed
         {
             get
