@@ -297,10 +297,14 @@ namespace MelleVel.Tests
         public void DecorationBoughtWithCoinsIsUnlocked()
         {
             using var game = new GameSession();
-            var state = Farm(game, 2).CurrentLocationState;
+            var player = Farm(game, 2);
+            var state = player.CurrentLocationState;
             var money = state.Money.Value;
+            // Decorations' skins load once gold bars are on the HUD.
+            player.AddMetacurrency(1);
             game.Tap("ItemDecorationButtonController", "OnClicked");
             var card = UnityEngine.Object.FindObjectsOfType<ItemDecorationCard>().First(c => c.ItemSetting.ItemID == "couch-basic");
+            Assert.True(game.WaitFor(() => card.TextMessage.text == "Harvest bonus 10%, cooldown 1 days", 10), card.TextMessage.text);
             Press(card, "OnPurchaseClicked");
             TapOn<ItemPurchaseConfirmationPopup>(game, "Confirm_Clicked");
             Assert.True(game.Get<ItemDecorationManager>().IsItemUnlocked(card.ItemSetting));
