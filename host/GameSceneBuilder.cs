@@ -149,6 +149,10 @@ namespace Host
             // The turntable's countdown label keeps its "{time}" filled through its LocalizedText; the gift a finger taps is the global gift's.
             SceneFill.FieldCompanions["TurntableBoostComponent.TimeLeftBeforeForceEndText"] = new[] { typeof(MelleVel.Localization.LocalizedText) };
             SceneFill.FieldCompanions["GlobalGiftController.GiftContainer"] = new[] { typeof(GlobalGiftComponent) };
+            // The VIP offer's labels, whose authored texts take the subscription's price, trial and perks.
+            foreach (var (field, text) in new[] { ("TextBuyButton", "[#Subscription.Buy]"), ("TextGemsDesc", "[#Subscription.Gems]"), ("TextGoldJarsDesc", "[#Subscription.GoldJars]"),
+                ("TextProfitMultiplierTitle", "[#Subscription.Profit]"), ("TextIdleIncomeMultiplierTitle", "[#Subscription.IdleIncome]") })
+                SceneFill.Texts["SubscriptionActivateComponent." + field] = text;
         }
 
         public static void Build()

@@ -95,6 +95,9 @@ namespace Host
 
         /// <summary>Fields ("Type.Field") whose object sits under containers of these names, outermost first (the code hides a parent further up).</summary>
         public static readonly Dictionary<string, string[]> Nested = new Dictionary<string, string[]>();
+
+        /// <summary>Fields ("Type.Field", one object or a list) whose objects carry a TextMeshPro label with this authored text.</summary>
+        public static readonly Dictionary<string, string> Texts = new Dictionary<string, string>();
         static bool sInPrefab;
 
         /// <summary>Forgets the shared objects of the previous scene.</summary>
@@ -159,6 +162,9 @@ namespace Host
                         }
                         Animate(go);
                     }
+                    if (Texts.TryGetValue(key, out var text))
+                        foreach (var label in made as IEnumerable<Component> ?? new[] { (Component)made })
+                            (label.GetComponent<TMPro.TMP_Text>() ?? label.gameObject.AddComponent<TMPro.TextMeshProUGUI>()).text = text;
                 }
             }
             if (c != null) Filling.Remove(c);

@@ -295,6 +295,23 @@ namespace MelleVel.Tests
             NoExceptions(game);
         }
 
+        // 35: the VIP popup's labels show the store price, the trial length and each perk's amount from the settings.
+        [Fact]
+        public void SubscriptionPopupShowsPriceTrialAndPerks()
+        {
+            using var game = Start(true);
+            game.Tap("GameScene", "ToggleMenu");
+            game.Tap("ButtonController(Clone)", "OnActivateClicked");
+            game.Wait(0.5f);
+            var offer = game.Find<MelleVel.Subscription.SubscriptionActivateComponent>();
+            static string Shown(Component label) => label.GetComponent<TMPro.TMP_Text>()?.text;
+            Assert.Equal("Try 3d free, then $4.99 a week", Shown(offer.TextBuyButton[0]));
+            Assert.Equal("Gems every day: 50", Shown(offer.TextGemsDesc));
+            Assert.Equal("Gold jars every day: 1", Shown(offer.TextGoldJarsDesc));
+            Assert.Equal("x2 profit", Shown(offer.TextProfitMultiplierTitle));
+            Assert.Equal("x2 idle income", Shown(offer.TextIdleIncomeMultiplierTitle));
+        }
+
         // 36: the album button (shown once the album's skin is in) opens its description popup,
         // whose purchase reaches billing (unpaid, then paid): the album is owned, with its
         // bundled decoration, and its download popup opens.
