@@ -277,7 +277,8 @@ namespace MelleVel.Tests
             NoExceptions(game);
         }
 
-        // 35: the VIP button of the menu opens the subscription popup; its buy button reaches
+        // 35: the VIP button of the menu opens the subscription popup, whose labels show the store
+        // price, the trial length and each perk's amount from the settings; its buy button reaches
         // billing (unpaid, then paid): the player is subscribed, a reward is claimable and the
         // receipt is tracked on the game server.
         [Fact]
@@ -289,20 +290,6 @@ namespace MelleVel.Tests
             game.Tap("ButtonController(Clone)", "OnActivateClicked");
             game.Wait(0.5f);
             Assert.True(game.Find<MelleVel.Subscription.Popup.SubscriptionPopup>().IsVisible);
-            BuyUnpaidThenPaid(game, "vip_weekly", () => game.Tap("ContainerSubscriptionActivate", "OnBuyClicked"), () => vip.SubscriptionState.IsSubscribed.Value);
-            Assert.True(vip.SubscriptionState.ClaimableCount.Value > 0);
-            Assert.True(game.WaitFor(() => game.Server.WasCalled("players/subscription/track"), 10));
-            NoExceptions(game);
-        }
-
-        // 35: the VIP popup's labels show the store price, the trial length and each perk's amount from the settings.
-        [Fact]
-        public void SubscriptionPopupShowsPriceTrialAndPerks()
-        {
-            using var game = Start(true);
-            game.Tap("GameScene", "ToggleMenu");
-            game.Tap("ButtonController(Clone)", "OnActivateClicked");
-            game.Wait(0.5f);
             var offer = game.Find<MelleVel.Subscription.SubscriptionActivateComponent>();
             static string Shown(Component label) => label.GetComponent<TMPro.TMP_Text>()?.text;
             Assert.Equal("Try 3d free, then $4.99 a week", Shown(offer.TextBuyButton[0]));
@@ -310,6 +297,10 @@ namespace MelleVel.Tests
             Assert.Equal("Gold jars every day: 1", Shown(offer.TextGoldJarsDesc));
             Assert.Equal("x2 profit", Shown(offer.TextProfitMultiplierTitle));
             Assert.Equal("x2 idle income", Shown(offer.TextIdleIncomeMultiplierTitle));
+            BuyUnpaidThenPaid(game, "vip_weekly", () => game.Tap("ContainerSubscriptionActivate", "OnBuyClicked"), () => vip.SubscriptionState.IsSubscribed.Value);
+            Assert.True(vip.SubscriptionState.ClaimableCount.Value > 0);
+            Assert.True(game.WaitFor(() => game.Server.WasCalled("players/subscription/track"), 10));
+            NoExceptions(game);
         }
 
         // 36: the album button (shown once the album's skin is in) opens its description popup,
