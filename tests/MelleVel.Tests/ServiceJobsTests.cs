@@ -287,10 +287,10 @@ namespace MelleVel.Tests
             OpenSettings(game);
             game.Server.QueueAdminGift(players.GetPlayerID(), "{\"location\":\"Toronto\",\"gifts\":[{\"type\":\"Gem\",\"count\":\"40\"}]}");
             game.Tap("SettingController", "CheckGiftsClicked");
-            Assert.True(game.WaitFor(() => game.Server.WasCalled("players/gift/get"), 10));
+            Assert.True(game.WaitFor(() => players.StateMeta.CacheGift != null, 10));
             game.Wait(1);
             Assert.Null(game.Find<MelleVel.Scenes.Game.Popups.AdminGift.AdminGiftPopup>());
-            Assert.Equal("Toronto", players.StateMeta.CacheGift?.LocationID);
+            Assert.Equal("Toronto", players.StateMeta.CacheGift.LocationID);
             game.AssertNoExceptions();
         }
 
