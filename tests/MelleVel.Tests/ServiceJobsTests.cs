@@ -183,6 +183,10 @@ namespace MelleVel.Tests
                 game.Tap(game.Find<FriendsLeaderboardPopup>().name, "OnFacebookConnectClicked");
                 Assert.True(game.WaitFor(() => game.Server.Received.Any(r => r.Route == "players/state/save" && r.Data.Contains(AccessToken.CurrentAccessToken.UserId)), 10));
             }
+            // The starter offer opens on its own five seconds after it has loaded and would cover the board: the player waits for it and closes it first.
+            game.Wait(4);
+            Assert.True(game.WaitFor(() => game.Find<MelleVel.Scenes.Game.Popups.SpecialOffer.SpecialOfferPopup>() != null, 15));
+            game.Tap("SpecialOfferPopup", "ManualHide");
             // Opened while the start's own refresh is still out, the board says to try again: the player closes it and opens it again.
             for (int tries = 0; ; tries++)
             {
@@ -191,7 +195,8 @@ namespace MelleVel.Tests
                 Assert.True(game.WaitFor(() => popup.ContainerContent.activeSelf || popup.ContainerError.activeSelf, 10));
                 if (popup.ContainerContent.activeSelf || tries == 2) { Assert.True(popup.ContainerContent.activeSelf); return popup; }
                 game.Tap(popup.name, "ManualHide");
-                game.Wait(1);
+                // A second by the clock, in which the server answers.
+                game.WaitFor(() => false, 1);
             }
         }
 
