@@ -19,14 +19,14 @@ namespace MelleVel.Tests
     public class FarmJobsTests
     {
         /// <summary>Closes the welcome popup the first start shows; the player is then on the farm.</summary>
-        static PlayerStateManager Start(GameSession game)
+        internal static PlayerStateManager Start(GameSession game)
         {
             game.Tap("WelcomePopup", "ManualHide");
             return game.Get<PlayerStateManager>();
         }
 
         /// <summary>Taps a locked plot and picks the crop the selection popup offers for it.</summary>
-        static PlotState Unlock(GameSession game, int index)
+        internal static PlotState Unlock(GameSession game, int index)
         {
             game.Tap("PlotComponent #" + index, "Interact", "Down", "Gameplay");
             game.Tap("PresetItem(Clone)", "OnClicked");

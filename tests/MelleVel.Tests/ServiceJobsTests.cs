@@ -397,9 +397,8 @@ namespace MelleVel.Tests
         public void RemindersAreScheduledOnTheLeaveAfterAHouseAd()
         {
             using var game = new GameSession();
-            game.Tap("WelcomePopup", "ManualHide");
-            game.Tap("PlotComponent #0", "Interact", "Down", "Gameplay");
-            game.Tap("PresetItem(Clone)", "OnClicked");
+            FarmJobsTests.Start(game);
+            FarmJobsTests.Unlock(game, 0);
             game.Tap("LongBoostComponent", "Clicked", "Gameplay");
             game.Tap("RainMultiplier", "OnActivateClicked");
             game.WatchHouseAd();
