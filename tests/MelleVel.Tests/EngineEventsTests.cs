@@ -21,6 +21,7 @@ namespace MelleVel.Tests
             Assert.True(scene.ControllerSettings.PopupManager.BusinessSelection.IsVisible);
             game.Tap("PresetItem(Clone)", "OnClicked");
             Assert.True(plot.IsUnlocked.Value);
+            game.WaitForOfferSkin();
             game.Wait(10);
             // Meanwhile the starter offer opened on its own; the player closes it.
             game.Tap("SpecialOfferPopup", "ManualHide");

@@ -48,6 +48,10 @@ namespace MelleVel.Tests
 
         public bool WaitFor(Func<bool> condition, float maxSeconds = 30f) => Boot.RunUntil(condition, maxSeconds);
 
+        /// <summary>Waits by the clock until the current offer's skin is in: its button leaves the loader, and the offer's idle time counts from here.</summary>
+        public void WaitForOfferSkin() =>
+            Assert.True(WaitFor(() => Find<MelleVel.SpecialOffers.SpecialOfferButtonController>()?.ContainerContent.activeInHierarchy == true, 10), "the offer's skin did not load");
+
         /// <summary>Sits through the house ad the game shows for a rewarded ad: its countdown, then its close.</summary>
         public void WatchHouseAd()
         {

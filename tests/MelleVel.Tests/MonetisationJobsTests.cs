@@ -221,6 +221,7 @@ namespace MelleVel.Tests
             game.Wait(1f);
             var offer = game.Get<MelleVel.SpecialOffers.SpecialOffersManager>().CurrentSpecialOffer.Value;
             Assert.Equal("starter-pack", offer.Key);
+            game.WaitForOfferSkin();
             game.Tap("SpecialOfferButtonController", "OfferButtonClicked");
             game.Wait(0.5f);
             var popup = game.Find<SpecialOfferPopup>();
@@ -246,6 +247,7 @@ namespace MelleVel.Tests
             game.Get<PlayerStateManager>().AddMoney(100000);
             game.Tap("PlotComponent #0", "Interact", "Down", "Gameplay");
             game.Tap("PresetItem(Clone)", "OnClicked");
+            game.WaitForOfferSkin();
             game.Wait(4.5f);
             Assert.Null(game.Find<SpecialOfferPopup>());
             game.Wait(1f);
@@ -287,6 +289,8 @@ namespace MelleVel.Tests
             using var game = Start(true);
             var vip = game.Get<GameSettingsManager>().CurrentLocationSettings.SubscriptionSettings.Single();
             game.Tap("GameScene", "ToggleMenu");
+            // The VIP button shows once its skin is in.
+            Assert.True(game.WaitFor(() => game.Find<MelleVel.Subscription.SubscriptionButtonController>() != null, 10));
             game.Tap("ButtonController(Clone)", "OnActivateClicked");
             game.Wait(0.5f);
             Assert.True(game.Find<MelleVel.Subscription.Popup.SubscriptionPopup>().IsVisible);

@@ -12,6 +12,7 @@ using MelleVel.Scenes.Game.Popups.CurrencyConfirmation;
 using MelleVel.Scenes.Game.Popups.CropCollection.Elements;
 using MelleVel.Scenes.Game.Popups.DailyReward;
 using MelleVel.Scenes.Game.Popups.GrowGoal;
+using MelleVel.Scenes.Game.Popups.Metacurrency;
 using MelleVel.Scenes.Game.Popups.StrainUpgrade;
 using MelleVel.Scenes.Game.Popups.UnpaidSalaries;
 using MelleVel.Settings.Elements;
@@ -53,6 +54,15 @@ namespace MelleVel.Tests
 
         /// <summary>Taps a public method on one component among objects sharing a name (the tap command's call on that object).</summary>
         static void Press(Component c, string method) { c.GetType().GetMethod(method, Type.EmptyTypes).Invoke(c, null); EngineHost.Step(); }
+
+        /// <summary>Gives the first gold bar: its description shows on its own, then the gold bar tutorial, whose button opens the store.</summary>
+        static void OpenItemStoreWithAGoldBar(GameSession game, PlayerStateManager player)
+        {
+            player.AddMetacurrency(1);
+            Assert.True(game.WaitFor(() => game.Find<MetacurrencyDescriptionPopup>() != null, 5));
+            TapOn<MetacurrencyDescriptionPopup>(game, "OnTapAreaClicked");
+            TapOn<GoldBarTutorialPopup>(game, "OnItemDecorationButtonClicked");
+        }
 
         /// <summary>Taps through the crate popup shown, if any, until it closes.</summary>
         static void DealCrate(GameSession game)
@@ -133,6 +143,7 @@ namespace MelleVel.Tests
         {
             using var game = new GameSession();
             var player = Farm(game, 2);
+            game.WaitForOfferSkin();
             player.AddGems(100);
             game.Tap("GrowGoalButtonController", "OnButtonClicked");
             TapOn<GrowGoalPopup>(game, "SwitchToCrateStoreTab");
@@ -301,8 +312,7 @@ namespace MelleVel.Tests
             var state = player.CurrentLocationState;
             var money = state.Money.Value;
             // Decorations' skins load once gold bars are on the HUD.
-            player.AddMetacurrency(1);
-            game.Tap("ItemDecorationButtonController", "OnClicked");
+            OpenItemStoreWithAGoldBar(game, player);
             var card = UnityEngine.Object.FindObjectsOfType<ItemDecorationCard>().First(c => c.ItemSetting.ItemID == "couch-basic");
             Assert.True(game.WaitFor(() => card.TextMessage.text == "Harvest bonus 10%, cooldown 1 days", 10), card.TextMessage.text);
             Press(card, "OnPurchaseClicked");
@@ -322,9 +332,8 @@ namespace MelleVel.Tests
             var player = Farm(game, 1);
             var gems = player.State.Gems.Value + 150;
             player.AddGems(150);
-            player.AddMetacurrency(1);
-            Assert.True(game.WaitFor(() => game.Find<ItemDecorationButtonController>().ParentContainer.activeSelf, 5));
-            game.Tap("ItemDecorationButtonController", "OnClicked");
+            OpenItemStoreWithAGoldBar(game, player);
+            Assert.True(game.Find<ItemDecorationButtonController>().ParentContainer.activeSelf);
             var cards = UnityEngine.Object.FindObjectsOfType<ItemDecorationCard>();
             Assert.Equal(new[] { "led-basic", "led-festival" }, cards.Where(c => c.ItemSetting.ItemType == ItemDecorationType.LED).Select(c => c.ItemSetting.ItemID));
             var led = cards.Single(c => c.ItemSetting.ItemID == "led-festival");

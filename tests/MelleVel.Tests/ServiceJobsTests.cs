@@ -179,6 +179,9 @@ namespace MelleVel.Tests
                     game.Tap("PresetItem(Clone)", "OnClicked");
                     game.Wait(0.5f);
                 }
+                // A cloud save asked while one runs is dropped: the player connects once the planting's save is answered.
+                Assert.True(game.WaitFor(() => game.Server.WasCalled("players/state/save"), 10));
+                game.WaitFor(() => false, 1);
                 game.Tap("GameScene", "ToggleFriends");
                 game.Tap(game.Find<FriendsLeaderboardPopup>().name, "OnFacebookConnectClicked");
                 Assert.True(game.WaitFor(() => game.Server.Received.Any(r => r.Route == "players/state/save" && r.Data.Contains(AccessToken.CurrentAccessToken.UserId)), 10));
