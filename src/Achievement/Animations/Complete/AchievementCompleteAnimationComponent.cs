@@ -24,7 +24,8 @@ namespace MelleVel.Achievement.Animations.Complete
 
         public static void Show(string AchievementText, string RewardCount, GameObject RewardPreset, Action OnComplete, Action OnTrigger)
         {
-            var animationPrefab = AssetResources.Instance.GetPrefab<AchievementCompleteAnimationComponent>().gameObject;
+            var animationPrefabComponent = AssetResources.Instance.GetPrefab<AchievementCompleteAnimationComponent>();
+            var animationPrefab = animationPrefabComponent != null ? animationPrefabComponent.gameObject : null;
 
             // Without the prefab both callbacks still run, trigger first then complete, so callers
             // always receive the reward and continue.
