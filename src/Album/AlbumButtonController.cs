@@ -23,6 +23,7 @@ namespace MelleVel.Album
         public Image AlbumIconImage;
         public TextMeshProUGUI TimeLeftText;
         protected IDisposable TimerText;
+        protected IDisposable SkinSubscription;
 
         #region Core
         protected GameSettingsManager GameSettingsManager;
@@ -95,6 +96,10 @@ namespace MelleVel.Album
             {
                 TimerText.Dispose();
             }
+            if (SkinSubscription != null)
+            {
+                SkinSubscription.Dispose();
+            }
             if (!IsReadyToShow)
             {
                 Container.SetActiveOptimized(false);
@@ -102,7 +107,7 @@ namespace MelleVel.Album
             }
             // Shows the button once the skin loads; if it is already loaded, the handler runs
             // straight away.
-            AlbumManager.ActiveAlbum.Value.SkinBundle.Skin.SubscribeWithState(AlbumManager.ActiveAlbum.Value, OnBundleSkinChanged).AddTo(this);
+            SkinSubscription = AlbumManager.ActiveAlbum.Value.SkinBundle.Skin.SubscribeWithState(AlbumManager.ActiveAlbum.Value, OnBundleSkinChanged).AddTo(this);
         }
 
         protected void OnBundleSkinChanged(AlbumBundleSkin Bundle, AlbumSetting Setting)
