@@ -121,11 +121,11 @@ namespace MelleVel.Album
         /// </summary>
         public void Refresh()
         {
-            // Clears the album while offline, but the steps below still run and can assign it
-            // again in the same call.
+            // Clears the album while offline and skips the steps below.
             if(!PlayerStateManager.IsConnectedToInternet)
             {
                 ActiveAlbum.Value = null;
+                return;
             }
             // Each setting is refreshed before the selection so that IsActive and the cooldown
             // values are current for this tick.
