@@ -58,8 +58,10 @@ namespace MelleVel.Assets
 
         public static AssetResources Instance { get; private set; }
 
+        [Inject]
         protected GameSettingsManager GameSettingsManager;
 
+        [Inject]
         protected PlayerStateManager PlayerStateManager;
 
         protected LocationManager LocationManager;
