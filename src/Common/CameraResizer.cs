@@ -19,6 +19,7 @@ namespace MelleVel.Common
     {
         protected int    Width;
         protected int    Height;
+        private bool     WasGame;
         public GameObject[] SceneElements;
 
         protected StageManager   StageManager;
@@ -78,11 +79,12 @@ namespace MelleVel.Common
 
             var Height = Screen.height;
             var Width  = Screen.width;
-            // Recomputed only when the screen size changes.
-            if (this.Width != Width || this.Height != Height)
+            // Recomputed only when the screen size or the game scene state changes.
+            if (this.Width != Width || this.Height != Height || this.WasGame != IsGame)
             {
                 this.Width  = Width;
                 this.Height = Height;
+                this.WasGame = IsGame;
 
                 float Ratio = (float) Screen.width / (float) Screen.height;
                 if (Ratio > 1.8f && IsGame == true)
