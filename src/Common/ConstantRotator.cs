@@ -8,9 +8,9 @@ namespace MelleVel.Common
 
         public void Update()
         {
-            // Speed is in degrees per second; adding to Euler angles read back from the quaternion
-            // may wrap or reinterpret them.
-            transform.localRotation = Quaternion.Euler(transform.localRotation.eulerAngles.x + Speed.x * Time.deltaTime, transform.localRotation.eulerAngles.y + Speed.y * Time.deltaTime, transform.localRotation.eulerAngles.z + Speed.z * Time.deltaTime);
+            // Speed is in degrees per second; the per-frame step is applied to the current quaternion
+            // so the rotation never passes through Euler angles read back from it.
+            transform.localRotation = transform.localRotation * Quaternion.Euler(Speed.x * Time.deltaTime, Speed.y * Time.deltaTime, Speed.z * Time.deltaTime);
         }
     }
 }
