@@ -103,6 +103,13 @@ namespace MelleVel.Common.Layouts {
             AlreadyRefresh = false;
         }
 
+        protected void OnDisable() {
+            if (AlreadyRefresh) {
+                ContentSizeFitter.enabled = true;
+                AlreadyRefresh = false;
+            }
+        }
+
     }
 
 }
