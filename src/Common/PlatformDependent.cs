@@ -10,13 +10,21 @@ namespace MelleVel.Common
         public Platforms SupportedPlatform;
 
         /// <summary>
-        /// The platform flags are fixed here, so Android and All objects stay active and iOS-only
-        /// objects are deactivated.
+        /// The platform flags follow the build target, so All objects and objects for that platform
+        /// stay active and objects for other platforms are deactivated.
         /// </summary>
         public void OnEnable()
         {
+#if UNITY_ANDROID
             bool isAndroid = true;
+#else
+            bool isAndroid = false;
+#endif
+#if UNITY_IOS
+            bool isiOS = true;
+#else
             bool isiOS = false;
+#endif
 
             var platformCheck = SupportedPlatform == Platforms.All ||
                 (SupportedPlatform == Platforms.Android && isAndroid) ||
