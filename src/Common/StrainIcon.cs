@@ -31,7 +31,7 @@ namespace MelleVel.Common
 
             // The load may finish after the objects are destroyed, so each one is checked before
             // use.
-            if(this.gameObject != null && ParentIcon != null && ParentIcon.gameObject != null) {
+            if(this != null && ParentIcon != null && ParentIcon.gameObject != null) {
                 this.gameObject.SetActiveOptimized(false);
                 ParentIcon.sprite = Icon;
                 ParentIcon.enabled = true;
