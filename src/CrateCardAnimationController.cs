@@ -26,9 +26,14 @@ public class CrateCardAnimationController : MonoBehaviour
 
     protected bool hasTriggeredEndAnimation = false;
 
+    private void OnEnable()
+    {
+        hasTriggeredEndAnimation = false;
+    }
+
     /// <summary>
-    /// Works once per component instance. The flag is never reset, so later calls do nothing even
-    /// after the card is re-enabled.
+    /// Works once each time the card is enabled. The flag is reset on enable, so later calls do nothing
+    /// until the card is re-enabled.
     /// </summary>
     public void TriggerAnimationEnd()
     {
