@@ -347,7 +347,7 @@ namespace MelleVel.DailyRewards {
                 // Player doesn't have any remindet Daily Reward
                 DailyRewardState.ClaimableRewardIndex = 0;
             } else {
-                if (DailyRewardState.LastRewardReceivedAt.HasValue) {
+                if (DailyRewardState.LastRewardReceivedAt.HasValue && CurrentDateTime.HasValue) {
                     // Check if the duration is Elapsed and can claim the next reward
                     if (DailyRewardState.LastRewardReceivedAt.Value.AddSeconds(LocationDefaults.DailyRewardDuration) < CurrentDateTime.Value) {
                         DailyRewardState.ClaimableRewardIndex = DailyRewardState.LastRewardReceivedIndex.Value + 1;
