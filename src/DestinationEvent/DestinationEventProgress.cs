@@ -123,9 +123,9 @@ namespace MelleVel.DestinationEvent
             // of stacking handlers.
             PlayerStateManager.CurrentLocationState.GetBoost(BoostTypes.Music).IsActiveReactive.TakeUntilDisable(this.gameObject).Subscribe(OnMusicBoostStatusChange).AddTo(this);
 
-            EventSetting.EventState.LifeTimeCashEarningReactive.Subscribe(OnLifeTimeCashChanged).AddTo(this);
+            EventSetting.EventState.LifeTimeCashEarningReactive.TakeUntilDisable(this.gameObject).Subscribe(OnLifeTimeCashChanged).AddTo(this);
            
-            EventSetting.TimeRemainingReactive.Subscribe(this.OnTimeLeftChanged).AddTo(this);
+            EventSetting.TimeRemainingReactive.TakeUntilDisable(this.gameObject).Subscribe(this.OnTimeLeftChanged).AddTo(this);
 
             ContentRoot.SetActiveOptimized(true);
         }
