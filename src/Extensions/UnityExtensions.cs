@@ -286,7 +286,7 @@ namespace MelleVel.Extensions {
 
 			int SIZE = 15000;
 			int primeNoCounter = 0;
-			int[] arrPrimeNos = new int[SIZE];
+			int[] arrPrimeNos = new int[Math.Max(SIZE, num)];
 			int i = 0;
 			int arrResultCounter = 0;
 
