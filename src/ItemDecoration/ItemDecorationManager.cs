@@ -459,7 +459,7 @@ namespace MelleVel.ItemDecoration
 
 					// Example: 10 s of boost left with 25 s passed ends the boost, sets the full
 					// cooldown, and then takes the extra 15 s off that cooldown.
-					if ( BoosterTimeLeft < 0 )
+					if ( BoosterTimeLeft <= 0 )
 					{
 						ItemCoolDown = System.Math.Abs( BoosterTimeLeft );
 
