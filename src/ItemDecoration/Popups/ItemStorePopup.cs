@@ -90,6 +90,7 @@ namespace MelleVel.ItemDecoration.Popups
                 {
                     var Items = ItemDecorationManager
                         .ItemCollectionSetting.Where(x => MiscItemTypes.Contains(x.ItemType))
+                        .Where(x => !x.Hidden || x.Hidden && ItemDecorationManager.IsItemUnlocked(x))
                         .OrderBy(x => x.Order).ToList();
 
                     for (int i = 0; i < Items.Count; i++)
