@@ -224,7 +224,7 @@ namespace MelleVel.Notification {
 #if UNITY_ANDROID
 				AndroidNotification.SendNotification(this.NotificationIndex, TimeSpan.FromSeconds(seconds), Title, Message, soundName);
 #elif UNITY_IPHONE
-				NotificationServices.PresentLocalNotificationNow(new UnityEngine.iOS.LocalNotification()
+				NotificationServices.ScheduleLocalNotification(new UnityEngine.iOS.LocalNotification()
 				{
 					alertAction = soundName, alertBody = Message, alertTitle = Title,
 					fireDate = DateTime.Now.AddSeconds(seconds),
