@@ -93,11 +93,11 @@ namespace MelleVel.RemoteAssets
 			}
 
 			// If every named bundle is already loaded or missing from the manifest, the coroutine
-			// ends here without calling ReportComplete, so no callback fires and the state stays
-			// out of both lists.
+			// reports completion here without downloading anything.
 			BundleManifest[] Bundles = BundleState.GetBundles(RemoteAssetsManager.BundleManifestCollection);
 			if (Bundles.Length < 1)
 			{
+				ReportComplete(BundleState);
 				yield break;
 			}
 
