@@ -85,9 +85,8 @@ namespace MelleVel.Scenes.Bootup {
 		public int CompletedLoaders { get; private set; }
 
 		public override void OnEnable() {
-			if (this.BuildIDText != null) {
-				// Reads BuildConfiguration before the null check below, so a missing configuration
-				// fails here when BuildIDText is set.
+			if (this.BuildIDText != null && BuildConfigurationManager.BuildConfiguration != null) {
+				// Shows the build ID only when BuildConfiguration is available.
 				this.BuildIDText.text = BuildConfigurationManager.BuildConfiguration.BuildID;
 			}
 
