@@ -31,6 +31,8 @@ namespace MelleVel.Scenes.Game.Controllers
 		/// </summary>
 		public static ExperienceController Instance { get; protected set; }
 
+		private readonly CompositeDisposable experienceSubscriptions = new CompositeDisposable();
+
 		public ExperienceSetting CurrentLevel
 		{
 			get
@@ -47,8 +49,13 @@ namespace MelleVel.Scenes.Game.Controllers
 		public void OnEnable()
 		{
 			LoadLevels();
-			PlayerStateManager.State.Experience.Subscribe(OnExperienceChanged).AddTo(this);
+			PlayerStateManager.State.Experience.Subscribe(OnExperienceChanged).AddTo(experienceSubscriptions);
 			DisplayUI(CurrentLevel.Level);
+		}
+
+		private void OnDisable()
+		{
+			experienceSubscriptions.Clear();
 		}
 
 		/// <summary>
