@@ -54,6 +54,7 @@ namespace MelleVel.Scenes.Game.Elements {
 			if (ShouldBeVisible) {
 				StartCoroutine(StartSmoke());
 			} else {
+				StopAllCoroutines();
 				BongSmoke.Stop();
 				DOTween.Kill("Booster_Bong");
 				// Resets the scale that the shake tween may have left mid-pulse.
