@@ -98,6 +98,8 @@ namespace MelleVel.Scenes.Game.Elements
                         var Container = ActiveVehcicle.transform.Find("[Container] Truck");
                         var SavedLocalPosition = Container.localPosition;
                         var InvokedObject = ApplyInternal(ItemType, ReplacableItem, Object.CloneObject);
+                        if (InvokedObject == null)
+                            break;
                         Vehicle = InvokedObject.GetComponentInChildren<HarvestVehicle>();
                         Vehicle.transform.Find("[Container] Truck").localPosition = SavedLocalPosition;
                         break;
@@ -135,9 +137,8 @@ namespace MelleVel.Scenes.Game.Elements
                     {
                         var ReplacableItem = GetReplaceableItem(itemType);
                         ReplacableItem.RestoreDefault();
-                        // The dogs container is reset for every non-Ride type, not only for
-                        // Kennel.
-                        if (DefaultDogsContainerPosition.HasValue)
+                        // The dogs container is reset only when the Kennel is restored.
+                        if (itemType == ItemDecorationType.Kennel && DefaultDogsContainerPosition.HasValue)
                         {
                             DogsContainer.position = DefaultDogsContainerPosition.Value;
                         }
