@@ -81,9 +81,8 @@ namespace MelleVel.Scenes.Game.Elements
             else if (Drone.gameObject.activeInHierarchy == false && soundPlaying == true)
             {
                 soundPlaying = false;
-                // The same event and PlaySound action are sent when the drone goes inactive as
-                // when it starts.
-                SoundManager.TriggerEvent("OnFriendDroneStarted", EventAction.PlaySound);
+                // The same event is sent with the StopSound action when the drone goes inactive.
+                SoundManager.TriggerEvent("OnFriendDroneStarted", EventAction.StopSound);
             }
         }
 
