@@ -63,6 +63,10 @@ namespace MelleVel.Scenes.Game.Elements
                         // The preset itself is hidden so it does not show as a live drop.
                         PlantDropPreset.SetActive(false);
                     }
+                    if (MachineDropPreset != null)
+                    {
+                        MachineDropPreset.SetActive(false);
+                    }
                     this.PoolManager = this.gameObject.AddComponent<PoolManager>();
                     this.PoolManager.SetExtendPool(true);
                     // Runs for each pooled object: gives the drop animations the pool so they can
