@@ -121,7 +121,7 @@ namespace MelleVel.Scenes.Game.Elements
         public void Refresh()
         {
             Collider.gameObject.SetActive(CanInteract);
-            FriendsButton.SetActiveOptimized(CanInteract);
+            FriendsButton.SetActiveOptimized(CanInteract && FriendsButtonActive);
 
             if (IsInteractive.Value != CanInteract)
             {
@@ -147,14 +147,20 @@ namespace MelleVel.Scenes.Game.Elements
 
             PlayerStateManager.FriendsState.GiftCount.TakeUntilDisable(gameObject).Subscribe(OnGiftCountChanged).AddTo(this);
 
-            // This loop has no ID and is not killed on disable, so each enable starts another
-            // highlight pulse on the same transform.
+            // This loop has the highlight as its id and is killed on disable, so only one
+            // highlight pulse runs on the same transform.
             DG.Tweening.DOTween.Sequence()
+            .SetId(Highlight)
             .SetLoops(-1)
             .SetLoops(-1)
             .Append(Highlight.transform.DOScale(0.9f, 0.6f))
             .Append(Highlight.transform.DOScale(1f, 0.6f))
             .Play();
+        }
+
+        public void OnDisable()
+        {
+            DG.Tweening.DOTween.Kill(Highlight);
         }
 
         protected void OnGiftCountChanged(int Gifts)
