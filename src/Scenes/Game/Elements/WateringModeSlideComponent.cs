@@ -34,6 +34,7 @@ namespace MelleVel.Scenes.Game.Elements
         public TextMeshProUGUI ProfitPerSecond;
 
         protected LocalizedTextParameters mProfitPerSecondSlideText;
+        protected System.IDisposable mMoneySubscription;
 
         protected PlayerStateManager PlayerStateManager;
         protected GameScene GameScene;
@@ -76,7 +77,7 @@ namespace MelleVel.Scenes.Game.Elements
             bool currentFlow = false;
             UpdateProfitPerSecond();
             UpdateHudLayout(ActiveWaterModeIndex);
-            CurrentLocationState.Money.Subscribe(OnMoneyChanged).AddTo(this);
+            mMoneySubscription = CurrentLocationState.Money.Subscribe(OnMoneyChanged).AddTo(this);
             // Players who started on or after the revised tutorial version unlock by harvest
             // count; everyone else, including an unknown version, unlocks by tutorial step.
             if (PlayerStateManager.StartVersion != null
@@ -110,6 +111,15 @@ namespace MelleVel.Scenes.Game.Elements
                                 WaterTipContainer.gameObject.SetActive(false);
                         }).Play();
                 }
+            }
+        }
+
+        public void OnDisable()
+        {
+            if (mMoneySubscription != null)
+            {
+                mMoneySubscription.Dispose();
+                mMoneySubscription = null;
             }
         }
 
