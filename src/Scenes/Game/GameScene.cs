@@ -738,7 +738,6 @@ namespace MelleVel.Scenes.Game
                     LayoutReferences.ItemDecorationButton.ParentContainer,
                     LayoutReferences.GrowGoalsButton.ParentContainer,
                     LayoutReferences.MenuButton.gameObject,
-                    LayoutReferences.ApponBoardButton.gameObject,
                     LayoutReferences.FriendsButton.gameObject,
                     LayoutReferences.CropsButton.gameObject, // Work around for the jars button.
                     LayoutReferences.DailyRewardButton.gameObject,
@@ -759,6 +758,8 @@ namespace MelleVel.Scenes.Game
                     LayoutReferences.IdleIncomeController.GameInterfaceComponent,
                     LayoutReferences.AdminGiftController.GameInterfaceComponent,
                     LayoutReferences.NewsletterController.GameInterfaceComponent);
+
+                if (LayoutReferences.ApponBoardButton != null) Containers.Add(LayoutReferences.ApponBoardButton.gameObject);
 
                 if (LayoutReferences.GiftingTrigger != null) Containers.Add(LayoutReferences.GiftingTrigger);
 
