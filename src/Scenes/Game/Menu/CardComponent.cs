@@ -119,6 +119,7 @@ namespace MelleVel.Scenes.Game.Menu
         #region Rx
 
         protected CompositeDisposable PriceLayoutChanges = new CompositeDisposable();
+        private CompositeDisposable CurrencySubscriptions = new CompositeDisposable();
 
         #endregion
 
@@ -338,7 +339,7 @@ namespace MelleVel.Scenes.Game.Menu
                 if (OriginalPrice != null && OriginalPriceContainer != null && string.IsNullOrEmpty( GemCard.DiscountOffer ) == false) {
                     OriginalPrice.SetLocalText ( GemCard.DiscountOffer );
                     OriginalPriceContainer.gameObject.SetActive ( true );
-                } else {
+                } else if (OriginalPriceContainer != null) {
                     OriginalPriceContainer.gameObject.SetActive ( false );
                 }
 
@@ -349,7 +350,7 @@ namespace MelleVel.Scenes.Game.Menu
                         OnSaleRibbon.gameObject.SetActive(true);
                         BestOfferRibbon.gameObject.SetActive(false);
                         BestValueRibbon.gameObject.SetActive(false);
-                        MostPopularRibbon.gameObject.SetActive(false);
+                        if (MostPopularRibbon != null) MostPopularRibbon.gameObject.SetActive(false);
                     }
                     else
                     {
@@ -360,7 +361,7 @@ namespace MelleVel.Scenes.Game.Menu
                             BestOfferRibbon.gameObject.SetActive(GemCard.IsBestOffer);
                             OnSaleRibbon.gameObject.SetActive(GemCard.IsOnSale);
                             BestValueRibbon.gameObject.SetActive(GemCard.IsBestValue);
-                            MostPopularRibbon.gameObject.SetActive(GemCard.IsMostPopular);
+                            if (MostPopularRibbon != null) MostPopularRibbon.gameObject.SetActive(GemCard.IsMostPopular);
                         }
                     }
                 }
@@ -420,20 +421,20 @@ namespace MelleVel.Scenes.Game.Menu
 
             if (CardSetting != null) {
                 if (PermanentTag != null) {
-                    PermanentTag.SetActiveOptimized ( CardSetting.Booster.IsPermanent );
+                    PermanentTag.SetActiveOptimized ( CardSetting.Booster != null && CardSetting.Booster.IsPermanent );
                 }
 
-                // Subscriptions are tied to this component's lifetime with AddTo, not to
-                // OnDisable. Each enable adds another subscription.
+                // Subscriptions are held until OnDisable, which releases them. Each enable adds
+                // a fresh subscription.
                 switch (CardSetting.CurrencyType) {
                 case CurrencyTypes.Money:
-                    PlayerStateManager.CurrentLocationState.Money.Subscribe ( OnCurrencyChanged ).AddTo ( this );
+                    PlayerStateManager.CurrentLocationState.Money.Subscribe ( OnCurrencyChanged ).AddTo ( CurrencySubscriptions );
                     break;
                 case CurrencyTypes.Seed:
-                    PlayerStateManager.CurrentLocationState.Cash.Subscribe ( OnCurrencyChanged ).AddTo ( this );
+                    PlayerStateManager.CurrentLocationState.Cash.Subscribe ( OnCurrencyChanged ).AddTo ( CurrencySubscriptions );
                     break;
                 case CurrencyTypes.Metacurrency:
-                    PlayerStateManager.State.Metacurrency.Subscribe ( OnCurrencyChanged ).AddTo ( this );
+                    PlayerStateManager.State.Metacurrency.Subscribe ( OnCurrencyChanged ).AddTo ( CurrencySubscriptions );
                     break;
                 case CurrencyTypes.Gem:
                     var GemCard = CardSetting as GlobalGemCardSetting;
@@ -473,6 +474,7 @@ namespace MelleVel.Scenes.Game.Menu
         }
 
         public void OnDisable () {
+            CurrencySubscriptions.Clear ();
         }
 
         /// <summary>
