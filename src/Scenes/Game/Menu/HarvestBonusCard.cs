@@ -39,6 +39,8 @@ namespace MelleVel.Scenes.Game.Menu {
         protected double SecondsPassed;
         protected double LastSecondsPassed;
 
+        private IDisposable TimerSubscription;
+
         protected LocalizationManager LocalizationManager;
         protected PlayerStateManager PlayerStateManager;
         protected GameSettingsManager GameSettingsManager;
@@ -50,7 +52,10 @@ namespace MelleVel.Scenes.Game.Menu {
         /// </summary>
         public void OnEnable() {
             RebuildLayout = true;
-            PlayerStateManager.CurrentLocationState.HarvestBonusTimePassed.Subscribe(HarvestBonusTimePassedChanged).AddTo(this);
+            if (TimerSubscription != null) {
+                TimerSubscription.Dispose();
+            }
+            TimerSubscription = PlayerStateManager.CurrentLocationState.HarvestBonusTimePassed.Subscribe(HarvestBonusTimePassedChanged).AddTo(this);
         }
 
         protected void HarvestBonusTimePassedChanged(double Seconds) {
@@ -107,6 +112,7 @@ namespace MelleVel.Scenes.Game.Menu {
         /// </summary>
         public void OnClicked() {
             if (!HasTimer && !HasMaxedOut && HasRequiredCash) {
+                PlayerStateManager.DeductSeeds(CardSetting.Price);
                 // The purchased count is set to this card's index rather than incremented, so the
                 // index doubles as the count.
                 PlayerStateManager.CurrentLocationState.HarvestBonusCardPurchased = CardSetting.Index;
