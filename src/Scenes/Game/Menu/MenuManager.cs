@@ -417,10 +417,11 @@ namespace MelleVel.Scenes.Game.Menu
 													.OrderBy(card => card.Price)
 													.Take(10)
 													.ToList();
-				// With no gold bar cards the tab is disabled, but nothing here enables it again,
-				// so it stays off until something else sets IsEnabled.
+				// With no gold bar cards the tab is disabled, and it is enabled again once cards
+				// exist.
 				if(AvailableGoldBarCards.Count > 0)
 				{
+					TabItemGoldBar.IsEnabled = true;
 					CreateCards(GoldPlotCardComponentPreset, GoldPlotList, AvailableGoldBarCards, GoldUpgradePlotCardList);
 				}
 				else
@@ -485,8 +486,8 @@ namespace MelleVel.Scenes.Game.Menu
 				}
 				float xOffset = 0.0f;
 				// All offer and override cards are laid out using the offer preset width, and each
-				// block's offset is reassigned from its own count rather than added, so the gem
-				// list layout depends on how these blocks follow one another.
+				// block's width is added to the running offset, so the blocks follow one another
+				// in the gem list.
 				float GemCardOfferComponentPresetWidth = GemCardOfferComponentPreset.GetComponent<RectTransform>().sizeDelta.x;
 
 				// IAP entries with a card setting can stand in for gem cards: bundle-type ones go
@@ -504,14 +505,14 @@ namespace MelleVel.Scenes.Game.Menu
 					CreateCards(GemCardOfferComponentPreset, GemUpgradeList, CardLists, GemsOfferUpgradeCardList, xOffset);
 					// Example: three override offer cards of width 250 push the next block to x =
 					// 750.
-					xOffset = GemCardOfferComponentPresetWidth * CardLists.Count();
+					xOffset += GemCardOfferComponentPresetWidth * CardLists.Count();
 				}
 
 				//gem offers with default booster
 				if(AvailableGemOfferCards.Count() > 0)
 				{
 					CreateCards(GemCardOfferComponentPreset, GemUpgradeList, AvailableGemOfferCards, GemsOfferUpgradeCardList, xOffset);
-					xOffset = GemCardOfferComponentPresetWidth * AvailableGemOfferCards.Count();
+					xOffset += GemCardOfferComponentPresetWidth * AvailableGemOfferCards.Count();
 				}
 
 				//gem offers with overrides
@@ -522,7 +523,7 @@ namespace MelleVel.Scenes.Game.Menu
 				{
 					var GemCardsCards = PossibleIapGemCardsCards.Cast<BaseCardSetting>().ToList();
 					CreateCards(GemCardComponentPreset, GemUpgradeList, GemCardsCards, GemsUpgradeCardList, xOffset);
-					xOffset = GemCardOfferComponentPresetWidth * GemCardsCards.Count();
+					xOffset += GemCardOfferComponentPresetWidth * GemCardsCards.Count();
 				}
 				// Regular gem cards are always laid out last, after every offer and override
 				// block.
@@ -656,9 +657,10 @@ namespace MelleVel.Scenes.Game.Menu
 				// The setting is 1-based; a value of 0 gives -1, which shows no IAP card unless a
 				// weighted pick replaces it.
 				IAPCardIndex = GameSettingsManager.Setting.Defaults.WeedShopGeneralIAPCard -1;
-				// Indices refer to the full IAP settings list, yet they are checked against and
-				// used to index the active card list, which holds only valid IAPs.
+				// Indices refer to the valid IAP settings only, matching the active card list,
+				// which holds only valid IAPs.
 				var SortedIAPZipList = GameSettingsManager.Setting.IAPCardSettingCollection
+																		.Where(c => IAPManager.IsValidIAP(c))
 																		.Select( (e, i) => new { IAPCardIndex = i, Element = e })
 																		.Where(x => x.Element.ShowOnGeneralTab)
 																		.Where(x => IAPUpgradeCardList.ActiveList.Count > x.IAPCardIndex)
