@@ -165,6 +165,7 @@ namespace MelleVel.Scenes.Game.Popups.CloudConflict
         {
             this.ConflictState = ConflictState;
             this.RemoteCallBack = CallBack;
+            this.LocalCallBack = null;
 
             this.ContainerLocal.SetActiveOptimized(false);
             this.ContainerRemote.SetActiveOptimized(true);
