@@ -264,9 +264,8 @@ namespace MelleVel.Scenes.Game.Popups.CommunityCodes {
 
         protected IEnumerator WaitAndRewardGoldBar(float waitDelay)
         {
-            // Only the first Credit reward is shown, so any further Credit rewards in the same
-            // code grant nothing.
-            CodeClaimReward GoldRewardAchieved = Rewards.Where(r => r.RewardType == RewardType.Credit).FirstOrDefault();
+            // Each Credit reward is shown in turn through its own gold bar popup.
+            List<CodeClaimReward> GoldRewardsAchieved = Rewards.Where(r => r.RewardType == RewardType.Credit).ToList();
 
             GamePopupManager PopupManager = GameScene.ControllerSettings.PopupManager;
             
@@ -275,7 +274,7 @@ namespace MelleVel.Scenes.Game.Popups.CommunityCodes {
             PopupManager.GoldBarRewardPopup.SetHidePreviousPopupOnShow(false);
             yield return new WaitForSeconds(waitDelay);
             
-            if (GoldRewardAchieved != null)
+            foreach (CodeClaimReward GoldRewardAchieved in GoldRewardsAchieved)
             {
                 PopupManager.GoldBarRewardPopup.Show(GoldRewardAchieved.RewardQuantity, true, GoldBarEarnedFrom.RedeemCommunityCodeRewards);
                 while(PopupManager.GoldBarRewardPopup.IsActiveInHierarchy == true)
