@@ -158,10 +158,12 @@ namespace MelleVel.Scenes.Game.Popups.FacebookConnect
 
         public IEnumerator Claim_Clicked_Async(Action CallBack)
         {
-            // With no reward, this exits without running the callback, so the save lock stays
-            // paused and the popup stays open with its content hidden.
+            // With no reward, this runs the callback to release the save lock and closes the
+            // popup.
             if (RewardState == null)
             {
+                CallBack?.Invoke();
+                ManualHide();
                 yield break;
             }
             GameScene.ControllerSettings.DoopersController.GiveReward(GameScene.LayoutReferences.CenterScreenPosition, RewardState.Type, RewardState.Value);
