@@ -99,6 +99,7 @@ namespace MelleVel.Scenes.Game.Popups.FriendsLeaderboardUI
 
 
         protected List<FriendItemUI> mCreatedFriends;
+        private IDisposable mConnectionSubscription;
 
         public TabsContainer TabsContainer
         {
@@ -141,8 +142,9 @@ namespace MelleVel.Scenes.Game.Popups.FriendsLeaderboardUI
             SwitchTab(PlayerStateManager.FriendsState.GiftCount.Value > 0 ? TabItemInbox : TabItemLeaderboard);
 
             // AddTo(this) ties the subscription to this component's lifetime, not to disable. Each
-            // OnEnable adds one more subscription.
-            PlayerStateManager.IsConnectedToInternetReactive.Subscribe(OnIsConnectedToInternetChanged).AddTo(this);
+            // OnEnable releases the previous subscription before adding a new one.
+            if (mConnectionSubscription != null) mConnectionSubscription.Dispose();
+            mConnectionSubscription = PlayerStateManager.IsConnectedToInternetReactive.Subscribe(OnIsConnectedToInternetChanged).AddTo(this);
 
             var HasFacebook = FacebookManager.IsConnected;
 
