@@ -59,8 +59,8 @@ namespace MelleVel.Scenes.Game.Popups.GameStats
 
 			//Populate Items
 			int iIndex = 0;
-			// Rows beyond the current entry count are not deactivated, so if fewer entries appear
-			// than on an earlier opening, old rows stay visible.
+			// Rows beyond the current entry count are deactivated after filling, so rows left
+			// from an earlier opening with more entries are hidden.
 			foreach (var Item in keyValues)
 			{
 				//Create more items
@@ -78,6 +78,11 @@ namespace MelleVel.Scenes.Game.Popups.GameStats
 				PresetItem.gameObject.SetActive(true);
 
 				iIndex++;
+			}
+
+			for (int i = iIndex; i < ItemsCollection.Count; i++)
+			{
+				ItemsCollection[i].gameObject.SetActive(false);
 			}
 		}
 
