@@ -23,12 +23,12 @@ namespace MelleVel.Scenes.Game.Popups.GoalTournament
             if (ProfilePicture == null || ProfilePicture.gameObject == null)
                 return;
 
-            // A missing or "-" id gets a black placeholder picture. A null id would then throw on
-            // GetHashCode below.
+            // A missing or "-" id gets a black placeholder picture. A null id is hashed as an
+            // empty one below.
             ProfilePicture.color = string.IsNullOrEmpty(playerId) || playerId == "-" ? Color.black : Color.white;
             // Picks a default picture from the id's hash. Mathf.Abs keeps the index non-negative
             // except for int.MinValue, which stays negative.
-            ProfilePicture.sprite = DefaultProfilePictures[Mathf.Abs(playerId.GetHashCode()) % DefaultProfilePictures.Length];
+            ProfilePicture.sprite = DefaultProfilePictures[Mathf.Abs((playerId ?? string.Empty).GetHashCode()) % DefaultProfilePictures.Length];
             // The default pictures use a -7 vertical offset at normal scale. A loaded avatar below
             // resets this to 0 and scales it to 1.1.
             ProfilePicture.GetComponent<RectTransform>().anchoredPosition = new Vector2(0.0f, -7.0f);
