@@ -29,8 +29,8 @@ namespace MelleVel.Scenes.Game.Popups.GoalTournament {
         public virtual string TextTournamentRank => "[#Tournament.Rank]";
 
         /// <summary>
-        /// Rows are reused across calls and only added, never removed, so a card shown first for
-        /// many drops and then for fewer keeps the extra rows with their old icons and amounts.
+        /// Rows are reused across calls and only added, never removed; rows beyond the current
+        /// number of drops are hidden until a later reward needs them again.
         /// </summary>
         public void Initialize(GoalTournamentReward reward) {
             Reward = reward;
@@ -44,7 +44,7 @@ namespace MelleVel.Scenes.Game.Popups.GoalTournament {
             }
 
             List<GoalTournamentReward.RewardDrop> rewardDrops = Reward.RewardDrops;
-            TournamentRewardCardRow[]             prizeRows   = PrizeRowsRoot.GetComponentsInChildren<TournamentRewardCardRow>();
+            TournamentRewardCardRow[]             prizeRows   = PrizeRowsRoot.GetComponentsInChildren<TournamentRewardCardRow>(true);
 
             // Creates only the shortfall, e.g. 5 drops and 2 existing rows create 3 more; when
             // there are already enough rows the count is zero or negative and nothing is created.
@@ -54,7 +54,11 @@ namespace MelleVel.Scenes.Game.Popups.GoalTournament {
 
             // Re-queried so the rows just created are included; the earlier array still holds the
             // old set.
-            prizeRows = PrizeRowsRoot.GetComponentsInChildren<TournamentRewardCardRow>();
+            prizeRows = PrizeRowsRoot.GetComponentsInChildren<TournamentRewardCardRow>(true);
+
+            for (int i = 0; i < prizeRows.Length; i++) {
+                prizeRows[i].gameObject.SetActive(i < rewardDrops.Count);
+            }
 
             // Rows and drops are paired by child order, so the first row always shows the first
             // drop.
