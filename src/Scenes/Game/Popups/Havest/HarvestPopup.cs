@@ -186,7 +186,7 @@ namespace MelleVel.Scenes.Game.Popups.Havest
 			RefreshHarvestAvailableLayout();
 			// Subscribing emits the current value at once, so the timer text and
 			// WasHarvestAvailable are set before the popup is first seen.
-			PlayerStateManager.CurrentLocationState.MarketOpenIn.Subscribe(OnMarketOpenInChanged).AddTo(this);
+			PlayerStateManager.CurrentLocationState.MarketOpenIn.TakeUntilDisable(this.gameObject).Subscribe(OnMarketOpenInChanged).AddTo(this);
 			CalculateValues();
 			
 			SetupTextElements();
