@@ -135,13 +135,13 @@ namespace MelleVel.Scenes.Game.Popups.StrainUpgrade
             }
 
             // A duplicate that still counts toward the streak raises it. Once the limit is hit,
-            // the draw is swapped for a unique gift, so the values below describe the replacement
-            // piece. A new or maxed-out piece resets the streak.
+            // the draw is swapped for a unique gift when one remains, so the values below describe
+            // the replacement piece. A new or maxed-out piece resets the streak.
             if (PieceFound.Have && !PieceFound.MaxedOut) {
                 var hasReachedLimit = PlayerStateManager.GatchaManager.IncrementConsecutiveDuplicatesDidReachLimit();
                 if (hasReachedLimit) {
                     AnalyticsManager.SendEvent("JarDuplicateLimitReached");
-                    PieceFound = PlayerStateManager.GatchaManager.GetUniqueGachaGift(LocationState);
+                    PieceFound = PlayerStateManager.GatchaManager.GetUniqueGachaGift(LocationState) ?? PieceFound;
                 }
             } else {
                 PlayerStateManager.GatchaManager.ResetConsecutiveDuplicateStreak();
