@@ -34,10 +34,20 @@ namespace MelleVel.Scenes.Game.Tutorial
                     break;
             }
 
-            // Loops forever until killed by id on the next enable.
+            // Loops forever until killed on disable or by id on the next enable.
             var sequence = DOTween.Sequence().SetLoops(-1).SetId(gameObject.name);
+            loopSequence = sequence;
 
             SetAnimation(sequence).Play();
+        }
+
+        private Sequence loopSequence;
+
+        public void OnDisable()
+        {
+            if (loopSequence != null)
+                loopSequence.Kill();
+            loopSequence = null;
         }
 
         /// <summary>
