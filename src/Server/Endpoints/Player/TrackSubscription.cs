@@ -32,6 +32,7 @@ namespace MelleVel.Server.Endpoints.Player {
             #elif UNITY_ANDROID
             string platform = "android";
             #else
+            string platform = null;
             throw new Exception("Unsupported platform");
             #endif
 
