@@ -26,7 +26,7 @@ namespace MelleVel.Settings.Elements.Cards.Base
         {
             get
             {
-                if (BusinessSetting != null)
+                if (PlotSetting != null && BusinessSetting != null)
                 {
                     Sprite sprite = BusinessSetting.IconSprite;
 
