@@ -41,7 +41,7 @@ namespace MelleVel.Settings.Elements.DestinationEvent {
 				// Business and decoration rewards always count as one unit; every other type needs
 				// RewardValue to parse as a number, or Double.Parse throws.
 				if (RewardType == RewardType.Business || RewardType == RewardType.ItemDecoration) { return 1; }
-				return Double.Parse(RewardValue);
+				return Double.Parse(RewardValue, System.Globalization.CultureInfo.InvariantCulture);
 			}
 		}
 		[JsonProperty("icon")] public string IconName { get; set; }
