@@ -29,6 +29,7 @@ public class SkinnedCrateIcon : MonoBehaviour
     [System.NonSerialized]
     public CrateSkin Skin;
 
+    [SerializeField, HideInInspector]
     private List<GameObject> SkinObjects = new List<GameObject>();
 
 
