@@ -13,6 +13,7 @@ public class SkinnedGameSprite : MonoBehaviour {
     protected SpriteRenderer		SpriteRenderer;
     protected Image			Image;
     protected Sprite			CacheSprite;
+    private IDisposable		SkinSubscription;
 
     public SkinnedGameSpriteType SkinSprite;
     public event Action<Image> OnImageChanged;
@@ -29,13 +30,19 @@ public class SkinnedGameSprite : MonoBehaviour {
 	if(Image != null){
 	    CacheSprite= Image.sprite;
 	}
-	// AddTo(this) ends the subscription when this object is destroyed, not when it is disabled, so
-	// each re-enable adds another subscription.
-	GameSkinManager
+	// The subscription is disposed in OnDisable, and AddTo(this) also ends it when this object is
+	// destroyed.
+	SkinSubscription = GameSkinManager
 	    .Instance
 	    .CurrentSkinReactive
 	    .Subscribe(OnCurrentSkinChanged)
 	    .AddTo(this);
+    }
+    void		OnDisable(){
+	if(SkinSubscription != null){
+	    SkinSubscription.Dispose();
+	    SkinSubscription = null;
+	}
     }
     /// <summary>
     /// Restores whatever sprite was present at the last OnEnable, not necessarily the one set in
