@@ -166,6 +166,11 @@ namespace MelleVel.State.Elements
             {
                 Currency cbalance = JoinedCashBalance;
 
+                if (EventSetting == null)
+                {
+                    return null;
+                }
+
                 if (cbalance > EventSetting.Tier4CashMin)
                 {
                     return EventSetting.Tier4Reward;
@@ -242,6 +247,10 @@ namespace MelleVel.State.Elements
             get
             {
                 // Filter out the rewards based on cash created so far
+                if (EventSetting == null)
+                {
+                    return new List<DestinationEventReward>();
+                }
                 List<DestinationEventReward> eventList = EventSetting.Rewards.Where(x => x.CashRequirement <= LifeTimeCashEarning).ToList();
 
                 return eventList;
@@ -254,6 +263,10 @@ namespace MelleVel.State.Elements
             get
             {
                 // Filter out the  unearned rewards based on cash created so far
+                if (EventSetting == null)
+                {
+                    return new List<DestinationEventReward>();
+                }
                 List<DestinationEventReward> eventList = EventSetting.Rewards.Where(x => x.CashRequirement > LifeTimeCashEarning).ToList();
 
                 return eventList;
