@@ -261,11 +261,11 @@ namespace MelleVel.State.Elements
             if (levels <= 0) return new Currency(0);
             Currency mUpgradePrice = GetNextLevelUpgradePrice();
 
-            for (int i = 0; i < levels; i++)
+            for (int i = 0; i < levels - 1; i++)
             {
-                // Priced from Level + i, so with levels = 2 this adds the prices at Level+0 and
-                // Level+1 on top of the price already taken at Level-1. The result therefore
-                // covers levels + 1 prices.
+                // Priced from Level + i, so with levels = 2 this adds the price at Level+0
+                // on top of the price already taken at Level-1. The result therefore
+                // covers levels prices.
                 mUpgradePrice += (BusinessSetting.InitialPrice * Currency.Pow(BusinessSetting.PriceMultipler, Level.Value + i)).Round(200);
             }
 
