@@ -1206,7 +1206,7 @@ namespace MelleVel.State
         }
         public override bool IsBoostSupported(Booster Boost)
         {
-            return base.IsBoostSupported(Boost) || Boost != null || Boost.BoosterType == BoosterTypes.CashBoost;
+            return base.IsBoostSupported(Boost) || (Boost != null && Boost.BoosterType == BoosterTypes.CashBoost);
         }
 
         public override bool ApplyBooster(Booster Boost)
