@@ -42,7 +42,7 @@ public class SubscriptionManager : BasePersistingSubManager
 
     /// <summary>
     /// Advances reward and trial clocks for one location. TimePassed grows even when not
-    /// subscribed, so on subscribing the first reward may already be partly earned.
+    /// subscribed, up to one cooldown, so on subscribing the first reward may already be earned.
     /// </summary>
     public void OnAddSeconds(double Seconds, GrowLocationState LocationState)
     {
@@ -53,7 +53,10 @@ public class SubscriptionManager : BasePersistingSubManager
             State.TimePassed.Value += Seconds;
 
             if (State.IsSubscribed.Value == false)
+            {
+                State.TimePassed.Value = Math.Min(State.TimePassed.Value, SubscriptionSetting.RewardCooldownTimer);
                 return;
+            }
 
             if (State.IsTrial.Value)
             {
