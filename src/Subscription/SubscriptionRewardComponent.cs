@@ -162,9 +162,8 @@ namespace MelleVel.Subscription
                 .BundledDecorations            
                 .ForEach(Item => {
                     ItemDecorationManager.Unlock(Item);
-                    // Dictionary.Add throws on a duplicate key, so this works for at most one
-                    // bundled decoration.
-                    Data.Add("Decoration", Item.ItemID);
+                    // Assigning by key keeps only the last bundled decoration in the event data.
+                    Data["Decoration"] = Item.ItemID;
                 });
             
             if (GemsReward > 0)
