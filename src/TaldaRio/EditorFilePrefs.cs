@@ -19,7 +19,7 @@ public static class EditorFilePrefs
     
     private static void Write<T>(string Key, T Value)
     {
-        var Dictionary = GetDictionary();
+        var Dictionary = GetDictionary() ?? new Dictionary<string, object>();
         Dictionary[Key] = Value;
         SetDictionary(Dictionary);
     }
