@@ -106,7 +106,7 @@ namespace MelleVel.Utils
 
         protected void TriggerLoadFromCacheCallBack()
         {
-            // With a cache provider but empty content, neither complete nor fail callback fires.
+            // With a cache provider but empty content, the fail callback fires.
             if (Parameters.CacheProviderCallBack != null)
             {
                 if (!string.IsNullOrEmpty(CachedContent))
@@ -115,6 +115,8 @@ namespace MelleVel.Utils
                     // Cached results report the saved modified time, not the server's.
                     TriggerCompleteCallBack(CachedContent, DeserializedContent, Parameters.SavedModifiedTime, true);
                 }
+                else
+                    TriggerFailCallBack();
             }
             else
                 TriggerFailCallBack();
