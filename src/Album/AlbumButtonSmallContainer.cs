@@ -47,9 +47,7 @@ namespace MelleVel.Album
 
         public void OnEnable()
         {
-            // A new subscription is added on every enable and is released only when this object is
-            // destroyed, not on disable.
-            AlbumManager.PurchasedAlbums.Subscribe(RefreshSmallIcons).AddTo(this);
+            AlbumManager.PurchasedAlbums.TakeUntilDisable(gameObject).Subscribe(RefreshSmallIcons).AddTo(this);
         }
         #endregion
 

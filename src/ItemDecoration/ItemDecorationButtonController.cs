@@ -28,9 +28,8 @@ namespace MelleVel.ItemDecoration
 
         public void OnEnable()
         {
-            // AddTo disposes the subscription when this object is destroyed, not when it is
-            // disabled, so each re-enable adds another subscription.
             PlayerStateManager.State.GoldBarHudUnlocked
+                .TakeUntilDisable(gameObject)
                 .Subscribe(OnGoldBarUnlocked)
                 .AddTo(this);
         }

@@ -25,10 +25,10 @@ namespace MelleVel.ItemDecoration
 		
 		public void OnEnable()
 		{
-			// Subscriptions are disposed only when this object is destroyed, so an enable after a
-			// disable adds another subscription.
+			// The balance subscription is disposed only when this object is destroyed, so an enable
+			// after a disable adds another subscription.
 			PlayerStateManager.State.Metacurrency.Subscribe(OnGoldBarBalanceChanged).AddTo(this);
-			ItemDecorationManager.ItemDecorationState.HasUpdatedNotification.Subscribe(HasUpdatedNotificationChanged).AddTo(this);
+			ItemDecorationManager.ItemDecorationState.HasUpdatedNotification.TakeUntilDisable(gameObject).Subscribe(HasUpdatedNotificationChanged).AddTo(this);
 		}
 		
 		protected void OnGoldBarBalanceChanged(Currency Amount)

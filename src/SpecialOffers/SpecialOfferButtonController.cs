@@ -91,6 +91,7 @@ namespace MelleVel.SpecialOffers
         public void OnEnable()
         {
             SpecialOffersManager.CurrentSpecialOffer
+                .TakeUntilDisable(this.gameObject)
                 .Subscribe(OnSpecialOfferChanged)
                 .AddTo(this);
             

@@ -32,6 +32,7 @@ namespace MelleVel.ItemDecoration.Popups{
 			// Subscribing on every enable re-renders the card when the equipped item of this type
 			// changes.
 			PlayerStateManager.State.ItemDecorationState.GetEquippedReactive(ItemType)
+			.TakeUntilDisable(gameObject)
 			.Subscribe(OnEquipedChanged).AddTo(this);
 		}
 		protected void OnEquipedChanged(string ID)

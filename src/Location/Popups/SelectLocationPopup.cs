@@ -82,10 +82,10 @@ namespace MelleVel.Location.Popups
 
         public void OnEnable()
         {
-            // The subscription is tied to the popup's lifetime. The reactive settings are expected
+            // The subscription ends when the popup is disabled. The reactive settings are expected
             // to push their current value straight away, so the list gets filled when the popup is
             // enabled.
-            GameSettingsManager.SettingsReactive.Subscribe(OnSettingsChanged).AddTo(this);
+            GameSettingsManager.SettingsReactive.TakeUntilDisable(gameObject).Subscribe(OnSettingsChanged).AddTo(this);
         }
 
         protected void OnSettingsChanged(GameSettings Settings)

@@ -25,9 +25,8 @@ namespace MelleVel.SpecialOffers.Button
         {
             // Prefabs outside a controller hierarchy show no countdown.
             if (Controller == null) return;
-            // Subscribes on each enable; AddTo ties it to the object's destruction, not to
-            // disable.
             Controller.OfferTimeLeft
+                .TakeUntilDisable(gameObject)
                 .Subscribe(OnTextChanged)
                 .AddTo(this);
         }

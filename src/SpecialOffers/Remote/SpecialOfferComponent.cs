@@ -164,8 +164,9 @@ namespace MelleVel.SpecialOffers.Remote
             var Price = IAPManager.GetPrice(OfferSetting);
             TextPrice.SetLocalText(Price);
 
-            // Subscribed on each enable and released only on destruction.
+            // Subscribed on each enable and released on disable.
             OfferSetting.OfferState.TimeLeft
+                .TakeUntilDisable(gameObject)
                 .Subscribe(OnOfferTimeChanged)
                 .AddTo(this);
 

@@ -33,6 +33,7 @@ namespace MelleVel.Common.Elements.UI
             }
 
             PlayerStateManager.HarvestUiLock
+                .TakeUntilDisable(gameObject)
                 .Subscribe(LockChanged)
                 .AddTo(this);
         }

@@ -24,8 +24,7 @@ namespace MelleVel.Common.Elements.UI
 
         public void OnEnable()
         {
-            // The subscription lasts until the object is destroyed, so each enable adds another.
-            PlayerStateManager.State.Gems.Subscribe(GemsChanged).AddTo(this);
+            PlayerStateManager.State.Gems.TakeUntilDisable(gameObject).Subscribe(GemsChanged).AddTo(this);
         }
 
         public void GemsChanged(DataTypes.Currency Money)

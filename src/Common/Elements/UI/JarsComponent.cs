@@ -32,7 +32,7 @@ namespace MelleVel.Common.Elements.UI
         {
             // Jars is only the trigger; the count is rebuilt from the business states on every
             // change.
-            CurrentLocationState.Jars.Subscribe(OnJarsChanged).AddTo(this);
+            CurrentLocationState.Jars.TakeUntilDisable(gameObject).Subscribe(OnJarsChanged).AddTo(this);
         }
 
         protected void OnJarsChanged(int Gifts)

@@ -29,7 +29,7 @@ namespace MelleVel.Common.Elements.UI
             // Label is fetched before subscribing because the subscription can deliver the current
             // value immediately.
             Label = GetComponent<TextMeshProUGUI>();
-            ((GrowLocationState)PlayerStateManager.State).Cash.Subscribe(CashBalanceChanged).AddTo(this);
+            ((GrowLocationState)PlayerStateManager.State).Cash.TakeUntilDisable(gameObject).Subscribe(CashBalanceChanged).AddTo(this);
         }
 
         public void CashBalanceChanged(Currency Cash)

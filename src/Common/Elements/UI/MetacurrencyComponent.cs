@@ -28,7 +28,7 @@ namespace MelleVel.Common.Elements.UI
         {
             // Label is assigned before subscribing so the first pushed value has a target.
             Label = GetComponent<TextMeshProUGUI>();
-            PlayerStateManager.State.Metacurrency.Subscribe(MetacurrencyChanged).AddTo(this);
+            PlayerStateManager.State.Metacurrency.TakeUntilDisable(gameObject).Subscribe(MetacurrencyChanged).AddTo(this);
         }
 
         public void MetacurrencyChanged(Currency Metacurrency)

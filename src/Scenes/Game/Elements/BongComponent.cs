@@ -30,15 +30,13 @@ namespace MelleVel.Scenes.Game.Elements {
 				return;
 			}
 			if (GameScene.ControllerSettings.SofaComponent != null) {
-				GameScene.ControllerSettings.SofaComponent.IsInteractive.Subscribe(OnSofaInteractiveChanged).AddTo(this);
+				GameScene.ControllerSettings.SofaComponent.IsInteractive.TakeUntilDisable(gameObject).Subscribe(OnSofaInteractiveChanged).AddTo(this);
 			}
-			GameScene.GameInterface.Subscribe(OnGameInterfaceChanged).AddTo(this);
+			GameScene.GameInterface.TakeUntilDisable(gameObject).Subscribe(OnGameInterfaceChanged).AddTo(this);
 			CheckVisibility();
 		}
 
 		protected void OnGameInterfaceChanged(GameInterfaceType interfaceType) {
-			// Also called while disabled, since that subscription is tied to the object's
-			// lifetime; the check stops it from starting coroutines then.
 			if (isActiveAndEnabled) {
 				CheckVisibility();
 			}

@@ -46,8 +46,8 @@ namespace MelleVel.Scenes.Game.Elements
         public void OnEnable()
         {
             Refresh();
-            // Checks every 10 seconds while enabled; the repeat is disposed with this component.
-            Observable.Repeat(Observable.Timer(TimeSpan.FromSeconds(10))).Subscribe(_ =>
+            // Checks every 10 seconds while enabled; the repeat ends when this object is disabled.
+            Observable.Repeat(Observable.Timer(TimeSpan.FromSeconds(10))).TakeUntilDisable(gameObject).Subscribe(_ =>
             {
                 Refresh();
             }).AddTo(this);

@@ -19,7 +19,7 @@ namespace MelleVel.Scenes.Game.Elements
 
         public void OnEnable()
         {
-            GameScene.GameInterface.Subscribe(OnGameInterfaceChanged).AddTo(this);
+            GameScene.GameInterface.TakeUntilDisable(gameObject).Subscribe(OnGameInterfaceChanged).AddTo(this);
         }
 
         protected void OnGameInterfaceChanged(GameInterfaceType gameplayMode)

@@ -87,7 +87,7 @@ namespace MelleVel.Scenes.Game.Elements.Base {
 				// Time updates only queue a refresh; Update repaints at most once per frame
 				// however many ticks arrive.
 				BoostState.TimeLeftReactive.TakeUntilDisable(gameObject).SampleAsTimer().Subscribe(OnTimeLeftChanged).AddTo(this);
-				BoostState.IsActiveReactive.Subscribe(OnBoostStatusChanged).AddTo(this);
+				BoostState.IsActiveReactive.TakeUntilDisable(gameObject).Subscribe(OnBoostStatusChanged).AddTo(this);
 			}
 
 			// Item decoration boosts are only tracked in the player's own location, not while

@@ -143,9 +143,9 @@ namespace MelleVel.Scenes.Game.Elements.Doopers
 
         public virtual void OnEnable()
         {
-            // AddTo(this) ties the subscription to this component's lifetime, so re-enabling does
-            // not stack handlers on a destroyed object.
-            GameScene.GameInterface.Subscribe(OnGameInterfaceChanged).AddTo(this);
+            // The subscription ends when the drone is disabled, so re-enabling does not stack
+            // handlers.
+            GameScene.GameInterface.TakeUntilDisable(gameObject).Subscribe(OnGameInterfaceChanged).AddTo(this);
         }
 
         public virtual void OnGameInterfaceChanged(GameInterfaceType GameMode)

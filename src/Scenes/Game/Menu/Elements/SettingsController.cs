@@ -83,11 +83,11 @@ namespace MelleVel.Scenes.Game.Menu.Elements
         private LocalizationManager LocalizationManager;
 
         /// <summary>
-        /// Runs on every open; subscriptions are tied to this object's lifetime through AddTo.
+        /// Runs on every open; the subscriptions end when the panel is disabled.
         /// </summary>
         public void OnEnable() {
-            SoundManager.MusicState.Subscribe(OnMusicStateChanged).AddTo(this);
-            SoundManager.SoundState.Subscribe(OnSoundStateChanged).AddTo(this);
+            SoundManager.MusicState.TakeUntilDisable(gameObject).Subscribe(OnMusicStateChanged).AddTo(this);
+            SoundManager.SoundState.TakeUntilDisable(gameObject).Subscribe(OnSoundStateChanged).AddTo(this);
             PlayerIDText.SetLocalText(PlayerStateManager.GetPlayerID());
 
             // The null check keeps reopening the panel from adding a second language button.

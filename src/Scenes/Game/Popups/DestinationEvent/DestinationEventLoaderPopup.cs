@@ -83,14 +83,14 @@ namespace MelleVel.Scenes.Game.Popups.DestinationEvent
             {
                 BannerImageLoader.SetActiveOptimized(false);
             });
-            // Only the progress subscription is disposed before resubscribing; both are also tied
-            // to this object's lifetime by AddTo.
+            // The progress subscription is disposed before resubscribing and the complete one ends
+            // on disable; both are also tied to this object's lifetime by AddTo.
             if (ProgressSubscriber != null)
             {
                 ProgressSubscriber.Dispose();
             }
             ProgressSubscriber = EventSetting.SkinBundle.DownloadProgress.Subscribe(OnDownloadProgressChanged).AddTo(this);
-            CompleteSubscriber = EventSetting.SkinBundle.HasDownloaded.Subscribe(OnDownloadComplete).AddTo(this);
+            CompleteSubscriber = EventSetting.SkinBundle.HasDownloaded.TakeUntilDisable(gameObject).Subscribe(OnDownloadComplete).AddTo(this);
         }
 
         protected void OnDownloadProgressChanged(float Progress)

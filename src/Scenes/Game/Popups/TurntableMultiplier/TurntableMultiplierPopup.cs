@@ -53,9 +53,8 @@ namespace MelleVel.Scenes.Game.Popups.TurntableMultiplier
             base.OnEnable();
 
             SkipCoolDownGemCost.SetLocalText( GemCostToSkipCooldown.ToString());
-            // The subscription lives as long as this object. OnEnable runs again each time the
-            // popup opens, so subscriptions can pile up.
-            BoostState.CoolDownTimeLeft.Subscribe(OnCoolDownTimerChanged).AddTo(this);
+            // The subscription ends when the popup is disabled and is made again on the next enable.
+            BoostState.CoolDownTimeLeft.TakeUntilDisable(gameObject).Subscribe(OnCoolDownTimerChanged).AddTo(this);
         }
 
         /// <summary>

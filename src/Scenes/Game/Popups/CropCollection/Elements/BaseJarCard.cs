@@ -181,12 +181,12 @@ namespace MelleVel.Scenes.Game.Popups.CropCollection.Elements
             TitleText.SetLocalText(DefaultTitle);
             DescriptionText.SetLocalText(DefaultMessage);
 
-            // AddTo(this) ties each subscription to this component's lifetime. A ReactiveProperty
-            // pushes its current value at once on Subscribe, so the texts are filled right away.
+            // Each subscription ends when the card is disabled. A ReactiveProperty pushes its
+            // current value at once on Subscribe, so the texts are filled right away.
             if (CountCaption != null)
-                CountCaption.Subscribe(OnCountCaptionChanged).AddTo(this);
+                CountCaption.TakeUntilDisable(gameObject).Subscribe(OnCountCaptionChanged).AddTo(this);
             if (ButtonCaption != null)
-                ButtonCaption.Subscribe(OnButtonCaptionChanged).AddTo(this);
+                ButtonCaption.TakeUntilDisable(gameObject).Subscribe(OnButtonCaptionChanged).AddTo(this);
         }
 
         /// <summary>

@@ -118,7 +118,7 @@ namespace MelleVel.Scenes.Game.Popups.CropCollection.Elements
             Refresh();
             // The money property pushes its current value on subscribe, so the button state is
             // recomputed immediately and then on every balance change.
-            CurrentLocationState.Money.Subscribe(OnMoneyChanged).AddTo(this);
+            CurrentLocationState.Money.TakeUntilDisable(gameObject).Subscribe(OnMoneyChanged).AddTo(this);
         }
 
         /// <summary>

@@ -39,7 +39,7 @@ namespace MelleVel.Scenes.Game.Popups.CropCollection.Elements
             base.OnEnable();
             // Subscribing pushes the current count, so the caption and button state are correct as
             // soon as the card appears.
-            CurrentLocationState.GoldJars.Subscribe(OnJarsCountChanged).AddTo(this);
+            CurrentLocationState.GoldJars.TakeUntilDisable(gameObject).Subscribe(OnJarsCountChanged).AddTo(this);
         }
 
         /// <summary>

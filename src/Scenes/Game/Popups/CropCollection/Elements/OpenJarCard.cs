@@ -40,7 +40,7 @@ namespace MelleVel.Scenes.Game.Popups.CropCollection.Elements
                 return;
             base.OnEnable();
             // Subscribing pushes the current jar count immediately and again on every change.
-            CurrentLocationState.Jars.Subscribe(OnJarsCountChanged).AddTo(this);
+            CurrentLocationState.Jars.TakeUntilDisable(gameObject).Subscribe(OnJarsCountChanged).AddTo(this);
         }
 
         /// <summary>
