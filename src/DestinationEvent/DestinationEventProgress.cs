@@ -258,7 +258,7 @@ namespace MelleVel.DestinationEvent
         /// </summary>
         protected void ShowNicknamePopup(string error = "")
         {
-            if (this.gameObject == null || !LocationManager.IsVisitingEvent) return;
+            if (this == null || !LocationManager.IsVisitingEvent) return;
             
             var NicknamePopup = GameScene.ControllerSettings.PopupManager.NicknamePromptPopup;
 

@@ -436,7 +436,7 @@ namespace MelleVel.Game.Elements
                 {
                     // The callback may arrive after the plot was destroyed; Unity's overloaded
                     // null check catches that.
-                    if (gameObject == null) return;
+                    if (this == null) return;
                     if (assetContainer == null) return;
 
                     // A RemoteProduct gives its prefab directly. Other containers are searched by

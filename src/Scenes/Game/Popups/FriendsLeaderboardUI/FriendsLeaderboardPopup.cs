@@ -219,7 +219,7 @@ namespace MelleVel.Scenes.Game.Popups.FriendsLeaderboardUI
         {
             // Unity's overloaded null check. It is true once the object has been destroyed before
             // the refresh answered.
-            if (gameObject == null)
+            if (this == null)
             {
                 return;
             }

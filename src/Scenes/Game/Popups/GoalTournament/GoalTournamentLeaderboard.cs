@@ -91,7 +91,7 @@ namespace MelleVel.Scenes.Game.Popups.GoalTournament
         {
             // A reply can arrive after the panel is gone or without a tournament, in which case
             // the reply is dropped.
-            if (gameObject == null || Tournament == null)
+            if (this == null || Tournament == null)
                 return;
 
             timeLastUpdated = TimeManager.Time;
