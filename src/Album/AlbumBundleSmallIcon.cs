@@ -16,6 +16,7 @@ namespace MelleVel.Album
         public GameObject Container;
         public AlbumSetting AlbumSetting { get; private set; }
         public Image IconImage;
+        protected System.IDisposable SkinSubscription;
 
         #region Core
         protected AlbumManager AlbumManager;
@@ -30,9 +31,11 @@ namespace MelleVel.Album
         {
             Container.SetActiveOptimized(false);
             AlbumSetting = Setting;
-            // The subscription lives as long as this object, so calling Setup again on a pooled
-            // item adds another subscription.
-            AlbumSetting.SkinBundle.Skin.SubscribeWithState(Setting, OnSkinChanged).AddTo(this);
+            if (SkinSubscription != null)
+            {
+                SkinSubscription.Dispose();
+            }
+            SkinSubscription = AlbumSetting.SkinBundle.Skin.SubscribeWithState(Setting, OnSkinChanged).AddTo(this);
         }
 
         protected void OnSkinChanged(AlbumBundleSkin Skin, AlbumSetting Setting)
