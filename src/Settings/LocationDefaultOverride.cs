@@ -25,7 +25,7 @@ namespace MelleVel.Settings
 
 			try
 			{
-				return Convert.ChangeType(Value, PropertyType);
+				return Convert.ChangeType(Value, PropertyType, System.Globalization.CultureInfo.InvariantCulture);
 			}
 			catch
 			{
@@ -65,11 +65,11 @@ namespace MelleVel.Settings
 		}
 
 		/// <summary>
-		/// Parse uses the current culture, so decimal separators in Value depend on the device
-		/// locale.
+		/// Parse uses the invariant culture, so Value takes '.' as the decimal separator whatever
+		/// the device locale.
 		/// </summary>
-		[JsonIgnore] public double DoubleValue { get { return double.Parse(Value); } }
-		[JsonIgnore] public float FloatValue { get { return float.Parse(Value); } }
+		[JsonIgnore] public double DoubleValue { get { return double.Parse(Value, System.Globalization.CultureInfo.InvariantCulture); } }
+		[JsonIgnore] public float FloatValue { get { return float.Parse(Value, System.Globalization.CultureInfo.InvariantCulture); } }
 		[JsonIgnore] public int IntValue { get { return int.Parse(Value); } }
 		[JsonIgnore] public Currency CurrencyValue { get { return Currency.Parse(Value); } }
 		[JsonIgnore] public bool BoolValue { get { return bool.Parse(Value); } }

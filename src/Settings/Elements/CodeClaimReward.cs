@@ -31,7 +31,7 @@ namespace MelleVel.Settings.Elements
             get {
                 // Non-numeric or missing values yield 0 instead of throwing.
                 double retval = 0;
-                double.TryParse(RewardValue, out retval);
+                double.TryParse(RewardValue, System.Globalization.NumberStyles.Float | System.Globalization.NumberStyles.AllowThousands, System.Globalization.CultureInfo.InvariantCulture, out retval);
                 return retval;
             }
         }

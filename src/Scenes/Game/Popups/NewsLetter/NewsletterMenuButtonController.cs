@@ -63,7 +63,7 @@ namespace MelleVel.Scenes.Game.Popups.Newsletter
             }
             else
             {
-                parsedCurrency = (Currency)double.Parse(rewardValue);
+                parsedCurrency = (Currency)double.Parse(rewardValue, System.Globalization.CultureInfo.InvariantCulture);
             }
             TextCaption.SetLocalText(parsedCurrency.ToString(true));
         }

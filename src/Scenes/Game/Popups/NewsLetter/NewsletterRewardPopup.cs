@@ -196,7 +196,7 @@ namespace MelleVel.Scenes.Game.Popups.NewsLetter
                 {
                     return 1;
                 }
-                return double.Parse(RewardValue);
+                return double.Parse(RewardValue, System.Globalization.CultureInfo.InvariantCulture);
             }
         }
         
