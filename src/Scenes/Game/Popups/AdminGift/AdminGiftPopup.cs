@@ -439,10 +439,9 @@ namespace MelleVel.Scenes.Game.Popups.AdminGift
 
 		protected IEnumerator WaitAndRewardGoldBar(float waitDelay)
 		{
-            // Only the first Credit entry is shown. Further Credit entries in the same gift are
-            // ignored.
-            AdminGiftItemSetting GoldRewardAchieved = 
-                GiftSetting.ValidGifts.Where((r) => r.Type == GiftType.Credit).FirstOrDefault();
+            // Each Credit entry is shown in turn through its own gold bar popup.
+            List<AdminGiftItemSetting> GoldRewardsAchieved = 
+                GiftSetting.ValidGifts.Where((r) => r.Type == GiftType.Credit).ToList();
 
 			GamePopupManager PopupManager = GameScene.ControllerSettings.PopupManager;
 			// Keeps the gold bar screen from hiding this popup, whose coroutine must continue
@@ -450,7 +449,7 @@ namespace MelleVel.Scenes.Game.Popups.AdminGift
 			PopupManager.GoldBarRewardPopup.SetHidePreviousPopupOnShow(false);
 
 			yield return new WaitForSeconds(waitDelay);
-            if (GoldRewardAchieved != null)
+            foreach (AdminGiftItemSetting GoldRewardAchieved in GoldRewardsAchieved)
             {
                 PopupManager.GoldBarRewardPopup.Show(RewardValue:GoldRewardAchieved.ParsedInt, ForceShow:true, 
                     EarnedFrom:GoldBarEarnedFrom.None);
