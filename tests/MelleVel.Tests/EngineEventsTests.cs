@@ -52,6 +52,29 @@ namespace MelleVel.Tests
         }
 
         [Fact]
+        public void ATapDuringEachCardsEntrySkipsItToItsPlace()
+        {
+            using var game = new GameSession();
+            var popup = game.Find<GameScene>().ControllerSettings.PopupManager.CrateOpenPopup;
+            game.Tap("WelcomePopup", "ManualHide");
+            popup.OpenCrate(game.Get<GameSettingsManager>().Setting.Crates.FindByType(CrateSkinType.Wood), true);
+            game.Wait(2);
+            // The crate opens 1 s after the tap and deals its first card; a tap during its entry skips it.
+            game.Tap(popup.name, "OnPlayerTap");
+            game.Wait(1.2f);
+            Assert.False(popup.CurrentCard.IsInPlace);
+            game.Tap(popup.name, "OnPlayerTap");
+            Assert.True(popup.CurrentCard.IsInPlace);
+            game.Wait(1);
+            // The popup reuses the card for the second drop: the skip works on it too.
+            game.Tap(popup.name, "OnPlayerTap");
+            Assert.False(popup.CurrentCard.IsInPlace);
+            game.Tap(popup.name, "OnPlayerTap");
+            Assert.True(popup.CurrentCard.IsInPlace);
+            game.AssertNoExceptions();
+        }
+
+        [Fact]
         public void ADroneFliesOverWithinItsDelayOnceAPlotIsInUse()
         {
             using var game = new GameSession();
