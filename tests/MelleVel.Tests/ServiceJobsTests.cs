@@ -13,6 +13,7 @@ using MelleVel.Scenes.Game.News;
 using MelleVel.Scenes.Game.Popups.ChangeLanguage;
 using MelleVel.Scenes.Game.Popups.CommunityCodes;
 using MelleVel.Scenes.Game.Popups.FriendsLeaderboardUI;
+using MelleVel.Scenes.Game.Popups.Metacurrency;
 using MelleVel.Scenes.Game.Tutorial;
 using MelleVel.State;
 using UnityEngine;
@@ -305,6 +306,12 @@ namespace MelleVel.Tests
         static RedeemCommunityCodePopup OpenRedeem(GameSession game, string code)
         {
             OpenSettings(game);
+            return Redeem(game, code);
+        }
+
+        /// <summary>Enters the code in the redeem popup opened from the open settings and claims it.</summary>
+        static RedeemCommunityCodePopup Redeem(GameSession game, string code)
+        {
             game.Tap("[Preset] Settings Redeem Code(Clone)", "OnClicked");
             var popup = game.Find<RedeemCommunityCodePopup>();
             popup.InputCode.text = code;
@@ -325,6 +332,34 @@ namespace MelleVel.Tests
             var gems = players.State.Gems.Value;
             game.Tap(reward.name, "OnClaimClicked");
             Assert.Equal(gems + 25, players.State.Gems.Value);
+            game.AssertNoExceptions();
+        }
+
+        // 46: at an event a code's coins come (their row's title names the event's coins), and each gold bar reward in its own popup.
+        [Fact]
+        public void CommunityCodeAtAnEventGivesCoinsAndEveryGoldBarReward()
+        {
+            using var game = LocationJobsTests.TravellerAtEvent();
+            game.Server.AddCode("FESTIVAL", "[{\"type\":\"Coins\",\"value\":\"0\",\"minValue\":\"500\"},"
+                + "{\"type\":\"Credit\",\"value\":\"2\"},{\"type\":\"Credit\",\"value\":\"3\"}]");
+            var players = game.Get<PlayerStateManager>();
+            game.Tap("GameScene", "ToggleMenu");
+            game.Tap("MenuManager", "ToggleSettings");
+            Redeem(game, "festival");
+            RedeemCommunityCodeRewardPopup reward = null;
+            Assert.True(game.WaitFor(() => (reward = game.Find<RedeemCommunityCodeRewardPopup>()) != null, 10));
+            var money = players.CurrentLocationState.Money.Value;
+            var bars = players.State.Metacurrency.Value;
+            game.Tap(reward.name, "OnClaimClicked");
+            Assert.Equal(money + 500, players.CurrentLocationState.Money.Value);
+            for (var i = 0; i < 2; i++)
+            {
+                GoldBarRewardPopup popup = null;
+                Assert.True(game.WaitFor(() => (popup = game.Find<GoldBarRewardPopup>()) != null, 5));
+                game.Tap(popup.name, "OnClick");
+                Assert.True(game.WaitFor(() => game.Find<GoldBarRewardPopup>() == null, 5));
+            }
+            Assert.Equal(bars + 5, players.State.Metacurrency.Value);
             game.AssertNoExceptions();
         }
 
