@@ -241,6 +241,29 @@ namespace MelleVel.Tests
             game.AssertNoExceptions();
         }
 
+        // 16: once its first cooldown has run out, the Cash tab's harvest bonus card takes its price in cash and adds its bonus.
+        [Fact]
+        public void HarvestBonusCardFromTheCashTabIsPaidAndApplied()
+        {
+            using var game = new GameSession();
+            var player = Start(game);
+            var state = player.CurrentLocationState;
+            game.Tap("SkipTutorialButtonController", "OnClicked");
+            game.Tap("SkipTutorialPopup(Clone)", "OnContinueClicked");
+            game.Wait((float)state.HarvestBonusTimePassed.Value + 1);
+            player.AddSeeds(100);
+
+            game.Tap("GameScene", "ToggleMenu");
+            game.Tap("TabItemCash", "OnTabClicked");
+            var card = game.Find<HarvestBonusCard>();
+            var bought = card.CardSetting;
+            card.OnClicked();
+
+            Assert.Equal(100 - bought.Price.ToInt(), state.Cash.Value.ToInt());
+            Assert.Equal(bought.Bonus, state.HarvestBonus);
+            game.AssertNoExceptions();
+        }
+
         // 16: after purchases the Coins tab holds only its own cards; the General tab's card stays in its list.
         [Fact]
         public void CoinsTabKeepsOnlyItsOwnCardsAfterPurchases()

@@ -282,12 +282,16 @@ namespace MelleVel.Tests
         // 35: the VIP button of the menu opens the subscription popup, whose labels show the store
         // price, the trial length and each perk's amount from the settings; its buy button reaches
         // billing (unpaid, then paid): the player is subscribed, a reward is claimable and the
-        // receipt is tracked on the game server.
+        // receipt is tracked on the game server. Two cooldowns away from the game unsubscribed before
+        // it give one cooldown's reward besides the subscription's own, not one per cooldown away.
         [Fact]
         public void SubscriptionWhenPaidSubscribesAndTracksTheReceipt()
         {
             using var game = Start(true);
             var vip = game.Get<GameSettingsManager>().CurrentLocationSettings.SubscriptionSettings.Single();
+            game.Server.Clock = () => DateTime.UtcNow.AddSeconds(2 * vip.RewardCooldownTimer + 60);
+            Host.Commands.Run("pause");
+            Host.Commands.Run("resume");
             game.Tap("GameScene", "ToggleMenu");
             // The VIP button shows once its skin is in.
             Assert.True(game.WaitFor(() => game.Find<MelleVel.Subscription.SubscriptionButtonController>() != null, 10));
@@ -303,6 +307,8 @@ namespace MelleVel.Tests
             Assert.Equal("x2 idle income", Shown(offer.TextIdleIncomeMultiplierTitle));
             BuyUnpaidThenPaid(game, "vip_weekly", () => game.Tap("ContainerSubscriptionActivate", "OnBuyClicked"), () => vip.SubscriptionState.IsSubscribed.Value);
             Assert.True(vip.SubscriptionState.ClaimableCount.Value > 0);
+            game.Wait(0.1f);
+            Assert.Equal(2, vip.SubscriptionState.ClaimableCount.Value);
             Assert.True(game.WaitFor(() => game.Server.WasCalled("players/subscription/track"), 10));
             NoExceptions(game);
         }
