@@ -15,7 +15,7 @@ using Xunit;
 
 namespace MelleVel.Tests
 {
-    /// <summary>The core farm loop of the Game scene (JOBS.md B, jobs 12–19), played from a fresh start.</summary>
+    /// <summary>The core farm loop of the Game scene, played from a fresh start.</summary>
     public class FarmJobsTests
     {
         /// <summary>Closes the welcome popup the first start shows; the player is then on the farm.</summary>
@@ -241,7 +241,7 @@ namespace MelleVel.Tests
             game.AssertNoExceptions();
         }
 
-        // 16: once its first cooldown has run out, the Cash tab's harvest bonus card takes its price in cash and adds its bonus.
+        // once its first cooldown has run out, the Cash tab's harvest bonus card takes its price in cash and adds its bonus.
         [Fact]
         public void HarvestBonusCardFromTheCashTabIsPaidAndApplied()
         {
@@ -264,7 +264,7 @@ namespace MelleVel.Tests
             game.AssertNoExceptions();
         }
 
-        // 16: after purchases the Coins tab holds only its own cards; the General tab's card stays in its list.
+        // after purchases the Coins tab holds only its own cards; the General tab's card stays in its list.
         [Fact]
         public void CoinsTabKeepsOnlyItsOwnCardsAfterPurchases()
         {

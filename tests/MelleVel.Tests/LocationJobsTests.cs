@@ -9,7 +9,7 @@ using Xunit;
 
 namespace MelleVel.Tests
 {
-    /// <summary>Locations and events (JOBS.md D, jobs 37–42), played from the start.</summary>
+    /// <summary>Locations and events, played from the start.</summary>
     public class LocationJobsTests
     {
         /// <summary>

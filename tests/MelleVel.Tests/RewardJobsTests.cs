@@ -23,7 +23,7 @@ using Xunit;
 
 namespace MelleVel.Tests
 {
-    /// <summary>Jobs 20-27: jars, crates, drones, grow goals, achievements, daily rewards, decorations, unpaid salaries.</summary>
+    /// <summary>Jars, crates, drones, grow goals, achievements, daily rewards, decorations, unpaid salaries.</summary>
     public class RewardJobsTests
     {
         /// <summary>
@@ -197,7 +197,7 @@ namespace MelleVel.Tests
             game.AssertNoExceptions();
         }
 
-        // 22: the promo drone flies to a player not on Facebook; a touch shows its reward, whose
+        // the promo drone flies to a player not on Facebook; a touch shows its reward, whose
         // connect button logs in; back in the game (started again, within the reward's time) the
         // popup's claim pays the reward once.
         [Fact]
@@ -246,7 +246,7 @@ namespace MelleVel.Tests
             game.AssertNoExceptions();
         }
 
-        // 23: reopening the goals popup keeps one card per goal slot.
+        // reopening the goals popup keeps one card per goal slot.
         [Fact]
         public void GrowGoalCardsAreNotAddedAgainOnReopen()
         {
@@ -322,7 +322,7 @@ namespace MelleVel.Tests
             game.AssertNoExceptions();
         }
 
-        // 26: with gold bars the store's button shows; the store lists the LED lights in their own
+        // with gold bars the store's button shows; the store lists the LED lights in their own
         // list, each card leaving its loader once its skin is in; the gem-priced one is bought with
         // gems, put on and its boost used.
         [Fact]

@@ -22,7 +22,7 @@ using AndroidNotices = Assets.SimpleAndroidNotifications.NotificationManager;
 
 namespace MelleVel.Tests
 {
-    /// <summary>Jobs 43-57: social, service and background jobs, played from the program's start.</summary>
+    /// <summary>Social, service and background jobs, played from the program's start.</summary>
     public class ServiceJobsTests : IDisposable
     {
         readonly TextWriter mOut = Console.Out;
@@ -69,7 +69,7 @@ namespace MelleVel.Tests
             game.AssertNoExceptions();
         }
 
-        // 43: sync asks to connect first; logout clears the flag kept across starts.
+        // sync asks to connect first; logout clears the flag kept across starts.
         [Fact]
         public void SettingsSyncConnectsAndLogoutDisconnects()
         {
@@ -110,7 +110,7 @@ namespace MelleVel.Tests
             game.AssertNoExceptions();
         }
 
-        // 44: two players on one server, each on a data folder of its own that names the other as
+        // two players on one server, each on a data folder of its own that names the other as
         // a Facebook friend: the first invites the second, who doesn't play yet; the second finds
         // the first on the friends board and sends a gift; back in the game the first finds the
         // second on the board and claims the gift.
@@ -204,7 +204,7 @@ namespace MelleVel.Tests
             }
         }
 
-        // 45: a gift queued by the operator arrives with the next session start.
+        // a gift queued by the operator arrives with the next session start.
         [Fact]
         public void OperatorGiftArrivesAtNextStartAndIsAccepted()
         {
@@ -242,7 +242,7 @@ namespace MelleVel.Tests
             }
         }
 
-        // 45: a gift for every player comes with the config (cached from an earlier download); a finger's touch on it opens it.
+        // a gift for every player comes with the config (cached from an earlier download); a finger's touch on it opens it.
         [Fact]
         public void GlobalGiftIsTouchedAndAcceptedOnce()
         {
@@ -265,7 +265,7 @@ namespace MelleVel.Tests
             game.AssertNoExceptions();
         }
 
-        // 45: checking gifts from the settings asks the server; with none, a toast says so.
+        // checking gifts from the settings asks the server; with none, a toast says so.
         [Fact]
         public void CheckGiftsFromSettingsShowsTheGiftOrSaysNone()
         {
@@ -287,7 +287,7 @@ namespace MelleVel.Tests
             game.AssertNoExceptions();
         }
 
-        // 45: a gift for another location found by "Check gifts" is kept for that location, as at a session start.
+        // a gift for another location found by "Check gifts" is kept for that location, as at a session start.
         [Fact]
         public void CheckedGiftForAnotherLocationIsKeptForIt()
         {
@@ -335,7 +335,7 @@ namespace MelleVel.Tests
             game.AssertNoExceptions();
         }
 
-        // 46: at an event a code's coins come (their row's title names the event's coins), and each gold bar reward in its own popup.
+        // at an event a code's coins come (their row's title names the event's coins), and each gold bar reward in its own popup.
         [Fact]
         public void CommunityCodeAtAnEventGivesCoinsAndEveryGoldBarReward()
         {
@@ -363,7 +363,7 @@ namespace MelleVel.Tests
             game.AssertNoExceptions();
         }
 
-        // 46: an unknown code ends in an alert and no reward; an empty one is refused before asking the server.
+        // an unknown code ends in an alert and no reward; an empty one is refused before asking the server.
         [Fact]
         public void CommunityCodeErrorsShowAnAlert()
         {
@@ -382,7 +382,7 @@ namespace MelleVel.Tests
             game.AssertNoExceptions();
         }
 
-        // 47: the menu button opens the sign-up page; once the page has set the address the reward comes once.
+        // the menu button opens the sign-up page; once the page has set the address the reward comes once.
         [Fact]
         public void NewsletterSignUpGivesItsRewardOnce()
         {
@@ -406,7 +406,7 @@ namespace MelleVel.Tests
             game.AssertNoExceptions();
         }
 
-        // 48: leaving the game schedules the local reminders, the event's from the sections its
+        // leaving the game schedules the local reminders, the event's from the sections its
         // settings name; turning reminders off in the settings stops them.
         [Fact]
         public void RemindersAreScheduledOnQuitUnlessTurnedOff()
@@ -430,7 +430,7 @@ namespace MelleVel.Tests
             }
         }
 
-        // 48: a house ad is shown inside the game, so the player's next leave schedules the reminders.
+        // a house ad is shown inside the game, so the player's next leave schedules the reminders.
         [Fact]
         public void RemindersAreScheduledOnTheLeaveAfterAHouseAd()
         {
@@ -446,7 +446,7 @@ namespace MelleVel.Tests
             game.AssertNoExceptions();
         }
 
-        // 48: the device's push token reaches the server once the player is known (here when the game is resumed).
+        // the device's push token reaches the server once the player is known (here when the game is resumed).
         [Fact]
         public void PushTokenIsSavedOnTheServer()
         {
@@ -494,7 +494,7 @@ namespace MelleVel.Tests
             game.AssertNoExceptions();
         }
 
-        // 50: the first visit of each page gives its gems, later visits only open the page.
+        // the first visit of each page gives its gems, later visits only open the page.
         [Fact]
         public void SocialPagesGiveGemsOnlyOnce()
         {
@@ -567,7 +567,7 @@ namespace MelleVel.Tests
             game.AssertNoExceptions();
         }
 
-        // 54: a first start asks for the terms before the welcome; accepting gives consent to the services and the farm takes taps.
+        // a first start asks for the terms before the welcome; accepting gives consent to the services and the farm takes taps.
         [Fact]
         public void TermsAreAskedFirstAndAcceptingGivesConsent()
         {
@@ -628,7 +628,7 @@ namespace MelleVel.Tests
             Assert.True(EngineHost.HasQuit);
         }
 
-        // 57: with consent given at the first start, play events go to analytics and the app's state changes to the crash log.
+        // with consent given at the first start, play events go to analytics and the app's state changes to the crash log.
         [Fact]
         public void GameEventsReachCrashLogsAndAnalytics()
         {

@@ -14,7 +14,7 @@ using Zenject;
 
 namespace MelleVel.Tests
 {
-    /// <summary>Jobs A 2-11: start-up, data and persistence, played from the program's start.</summary>
+    /// <summary>Start-up, data and persistence, played from the program's start.</summary>
     public class StartupJobsTests
     {
         static string NewDir() => Path.Combine(Path.GetTempPath(), "mellevel-startup-" + Guid.NewGuid().ToString("N"));
@@ -206,7 +206,7 @@ namespace MelleVel.Tests
             third.AssertNoExceptions();
         }
 
-        // 55: the tutorial's goals are the settings' amounts, here a downloaded config's 5 coins for the first coin goal.
+        // the tutorial's goals are the settings' amounts, here a downloaded config's 5 coins for the first coin goal.
         [Fact]
         public void TutorialCoinGoalIsTheSettingsAmount()
         {
