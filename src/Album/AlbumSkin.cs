@@ -22,7 +22,7 @@ namespace MelleVel.Album
         {
             get
             {
-                return 50;
+                return MelleVel.RemoteAssets.RemoteAssetsManager.Priorities.Album;
             }
         }
         #endregion

@@ -13,7 +13,7 @@ namespace MelleVel.ItemDecoration
         /// <summary>
         /// Load priority for decoration skins.
         /// </summary>
-        public override int Priority { get { return 10; } }
+        public override int Priority { get { return RemoteAssetsManager.Priorities.Items; } }
     }
 
 }

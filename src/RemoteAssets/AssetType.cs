@@ -8,6 +8,6 @@ namespace MelleVel.RemoteAssets
         /// <summary>
         /// The same priority the plots load a business's prefab container with.
         /// </summary>
-        public const int Image = 30;
+        public const int Image = RemoteAssetsManager.Priorities.Strains;
     }
 }

@@ -10,6 +10,6 @@ namespace MelleVel.Subscription
         /// <summary>
         /// Load order value relative to other skin loaders.
         /// </summary>
-        public override int Priority => 60;
+        public override int Priority => MelleVel.RemoteAssets.RemoteAssetsManager.Priorities.Subscription;
     }
 }

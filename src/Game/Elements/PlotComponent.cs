@@ -432,7 +432,7 @@ namespace MelleVel.Game.Elements
                 // arrives. If loading fails or nothing is found, the placeholder stays.
                 CreateBusinessFromPrefab(prefab);
 
-                RemoteAssetsManager.LoadPrefab<Mellevel.Assets.AssetContainer>(BusinessSetting.RemotePrefabContainer, 30, (assetContainer) =>
+                RemoteAssetsManager.LoadPrefab<Mellevel.Assets.AssetContainer>(BusinessSetting.RemotePrefabContainer, RemoteAssetsManager.Priorities.Strains, (assetContainer) =>
                 {
                     // The callback may arrive after the plot was destroyed; Unity's overloaded
                     // null check catches that.

@@ -40,7 +40,7 @@ namespace MelleVel.Scenes.Travel
                 // does not stop early when the download finishes.
                 if(!SkinBundle.HasDownloaded.Value){
                     var endTime = Time.time + 5;
-                    RemoteAssetsManager.LoadPrefab(SkinBundle.SkinID, 1000,(obj)=>{},(arg1,arg2,arg3)=>{});
+                    RemoteAssetsManager.LoadPrefab(SkinBundle.SkinID, RemoteAssetsManager.Priorities.Urgent,(obj)=>{},(arg1,arg2,arg3)=>{});
 
                     while(Time.time <= endTime){
                         yield return new WaitForSeconds(0.1f);
