@@ -25,14 +25,14 @@ namespace MelleVel.Settings.Elements.Crates {
         public int DroppedValueCeil 
         {
             get {
-                return (int)(UnityEngine.Mathf.CeilToInt((float)this.DroppedValue));
+                return UnityEngine.Mathf.CeilToInt((float)this.DroppedValue);
             }
         }
 
         public int DroppedValueFloor 
         {
             get {
-                return (int)(UnityEngine.Mathf.FloorToInt((float)this.DroppedValue));
+                return UnityEngine.Mathf.FloorToInt((float)this.DroppedValue);
             }
         }
 
