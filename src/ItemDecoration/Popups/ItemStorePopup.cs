@@ -76,12 +76,12 @@ namespace MelleVel.ItemDecoration.Popups
                 }
 
                 //Setup Default Misc Cards
-                foreach (var CIDC in DefaultMiscCards)
+                foreach (var DefaultCard in DefaultMiscCards)
                 {
                     // A default card stays active only if its type is one of the misc types, so
                     // the list of misc types controls which placeholders show.
-                    bool IsActive = MiscItemTypes.Contains(CIDC.ItemType);
-                    CIDC.gameObject.SetActiveOptimized(IsActive);
+                    bool IsActive = MiscItemTypes.Contains(DefaultCard.ItemType);
+                    DefaultCard.gameObject.SetActiveOptimized(IsActive);
 
                 }
 

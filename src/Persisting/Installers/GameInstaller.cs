@@ -20,15 +20,15 @@ namespace MelleVel.Persisting.Installers
         public override void InstallBindings()
         {
             var SubManagers = transform.GetComponents<BasePersistingSubManager>();
-            var Red = SubManagers.ToList();
-            for (int i = 0; i < Red.Count; i++)
+            var SubManagerList = SubManagers.ToList();
+            for (int i = 0; i < SubManagerList.Count; i++)
             {
-                if (Red[i] != null)
+                if (SubManagerList[i] != null)
                 {
                     Container.Bind(new Type[]
                     {
-                        Red[i].GetType(),
-                    }).FromInstance(Red[i]);
+                        SubManagerList[i].GetType(),
+                    }).FromInstance(SubManagerList[i]);
                 }
             }
 
@@ -50,7 +50,7 @@ namespace MelleVel.Persisting.Installers
 
             // Union removes duplicates, so an object in both lists is called once; the stable sort
             // keeps input order when EventExecutionOrder values are equal.
-            this.Managers = Red.Cast<IBaseManager>().Union(ScriptableObjects.Cast<IBaseManager>()).OrderBy(x => x.EventExecutionOrder).ToList();
+            this.Managers = SubManagerList.Cast<IBaseManager>().Union(ScriptableObjects.Cast<IBaseManager>()).OrderBy(x => x.EventExecutionOrder).ToList();
 
             Container.Bind<List<IBaseManager>>().FromInstance(this.Managers);
             // Every manager that implements ITrackLocationIndependentTime is also exposed as one

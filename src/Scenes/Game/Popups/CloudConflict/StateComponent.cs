@@ -225,18 +225,18 @@ namespace MelleVel.Scenes.Game.Popups.CloudConflict
             this.TextDJBoost.Text(State.Stats.DJBoost);
             this.TextLedBoost.Text(State.Stats.LEDBoost);
 
-            string teraString = null;
+            string strainsText = null;
             // The strains label shows unlocked over total, with the total raised to at least the
             // unlocked count; for example, sums 7 and count 5 give "7/7". It is hidden when
             // nothing is unlocked.
-            var teras = State.Stats.StrainStatus.Select(x => x.Value).Sum();
-            var strainCount = Math.Max(teras, State.Stats.StrainsCount);
-            if (teras > 0)
+            var unlockedStrains = State.Stats.StrainStatus.Select(x => x.Value).Sum();
+            var strainCount = Math.Max(unlockedStrains, State.Stats.StrainsCount);
+            if (unlockedStrains > 0)
             {
-                teraString = teras + "/" + strainCount;
+                strainsText = unlockedStrains + "/" + strainCount;
             }
 
-            this.TextStrains.Text(teraString);
+            this.TextStrains.Text(strainsText);
             this.TextItemDecoration.Text(State.Stats.ItemsPurchased);
 
             // Each section is swept and hidden, then turned back on only when at least one row in
