@@ -31,8 +31,6 @@ namespace MelleVel.Scenes.Game.Controllers
 		/// </summary>
 		public static ExperienceController Instance { get; protected set; }
 
-		private readonly CompositeDisposable experienceSubscriptions = new CompositeDisposable();
-
 		public ExperienceSetting CurrentLevel
 		{
 			get
@@ -49,13 +47,8 @@ namespace MelleVel.Scenes.Game.Controllers
 		public void OnEnable()
 		{
 			LoadLevels();
-			PlayerStateManager.State.Experience.Subscribe(OnExperienceChanged).AddTo(experienceSubscriptions);
+			PlayerStateManager.State.Experience.TakeUntilDisable(gameObject).Subscribe(OnExperienceChanged).AddTo(this);
 			DisplayUI(CurrentLevel.Level);
-		}
-
-		private void OnDisable()
-		{
-			experienceSubscriptions.Clear();
 		}
 
 		/// <summary>

@@ -34,7 +34,6 @@ namespace MelleVel.Scenes.Game.Elements
         public TextMeshProUGUI ProfitPerSecond;
 
         protected LocalizedTextParameters mProfitPerSecondSlideText;
-        protected System.IDisposable mMoneySubscription;
 
         protected PlayerStateManager PlayerStateManager;
         protected GameScene GameScene;
@@ -77,7 +76,7 @@ namespace MelleVel.Scenes.Game.Elements
             bool currentFlow = false;
             UpdateProfitPerSecond();
             UpdateHudLayout(ActiveWaterModeIndex);
-            mMoneySubscription = CurrentLocationState.Money.Subscribe(OnMoneyChanged).AddTo(this);
+            CurrentLocationState.Money.TakeUntilDisable(gameObject).Subscribe(OnMoneyChanged).AddTo(this);
             // Players who started on or after the revised tutorial version unlock by harvest
             // count; everyone else, including an unknown version, unlocks by tutorial step.
             if (PlayerStateManager.StartVersion != null
@@ -111,15 +110,6 @@ namespace MelleVel.Scenes.Game.Elements
                                 WaterTipContainer.gameObject.SetActive(false);
                         }).Play();
                 }
-            }
-        }
-
-        public void OnDisable()
-        {
-            if (mMoneySubscription != null)
-            {
-                mMoneySubscription.Dispose();
-                mMoneySubscription = null;
             }
         }
 

@@ -119,7 +119,6 @@ namespace MelleVel.Scenes.Game.Menu
         #region Rx
 
         protected CompositeDisposable PriceLayoutChanges = new CompositeDisposable();
-        private CompositeDisposable CurrencySubscriptions = new CompositeDisposable();
 
         #endregion
 
@@ -424,17 +423,16 @@ namespace MelleVel.Scenes.Game.Menu
                     PermanentTag.SetActiveOptimized ( CardSetting.Booster != null && CardSetting.Booster.IsPermanent );
                 }
 
-                // Subscriptions are held until OnDisable, which releases them. Each enable adds
-                // a fresh subscription.
+                // Subscriptions end when the card is disabled, so each enable adds a fresh one.
                 switch (CardSetting.CurrencyType) {
                 case CurrencyTypes.Money:
-                    PlayerStateManager.CurrentLocationState.Money.Subscribe ( OnCurrencyChanged ).AddTo ( CurrencySubscriptions );
+                    PlayerStateManager.CurrentLocationState.Money.TakeUntilDisable ( gameObject ).Subscribe ( OnCurrencyChanged ).AddTo ( this );
                     break;
                 case CurrencyTypes.Seed:
-                    PlayerStateManager.CurrentLocationState.Cash.Subscribe ( OnCurrencyChanged ).AddTo ( CurrencySubscriptions );
+                    PlayerStateManager.CurrentLocationState.Cash.TakeUntilDisable ( gameObject ).Subscribe ( OnCurrencyChanged ).AddTo ( this );
                     break;
                 case CurrencyTypes.Metacurrency:
-                    PlayerStateManager.State.Metacurrency.Subscribe ( OnCurrencyChanged ).AddTo ( CurrencySubscriptions );
+                    PlayerStateManager.State.Metacurrency.TakeUntilDisable ( gameObject ).Subscribe ( OnCurrencyChanged ).AddTo ( this );
                     break;
                 case CurrencyTypes.Gem:
                     var GemCard = CardSetting as GlobalGemCardSetting;
@@ -474,7 +472,6 @@ namespace MelleVel.Scenes.Game.Menu
         }
 
         public void OnDisable () {
-            CurrencySubscriptions.Clear ();
         }
 
         /// <summary>
