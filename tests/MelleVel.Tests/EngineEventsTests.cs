@@ -1,5 +1,6 @@
 using MelleVel.DataTypes;
 using MelleVel.Scenes.Game;
+using MelleVel.Scenes.Game.Popups.CrateOpen;
 using MelleVel.Settings;
 using MelleVel.Settings.Elements.Crates;
 using MelleVel.State;
@@ -37,14 +38,21 @@ namespace MelleVel.Tests
             game.AssertNoExceptions();
         }
 
-        [Fact]
-        public void ACrateAppearsOpensOnATapAndDealsItsCards()
+        /// <summary>Closes the welcome popup and shows a wood crate (two drops), waiting for its popup.</summary>
+        static CrateOpenPopup OpenWoodCrate(GameSession game)
         {
-            using var game = new GameSession();
             var popup = game.Find<GameScene>().ControllerSettings.PopupManager.CrateOpenPopup;
             game.Tap("WelcomePopup", "ManualHide");
             popup.OpenCrate(game.Get<GameSettingsManager>().Setting.Crates.FindByType(CrateSkinType.Wood), true);
             game.Wait(2);
+            return popup;
+        }
+
+        [Fact]
+        public void ACrateAppearsOpensOnATapAndDealsItsCards()
+        {
+            using var game = new GameSession();
+            var popup = OpenWoodCrate(game);
             Assert.True(popup.IsVisible);
             for (int i = 0; i < 30 && popup.IsVisible; i++) { game.Tap(popup.name, "OnPlayerTap"); game.Wait(1.5f); }
             Assert.False(popup.IsVisible);
@@ -55,10 +63,7 @@ namespace MelleVel.Tests
         public void ATapDuringEachCardsEntrySkipsItToItsPlace()
         {
             using var game = new GameSession();
-            var popup = game.Find<GameScene>().ControllerSettings.PopupManager.CrateOpenPopup;
-            game.Tap("WelcomePopup", "ManualHide");
-            popup.OpenCrate(game.Get<GameSettingsManager>().Setting.Crates.FindByType(CrateSkinType.Wood), true);
-            game.Wait(2);
+            var popup = OpenWoodCrate(game);
             // The crate opens 1 s after the tap and deals its first card; a tap during its entry skips it.
             game.Tap(popup.name, "OnPlayerTap");
             game.Wait(1.2f);

@@ -241,7 +241,7 @@ namespace MelleVel.Tests
             game.AssertNoExceptions();
         }
 
-        // once its first cooldown has run out, the Cash tab's harvest bonus card takes its price in cash and adds its bonus.
+        // Once its first cooldown has run out, the Cash tab's harvest bonus card takes its price in cash and adds its bonus.
         [Fact]
         public void HarvestBonusCardFromTheCashTabIsPaidAndApplied()
         {
@@ -264,7 +264,7 @@ namespace MelleVel.Tests
             game.AssertNoExceptions();
         }
 
-        // after purchases the Coins tab holds only its own cards; the General tab's card stays in its list.
+        // After purchases the Coins tab holds only its own cards; the General tab's card stays in its list.
         [Fact]
         public void CoinsTabKeepsOnlyItsOwnCardsAfterPurchases()
         {

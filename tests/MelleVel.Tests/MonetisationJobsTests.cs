@@ -58,7 +58,7 @@ namespace MelleVel.Tests
             }
         }
 
-        // the music boost's rewarded ad is the house ad (enabled, first in priority, from
+        // The music boost's rewarded ad is the house ad (enabled, first in priority, from
         // the list the device cached): once its countdown ends its banner opens the ad's address,
         // and closing it counts the view and gives the boost.
         [Fact]
@@ -86,7 +86,7 @@ namespace MelleVel.Tests
             NoExceptions(game);
         }
 
-        // before enough plots are in use the offer wall is closed and a tap on free gems shows
+        // Before enough plots are in use the offer wall is closed and a tap on free gems shows
         // the video error; then the button shows and the wall's completed offer is credited as gems.
         [Fact]
         public void FreeGemsOfferWallCreditsItsOfferAsGems()
@@ -107,7 +107,7 @@ namespace MelleVel.Tests
             NoExceptions(game);
         }
 
-        // with plots in use the partner button shows after its start-up delay; its popup plays
+        // With plots in use the partner button shows after its start-up delay; its popup plays
         // the partner's demo and gives the partner boost, counted against the daily limit.
         [Fact]
         public void PartnerBoostIsGivenAfterItsDemo()
@@ -126,7 +126,7 @@ namespace MelleVel.Tests
             NoExceptions(game);
         }
 
-        // while the partner's in-app zone is ready the gem card that supports it plays the
+        // While the partner's in-app zone is ready the gem card that supports it plays the
         // demo in place of a purchase and gives the card's gems (the first doubled: the
         // first-purchase sale is on); past the daily limit the card is bought from the store.
         [Fact]
@@ -149,7 +149,7 @@ namespace MelleVel.Tests
             NoExceptions(game);
         }
 
-        // a gem pack from the IAP tab: the store answers unpaid and nothing is given; once the
+        // A gem pack from the IAP tab: the store answers unpaid and nothing is given; once the
         // store approves it, its receipt is validated and the pack's gems are booked as paid.
         [Fact]
         public void GemPackIsGivenOnlyWhenThePurchaseIsPaid()
@@ -187,7 +187,7 @@ namespace MelleVel.Tests
             Assert.True(game.WaitFor(given, 5));
         }
 
-        // restore purchases from the settings tab: on Android it only makes sure the store is
+        // Restore purchases from the settings tab: on Android it only makes sure the store is
         // up (no toast); on Apple the store restores and the game toasts it.
         [Fact]
         public void RestorePurchasesToastsOnlyOnApple()
@@ -206,7 +206,7 @@ namespace MelleVel.Tests
             NoExceptions(game);
         }
 
-        // the first plot brings the starter offer; its button opens the offer popup with its
+        // The first plot brings the starter offer; its button opens the offer popup with its
         // skin's content and the game's own prices; its buy button reaches billing (unpaid, then
         // paid): the offer's contents are given, the offer is spent and the popup closes.
         [Fact]
@@ -239,7 +239,7 @@ namespace MelleVel.Tests
             NoExceptions(game);
         }
 
-        // left idle, the starter offer opens on its own once the idle time (5 s) has passed.
+        // Left idle, the starter offer opens on its own once the idle time (5 s) has passed.
         [Fact]
         public void StarterOfferOpensItselfAfterTheIdleTime()
         {
@@ -255,7 +255,7 @@ namespace MelleVel.Tests
             NoExceptions(game);
         }
 
-        // during the first-purchase sale its button shows and opens the menu; the first gem
+        // During the first-purchase sale its button shows and opens the menu; the first gem
         // pack bought gives its gems twice, the next one once.
         [Fact]
         public void FirstPurchaseInTheSaleGivesDoubleGems()
@@ -279,7 +279,7 @@ namespace MelleVel.Tests
             NoExceptions(game);
         }
 
-        // the VIP button of the menu opens the subscription popup, whose labels show the store
+        // The VIP button of the menu opens the subscription popup, whose labels show the store
         // price, the trial length and each perk's amount from the settings; its buy button reaches
         // billing (unpaid, then paid): the player is subscribed, a reward is claimable and the
         // receipt is tracked on the game server. Two cooldowns away from the game unsubscribed before
@@ -313,7 +313,7 @@ namespace MelleVel.Tests
             NoExceptions(game);
         }
 
-        // the album button (shown once the album's skin is in) opens its description popup,
+        // The album button (shown once the album's skin is in) opens its description popup,
         // whose purchase reaches billing (unpaid, then paid): the album is owned, with its
         // bundled decoration, and its download popup opens.
         [Fact]

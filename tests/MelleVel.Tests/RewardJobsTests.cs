@@ -197,7 +197,7 @@ namespace MelleVel.Tests
             game.AssertNoExceptions();
         }
 
-        // the promo drone flies to a player not on Facebook; a touch shows its reward, whose
+        // The promo drone flies to a player not on Facebook; a touch shows its reward, whose
         // connect button logs in; back in the game (started again, within the reward's time) the
         // popup's claim pays the reward once.
         [Fact]
@@ -246,7 +246,7 @@ namespace MelleVel.Tests
             game.AssertNoExceptions();
         }
 
-        // reopening the goals popup keeps one card per goal slot.
+        // Reopening the goals popup keeps one card per goal slot.
         [Fact]
         public void GrowGoalCardsAreNotAddedAgainOnReopen()
         {
@@ -322,7 +322,7 @@ namespace MelleVel.Tests
             game.AssertNoExceptions();
         }
 
-        // with gold bars the store's button shows; the store lists the LED lights in their own
+        // With gold bars the store's button shows; the store lists the LED lights in their own
         // list, each card leaving its loader once its skin is in; the gem-priced one is bought with
         // gems, put on and its boost used.
         [Fact]

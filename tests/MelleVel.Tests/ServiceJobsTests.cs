@@ -53,7 +53,6 @@ namespace MelleVel.Tests
             return game.Find<SettingsController>();
         }
 
-        // 43
         [Fact]
         public void FacebookConnectFromWelcomeSavesTokenOnServer()
         {
@@ -69,7 +68,7 @@ namespace MelleVel.Tests
             game.AssertNoExceptions();
         }
 
-        // sync asks to connect first; logout clears the flag kept across starts.
+        // Sync asks to connect first; logout clears the flag kept across starts.
         [Fact]
         public void SettingsSyncConnectsAndLogoutDisconnects()
         {
@@ -91,7 +90,6 @@ namespace MelleVel.Tests
             game.AssertNoExceptions();
         }
 
-        // 44
         [Fact]
         public void FriendsPopupShowsTheLeaderboardFromTheServer()
         {
@@ -110,7 +108,7 @@ namespace MelleVel.Tests
             game.AssertNoExceptions();
         }
 
-        // two players on one server, each on a data folder of its own that names the other as
+        // Two players on one server, each on a data folder of its own that names the other as
         // a Facebook friend: the first invites the second, who doesn't play yet; the second finds
         // the first on the friends board and sends a gift; back in the game the first finds the
         // second on the board and claims the gift.
@@ -204,7 +202,7 @@ namespace MelleVel.Tests
             }
         }
 
-        // a gift queued by the operator arrives with the next session start.
+        // A gift queued by the operator arrives with the next session start.
         [Fact]
         public void OperatorGiftArrivesAtNextStartAndIsAccepted()
         {
@@ -242,7 +240,7 @@ namespace MelleVel.Tests
             }
         }
 
-        // a gift for every player comes with the config (cached from an earlier download); a finger's touch on it opens it.
+        // A gift for every player comes with the config (cached from an earlier download); a finger's touch on it opens it.
         [Fact]
         public void GlobalGiftIsTouchedAndAcceptedOnce()
         {
@@ -265,7 +263,7 @@ namespace MelleVel.Tests
             game.AssertNoExceptions();
         }
 
-        // checking gifts from the settings asks the server; with none, a toast says so.
+        // Checking gifts from the settings asks the server; with none, a toast says so.
         [Fact]
         public void CheckGiftsFromSettingsShowsTheGiftOrSaysNone()
         {
@@ -287,7 +285,7 @@ namespace MelleVel.Tests
             game.AssertNoExceptions();
         }
 
-        // a gift for another location found by "Check gifts" is kept for that location, as at a session start.
+        // A gift for another location found by "Check gifts" is kept for that location, as at a session start.
         [Fact]
         public void CheckedGiftForAnotherLocationIsKeptForIt()
         {
@@ -319,7 +317,6 @@ namespace MelleVel.Tests
             return popup;
         }
 
-        // 46
         [Fact]
         public void CommunityCodeRewardsAreClaimed()
         {
@@ -335,7 +332,7 @@ namespace MelleVel.Tests
             game.AssertNoExceptions();
         }
 
-        // at an event a code's coins come (their row's title names the event's coins), and each gold bar reward in its own popup.
+        // At an event a code's coins come (their row's title names the event's coins), and each gold bar reward in its own popup.
         [Fact]
         public void CommunityCodeAtAnEventGivesCoinsAndEveryGoldBarReward()
         {
@@ -363,7 +360,7 @@ namespace MelleVel.Tests
             game.AssertNoExceptions();
         }
 
-        // an unknown code ends in an alert and no reward; an empty one is refused before asking the server.
+        // An unknown code ends in an alert and no reward; an empty one is refused before asking the server.
         [Fact]
         public void CommunityCodeErrorsShowAnAlert()
         {
@@ -382,7 +379,7 @@ namespace MelleVel.Tests
             game.AssertNoExceptions();
         }
 
-        // the menu button opens the sign-up page; once the page has set the address the reward comes once.
+        // The menu button opens the sign-up page; once the page has set the address the reward comes once.
         [Fact]
         public void NewsletterSignUpGivesItsRewardOnce()
         {
@@ -406,7 +403,7 @@ namespace MelleVel.Tests
             game.AssertNoExceptions();
         }
 
-        // leaving the game schedules the local reminders, the event's from the sections its
+        // Leaving the game schedules the local reminders, the event's from the sections its
         // settings name; turning reminders off in the settings stops them.
         [Fact]
         public void RemindersAreScheduledOnQuitUnlessTurnedOff()
@@ -430,7 +427,7 @@ namespace MelleVel.Tests
             }
         }
 
-        // a house ad is shown inside the game, so the player's next leave schedules the reminders.
+        // A house ad is shown inside the game, so the player's next leave schedules the reminders.
         [Fact]
         public void RemindersAreScheduledOnTheLeaveAfterAHouseAd()
         {
@@ -446,7 +443,7 @@ namespace MelleVel.Tests
             game.AssertNoExceptions();
         }
 
-        // the device's push token reaches the server once the player is known (here when the game is resumed).
+        // The device's push token reaches the server once the player is known (here when the game is resumed).
         [Fact]
         public void PushTokenIsSavedOnTheServer()
         {
@@ -459,7 +456,6 @@ namespace MelleVel.Tests
             game.AssertNoExceptions();
         }
 
-        // 49
         [Fact]
         public void SettingsTogglesSoundAndOpensLinks()
         {
@@ -481,7 +477,6 @@ namespace MelleVel.Tests
             game.AssertNoExceptions();
         }
 
-        // 49
         [Fact]
         public void LanguageIsChangedFromTheSettings()
         {
@@ -494,7 +489,7 @@ namespace MelleVel.Tests
             game.AssertNoExceptions();
         }
 
-        // the first visit of each page gives its gems, later visits only open the page.
+        // The first visit of each page gives its gems, later visits only open the page.
         [Fact]
         public void SocialPagesGiveGemsOnlyOnce()
         {
@@ -515,7 +510,6 @@ namespace MelleVel.Tests
             game.AssertNoExceptions();
         }
 
-        // 51
         [Fact]
         public void RateGameOpensTheStorePage()
         {
@@ -530,7 +524,6 @@ namespace MelleVel.Tests
             game.AssertNoExceptions();
         }
 
-        // 52
         [Fact]
         public void CropCollectionScreenshotIsShared()
         {
@@ -547,7 +540,6 @@ namespace MelleVel.Tests
             game.AssertNoExceptions();
         }
 
-        // 53
         [Fact]
         public void NewsAreShownAndMarkedRead()
         {
@@ -567,7 +559,7 @@ namespace MelleVel.Tests
             game.AssertNoExceptions();
         }
 
-        // a first start asks for the terms before the welcome; accepting gives consent to the services and the farm takes taps.
+        // A first start asks for the terms before the welcome; accepting gives consent to the services and the farm takes taps.
         [Fact]
         public void TermsAreAskedFirstAndAcceptingGivesConsent()
         {
@@ -594,7 +586,6 @@ namespace MelleVel.Tests
             game.AssertNoExceptions();
         }
 
-        // 55
         [Fact]
         public void TutorialSkipIsConfirmedFirst()
         {
@@ -613,7 +604,6 @@ namespace MelleVel.Tests
             game.AssertNoExceptions();
         }
 
-        // 56
         [Fact]
         public void BackKeyClosesThePopupThenAsksThenQuits()
         {
@@ -628,7 +618,7 @@ namespace MelleVel.Tests
             Assert.True(EngineHost.HasQuit);
         }
 
-        // with consent given at the first start, play events go to analytics and the app's state changes to the crash log.
+        // With consent given at the first start, play events go to analytics and the app's state changes to the crash log.
         [Fact]
         public void GameEventsReachCrashLogsAndAnalytics()
         {

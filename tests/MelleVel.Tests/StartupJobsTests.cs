@@ -206,7 +206,7 @@ namespace MelleVel.Tests
             third.AssertNoExceptions();
         }
 
-        // the tutorial's goals are the settings' amounts, here a downloaded config's 5 coins for the first coin goal.
+        // The tutorial's goals are the settings' amounts, here a downloaded config's 5 coins for the first coin goal.
         [Fact]
         public void TutorialCoinGoalIsTheSettingsAmount()
         {
