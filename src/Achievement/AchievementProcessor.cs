@@ -378,10 +378,7 @@ namespace MelleVel.Achievement
         {
             if (SelectedGoalType == AchievementGoalType.StrainsUnlocked)
             {
-                var count = PlayerStateManager.State.UnlockedBusinessState.Where(x => x.BusinessTreeState.CurrentRarity >= BusinessTreeTypes.Uncommon).Count();
-                // Gives the distance from 9 of the number of businesses at Uncommon rarity or
-                // above: 4 such businesses give 5, and 12 give 3.
-                count = Math.Abs(count - 9);
+                var count = PlayerStateManager.State.UnlockedBusinessState.Where(x => x.BusinessTreeState.CurrentRarity >= BusinessTreeTypes.Common).Count();
                 return count;
             }
 
