@@ -463,6 +463,7 @@ namespace MelleVel.RemoteAssets
             if (this.PrefabLoadCallbacksLookup.ContainsKey(prefabName))
             {
                 var callbacks = this.PrefabLoadCallbacksLookup[prefabName];
+                PrefabLoadCallbacksLookup.Remove(prefabName);
                 foreach (var callback in callbacks)
                 {
                     if (callback != null && callback.ErrorCallback != null)
@@ -470,8 +471,6 @@ namespace MelleVel.RemoteAssets
                         callback.ErrorCallback(prefabName, errCode, errMessage);
                     }
                 }
-                
-                PrefabLoadCallbacksLookup.Remove(prefabName);
             }
         }
         
