@@ -378,7 +378,10 @@ namespace MelleVel.Scenes.Game.Elements
 						{
 							this.GameScene.ControllerSettings.HarvestController.DOFillWeed();
 							Bud.gameObject.SetActive(false);
-							mPoolManager.Put(Bud);
+							// A bud that carries the collect animation went back to the pool from
+							// its own OnDisable.
+							if (Bud.GetComponent<BudCollectAnimation>() == null)
+								mPoolManager.Put(Bud);
 						})
 						.Play();
 				}
