@@ -142,11 +142,11 @@ namespace MelleVel.Settings
 		}
 		protected void OnConfigLoaded()
 		{
+			// Cached per-location defaults were built from the previous settings and must be
+			// dropped before listeners read them, or overrides would keep the old values.
+			mLocationDefaults.Clear();
 			GameEventManager.Trigger_GameSettingsLoaded();
 			SettingsReactive.Value = Setting;
-			// Cached per-location defaults were built from the previous settings and must be
-			// dropped, or overrides would keep the old values.
-			mLocationDefaults.Clear();
 		}
 		#endregion Settings
 		#region LocationSetting
