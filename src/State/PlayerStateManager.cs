@@ -1065,10 +1065,10 @@ namespace MelleVel.State
         /// <summary>
         /// Cuts a span of elapsed seconds into consecutive segments, each with one fixed profit and
         /// duration multiplier. For Reopen, Ticks and Sync the active boosts are cloned and walked
-        /// in list order: each segment lasts until the current boost's remaining seconds run out,
-        /// and it counts that boost and every later one in the list. Whatever time is left after
-        /// all boosts becomes one final segment with multipliers of 1. Example: 100 s with clones
-        /// holding 30 s and 60 s left gives segments of 30 s, 30 s and 40 s.
+        /// from the fewest seconds left: each segment lasts until the current boost's remaining
+        /// seconds run out, and it counts that boost and every later one in the list. Whatever time
+        /// is left after all boosts becomes one final segment with multipliers of 1. Example: 100 s
+        /// with clones holding 60 s and 30 s left gives segments of 30 s, 30 s and 40 s.
         /// </summary>
         protected List<TimeSplit> SplitTime(GrowLocationState LocationState, float Time, TimestepReason TimestepReason)
         {
@@ -1088,7 +1088,7 @@ namespace MelleVel.State
 
                 // Clones are taken so the SecondsLeft bookkeeping below never changes the real
                 // boost states; only AddSeconds changes live timers, and it does so later.
-                var ActiveBoosts = Boosts.OrderBy(x => x.IsActive).Select(x => x.Clone()).ToList();
+                var ActiveBoosts = Boosts.OrderBy(x => x.TimeLeft()).Select(x => x.Clone()).ToList();
                 for (var Index = 0; Index < ActiveBoosts.Count; Index++)
                 {
                     var BoostState = ActiveBoosts[Index];
