@@ -5,7 +5,7 @@ using UnityEngine.UI;
 namespace MelleVel.Common.Layouts {
 
     /// <summary>
-    /// Forwards its layout values to ChildElement, adding DeltaHeight to preferredWidth and
+    /// Forwards its layout values to ChildElement, adding DeltaHeight to preferredHeight and
     /// minHeight. ChildElement must be assigned.
     /// </summary>
     public class LayoutAsChild : MonoBehaviour, ILayoutElement {
@@ -35,8 +35,8 @@ namespace MelleVel.Common.Layouts {
         } }
         public float preferredWidth { get {
             if (m_ChildElement != null)
-                return m_ChildElement.preferredWidth + DeltaHeight;
-            return DeltaHeight;
+                return m_ChildElement.preferredWidth;
+            return 0f;
         } }
         public float flexibleWidth { get {
             if (m_ChildElement != null)
@@ -52,8 +52,8 @@ namespace MelleVel.Common.Layouts {
         }
         public float preferredHeight { get {
             if (m_ChildElement != null)
-                return m_ChildElement.preferredHeight;
-            return 0f;
+                return m_ChildElement.preferredHeight + DeltaHeight;
+            return DeltaHeight;
         } }
         public float flexibleHeight {
             get {
