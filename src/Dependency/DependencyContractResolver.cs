@@ -80,7 +80,7 @@ namespace MelleVel.Dependency
           .OrderBy(e => e.GetParameters().Length).ToList();
 
         var bestConstructor = constructorInfos.FirstOrDefault();
-        return this.CreateParameterizedConstructor(bestConstructor);
+        return bestConstructor == null ? null : this.CreateParameterizedConstructor(bestConstructor);
       }
     }
 
