@@ -194,11 +194,11 @@ namespace MelleVel.Scenes.Game.Elements.Doopers
             // The path is drawn first because Flip needs both end points before the tween is
             // built.
             var Path = GeneratePath();
-            gameObject.SetActiveOptimized(true);
 
             // Any earlier flight is completed and dropped so two sequences never drive
-            // FakePosition at once.
+            // FakePosition at once. Its Stop callback runs before the drone is shown again.
             StopMovement();
+            gameObject.SetActiveOptimized(true);
             DroneGameObject.FakePosition = Path.Item1;
 
             if (Flip)
