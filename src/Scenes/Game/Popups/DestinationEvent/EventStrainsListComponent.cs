@@ -35,15 +35,16 @@ namespace MelleVel.Scenes.Game.Popups.DestinationEvent
             if (Setup)
                 return;
 
-            Setup = true;
             // The preset lives in the hierarchy as a template, so it is hidden and only its clones
             // are shown.
             RewardCardPreset.gameObject.SetActive(false);
 
-            // Setup is already marked done here, so an event that becomes active later will not
-            // get its cards on a re-enable.
+            // Setup is marked done only once the event is active, so an event that becomes active
+            // later gets its cards on a re-enable.
             if (!EventSetting.IsActive)
                 return;
+
+            Setup = true;
 
             var DestinationEventStrainRewards = EventSetting.Rewards.Where(x => x.RewardType == RewardType.Business).ToList();
             for (int i = 0; i < DestinationEventStrainRewards.Count; i++)
