@@ -323,6 +323,13 @@ namespace MelleVel.Tests
             state.MarketOpenIn.Value = state.HarvestSetting.Timer;
             Assert.True(state.MarketAvailable.Value);
             int season = state.Season;
+            // Crops collected in play rig their buds with the collect animation.
+            for (int tap = 0; tap < 10; tap++)
+            {
+                game.Wait(1);
+                game.Tap("PlotComponent #0", "Interact", "Down", "Gameplay");
+            }
+            game.Wait(3);
 
             game.Tap("HarvestController", "Clicked", "Gameplay");
             Assert.True(Popups(game).Harvest.IsVisible);
@@ -333,6 +340,13 @@ namespace MelleVel.Tests
                 game.Tap("PlotComponent #0", "Interact", "Down", "Harvesting");
                 game.Tap("PlotComponent #1", "Interact", "Down", "Harvesting");
             }
+            // Each bud that reached the truck is back in its pool once.
+            game.Wait(1.5f);
+            Assert.All(Object.FindObjectsOfType<MelleVel.Scenes.Game.Elements.BusinessComponent>(), business =>
+            {
+                var buds = business.GetComponent<MelleVel.Assets.PoolManager>().PoolCollection;
+                Assert.Equal(buds.Distinct().Count(), buds.Count);
+            });
             Assert.True(game.WaitFor(() => !Host.Boot.GameRunning, 20), "the truck did not leave for the market");
             Assert.True(game.WaitFor(() => Host.Boot.GameRunning, 60), "the Game scene did not come back");
 
