@@ -7,6 +7,7 @@ using MelleVel.Localization;
 using MelleVel.Scenes.Bootup;
 using MelleVel.Settings;
 using MelleVel.State;
+using MelleVel.State.Elements;
 using TMPro;
 using UnityEngine;
 using Xunit;
@@ -411,6 +412,48 @@ namespace MelleVel.Tests
             game.WatchHouseAd();
             Assert.True(game.WaitFor(() => location.Money.Value - money >= income, 10f), "the rewarded video did not double the income");
             game.AssertNoExceptions();
+        }
+
+        // The lights, listed first in the farm's boosts, get two videos (2 h), the DJ an hour for gems. Over 1.5 h away the
+        // DJ pays only for its own hour: as much as when the player is back just before its end and plays it out.
+        [Fact]
+        public void IdleIncomeCountsAShorterBoostOnlyUntilItsEnd()
+        {
+            double Earned(bool backBeforeTheDjsEnd)
+            {
+                using var game = new GameSession();
+                var location = FarmWithPlot(game);
+                var plot = location.Plots.GetByIndex(0);
+                var (lights, music) = (location.GetBoost(BoostTypes.Lights), location.GetBoost(BoostTypes.Music));
+                // The starter offer opens on its own once loaded; the player closes it first.
+                game.WaitForOfferSkin();
+                game.Wait(10);
+                game.Tap("SpecialOfferPopup", "ManualHide");
+                for (var videos = 1; videos <= 2; videos++)
+                {
+                    game.Tap("LongBoostComponent", "Clicked", "Gameplay");
+                    game.Tap("RainMultiplier", "OnActivateClicked");
+                    game.WatchHouseAd();
+                    Assert.True(game.WaitFor(() => lights.TimeLeft() > 3600 * videos - 60, 10), "the lights were not extended");
+                }
+                game.Tap("RainMultiplier", "ManualHide");
+                game.Get<PlayerStateManager>().AddGems(100);
+                game.Tap("ShortBoostComponent", "Clicked", "Gameplay");
+                game.Tap("SunMultiplier", "ActivateWithGemsClick");
+                var grown = plot.ProductionAmount.Value;
+                foreach (var seconds in backBeforeTheDjsEnd ? new[] { 3540.0, 5400 } : new[] { 5400.0 })
+                {
+                    var back = AwayFor(game, seconds);
+                    Assert.True(game.WaitFor(() => location.TimeSynced.Value >= back, 10f), "the resume did not catch up the time away");
+                    // Back before the DJ's end, the player plays it out in the game.
+                    Assert.Equal(seconds < 5400, music.IsActive);
+                    if (music.IsActive) game.Wait((float)music.TimeLeft() + 1);
+                }
+                return (plot.ProductionAmount.Value - grown).ToDouble();
+            }
+            // Both runs end at the same server time; their starts differ by the clock's second or so.
+            var played = Earned(true);
+            Assert.InRange(Earned(false), played * 0.99, played * 1.01);
         }
 }
 }
